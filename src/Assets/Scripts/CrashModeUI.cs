@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class CrashModeUI : GameModeUI
+{
+	public UILabel total_points_;
+	public UILabel current_points_;
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class GameModeUI : MonoBehaviour
+{
+    public InfoPopup popup_;
+    public UILabel performance_desc_;
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class TrackSupportPosition : MonoBehaviour {
+
+    public Transform placed_support_;
+
+    void Start()
+    {
+        enabled = false;
+    }
+}

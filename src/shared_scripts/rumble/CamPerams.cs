@@ -1,0 +1,7 @@
+using UnityEngine;
+using Holoville.HOTween;
+
+
+public class CamPerams : MonoBehaviour {
+
+}
