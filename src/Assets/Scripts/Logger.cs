@@ -5,7 +5,8 @@ public enum Developer
 	NO_ONE = -1,
 	CSTOCKER,
 	CDALEY,
-	GCALDEMEX
+	GCALDEMEX,
+	CYBETIX
 }
 
 public enum Priority

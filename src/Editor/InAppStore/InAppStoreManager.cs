@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
 
-public delegate void PurchaseDelegate();
 
 public class InAppProduct : ScriptableObject {
 	public enum ProductType {

@@ -1,6 +1,5 @@
 using UnityEngine;
 
-public enum Priority { LOW_PRIORITY, MED_PRIORITY, HIGH_PRIORITY }
 
 public enum AllowedLevel { MIN_LEVEL_ = 0, MID_LEVEL_, MAX_LEVEL_ }
 
@@ -63,7 +62,6 @@ public enum ENUMRPMParams {
 public enum EngineStates {E_1ST = 0, E_2ND, E_3RD, E_4TH, E_5TH, E_6TH, E_IDLE, E_LOOP};
 public enum StartType { NO_START = 0, SLOW_START, BOOST_START};
 
-public enum Developer { NO_ONE = 0, DRARINIA = 1, CDALEY = 2, GCALDEMEX = 4 };
 
 enum BikeEngineState {ACCELERATE = 0, ACCELERATE_1ST, DECELERATE, DECELERATE_AIR, IDLE, NUM_STATES};
 

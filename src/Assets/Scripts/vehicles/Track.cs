@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using System;
-public delegate void LapFinishedCallback(SlotVehicle vehicle);
 public class Track : MonoBehaviour
 {
     /************ CONFIG CONSTS, GETTERS & SETTERS **************/

@@ -60,7 +60,7 @@ public class UIUtils : object
 			www = null;
 		}
 		else
-			Dbg.Log("ui_texture == null");
+			StaticDbg.__LOG("ui_texture == null");
 		
 	}
 	
@@ -104,7 +104,7 @@ public class UIUtils : object
 			www = null;
 		}
 		else
-			Dbg.Log("ui_texture == null");
+			StaticDbg.__LOG("ui_texture == null");
 		
 	}
 

@@ -1,0 +1,438 @@
+// Stand-in for the Parse SDK: the game's backend server is not rebuilt; objects are kept in a plain
+// in-process store (per class name), queries run over that store and every task is complete at once.
+// Cloud code and Facebook sign-in are not there: they answer faulted tasks.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Threading.Tasks;
+
+namespace Parse
+{
+	public class ParseObject
+	{
+		// the store: class name -> saved objects, in the order they were first saved
+		internal static readonly Dictionary<string, List<ParseObject>> store_ = new Dictionary<string, List<ParseObject>>();
+		static int next_id_;
+
+		readonly Dictionary<string, object> data_ = new Dictionary<string, object>();
+
+		public ParseObject(string className)
+		{
+			ClassName = className;
+		}
+
+		public string ClassName { get; private set; }
+		public string ObjectId { get; private set; }
+		public DateTime? CreatedAt { get; private set; }
+		public DateTime? UpdatedAt { get; private set; }
+
+		public object this[string key]
+		{
+			get { return data_[key]; }
+			set { data_[key] = value; }
+		}
+
+		public void Add(string key, object value)
+		{
+			data_.Add(key, value);
+		}
+
+		public bool ContainsKey(string key)
+		{
+			return data_.ContainsKey(key);
+		}
+
+		public T Get<T>(string key)
+		{
+			return ConvertValue<T>(data_[key]);
+		}
+
+		public bool TryGetValue<T>(string key, out T result)
+		{
+			result = default(T);
+			object value;
+			if (!data_.TryGetValue(key, out value))
+				return false;
+			try
+			{
+				result = ConvertValue<T>(value);
+				return true;
+			}
+			catch (InvalidCastException)
+			{
+				return false;
+			}
+			catch (FormatException)
+			{
+				return false;
+			}
+		}
+
+		// Numbers come back in whatever numeric type the caller asks for, as from the server.
+		static T ConvertValue<T>(object value)
+		{
+			if (value is T)
+				return (T)value;
+			if (value == null)
+				return default(T);
+			Type target = Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T);
+			if (value is IConvertible && typeof(IConvertible).IsAssignableFrom(target))
+				return (T)Convert.ChangeType(value, target, CultureInfo.InvariantCulture);
+			throw new InvalidCastException("Cannot cast " + value.GetType() + " to " + typeof(T));
+		}
+
+		public static ParseQuery<ParseObject> GetQuery(string className)
+		{
+			return new ParseQuery<ParseObject>(className);
+		}
+
+		// The saved object with that id if the store has it (as if fetched), else an empty one.
+		public static ParseObject CreateWithoutData(string className, string objectId)
+		{
+			ParseObject saved = Find(className, objectId);
+			if (saved != null)
+				return saved;
+			ParseObject obj = className == ParseUser.UserClassName ? new ParseUser() : new ParseObject(className);
+			obj.ObjectId = objectId;
+			return obj;
+		}
+
+		public Task<ParseObject> FetchIfNeededAsync()
+		{
+			if (ObjectId == null)
+				return Task.FromException<ParseObject>(new InvalidOperationException("Cannot fetch an object that has not been saved."));
+			ParseObject saved = Find(ClassName, ObjectId);
+			if (saved == null)
+				return Task.FromException<ParseObject>(new InvalidOperationException("Object not found: " + ClassName + " " + ObjectId));
+			if (saved != this)
+				foreach (KeyValuePair<string, object> pair in saved.data_)
+					if (!data_.ContainsKey(pair.Key))
+						data_[pair.Key] = pair.Value;
+			return Task.FromResult(this);
+		}
+
+		public Task SaveAsync()
+		{
+			try
+			{
+				Save(this, new HashSet<ParseObject>());
+				return Task.CompletedTask;
+			}
+			catch (Exception ex)
+			{
+				return Task.FromException(ex);
+			}
+		}
+
+		public static Task SaveAllAsync<T>(IEnumerable<T> objects) where T : ParseObject
+		{
+			try
+			{
+				var saving = new HashSet<ParseObject>();
+				foreach (T obj in objects.ToList())
+					if (obj != null)
+						Save(obj, saving);
+				return Task.CompletedTask;
+			}
+			catch (Exception ex)
+			{
+				return Task.FromException(ex);
+			}
+		}
+
+		// Saves the object and, first, the unsaved objects it points to (as the SDK does).
+		static void Save(ParseObject obj, HashSet<ParseObject> saving)
+		{
+			if (!saving.Add(obj))
+				return;
+			foreach (object value in obj.data_.Values.ToList())
+			{
+				ParseObject child = value as ParseObject;
+				if (child != null && child.ObjectId == null)
+					Save(child, saving);
+			}
+
+			DateTime now = DateTime.UtcNow;
+			if (obj.ObjectId == null)
+			{
+				obj.ObjectId = (++next_id_).ToString("D10");
+				obj.CreatedAt = now;
+				List<ParseObject> list;
+				if (!store_.TryGetValue(obj.ClassName, out list))
+					store_[obj.ClassName] = list = new List<ParseObject>();
+				list.Add(obj);
+			}
+			else
+			{
+				ParseObject saved = Find(obj.ClassName, obj.ObjectId);
+				if (saved == null)
+					throw new InvalidOperationException("Object not found for update: " + obj.ClassName + " " + obj.ObjectId);
+				if (saved != obj)
+				{
+					foreach (KeyValuePair<string, object> pair in obj.data_)
+						saved.data_[pair.Key] = pair.Value;
+					obj.CreatedAt = saved.CreatedAt;
+					saved.UpdatedAt = now;
+				}
+			}
+			obj.UpdatedAt = now;
+		}
+
+		internal static ParseObject Find(string className, string objectId)
+		{
+			List<ParseObject> list;
+			if (objectId == null || !store_.TryGetValue(className, out list))
+				return null;
+			return list.FirstOrDefault(o => o.ObjectId == objectId);
+		}
+
+		// The stand-in's own, for tests only: empties the store and logs the user out.
+		public static void ResetStoreForTest()
+		{
+			store_.Clear();
+			next_id_ = 0;
+			ParseUser.current_user_ = null;
+		}
+	}
+
+	public class ParseUser : ParseObject
+	{
+		internal const string UserClassName = "_User";
+		internal static ParseUser current_user_;
+		string password_;
+
+		public ParseUser() : base(UserClassName)
+		{
+		}
+
+		public static ParseUser CurrentUser { get { return current_user_; } }
+
+		public static ParseQuery<ParseUser> Query { get { return new ParseQuery<ParseUser>(UserClassName); } }
+
+		public string Username
+		{
+			get { string name; return TryGetValue("username", out name) ? name : null; }
+			set { this["username"] = value; }
+		}
+
+		public string Password { set { password_ = value; } }
+
+		public Task SignUpAsync()
+		{
+			if (string.IsNullOrEmpty(Username) || string.IsNullOrEmpty(password_))
+				return Task.FromException(new InvalidOperationException("Cannot sign up a user without a username and a password."));
+			if (findUser(Username) != null)
+				return Task.FromException(new InvalidOperationException("Username " + Username + " already taken."));
+			Task save = SaveAsync();
+			if (!save.IsFaulted)
+				current_user_ = this;
+			return save;
+		}
+
+		public static Task<ParseUser> LogInAsync(string username, string password)
+		{
+			ParseUser user = findUser(username);
+			if (user == null || user.password_ != password)
+				return Task.FromException<ParseUser>(new InvalidOperationException("Invalid login credentials."));
+			current_user_ = user;
+			return Task.FromResult(user);
+		}
+
+		public static void LogOut()
+		{
+			current_user_ = null;
+		}
+
+		static ParseUser findUser(string username)
+		{
+			List<ParseObject> list;
+			if (!store_.TryGetValue(UserClassName, out list))
+				return null;
+			return list.OfType<ParseUser>().FirstOrDefault(u => u.Username == username);
+		}
+	}
+
+	// Immutable, as the SDK's: every call answers a new query.
+	public class ParseQuery<T> where T : ParseObject
+	{
+		const int DefaultLimit = 100;
+
+		readonly string class_name_;
+		readonly List<Func<ParseObject, bool>> filters_ = new List<Func<ParseObject, bool>>();
+		readonly List<KeyValuePair<string, bool>> order_ = new List<KeyValuePair<string, bool>>();
+		int skip_;
+		int limit_ = DefaultLimit;
+
+		internal ParseQuery(string className)
+		{
+			class_name_ = className;
+		}
+
+		ParseQuery<T> copy()
+		{
+			var query = new ParseQuery<T>(class_name_);
+			query.filters_.AddRange(filters_);
+			query.order_.AddRange(order_);
+			query.skip_ = skip_;
+			query.limit_ = limit_;
+			return query;
+		}
+
+		ParseQuery<T> where(Func<ParseObject, bool> filter)
+		{
+			ParseQuery<T> query = copy();
+			query.filters_.Add(filter);
+			return query;
+		}
+
+		public ParseQuery<T> WhereEqualTo(string key, object value)
+		{
+			return where(o => o.ContainsKey(key) && Same(o[key], value));
+		}
+
+		public ParseQuery<T> WhereContainedIn<TIn>(string key, IEnumerable<TIn> values)
+		{
+			List<TIn> list = values.ToList();
+			return where(o => o.ContainsKey(key) && list.Any(v => Same(o[key], v)));
+		}
+
+		public ParseQuery<T> WhereExists(string key)
+		{
+			return where(o => o.ContainsKey(key));
+		}
+
+		public ParseQuery<T> WhereLessThanOrEqualTo(string key, object value)
+		{
+			return where(o => o.ContainsKey(key) && o[key] != null && Compare(o[key], value) <= 0);
+		}
+
+		public ParseQuery<T> WhereGreaterThanOrEqualTo(string key, object value)
+		{
+			return where(o => o.ContainsKey(key) && o[key] != null && Compare(o[key], value) >= 0);
+		}
+
+		// The store holds whole objects, so pointers are always there.
+		public ParseQuery<T> Include(string key)
+		{
+			return copy();
+		}
+
+		public ParseQuery<T> OrderBy(string key)
+		{
+			ParseQuery<T> query = copy();
+			query.order_.Clear();
+			query.order_.Add(new KeyValuePair<string, bool>(key, false));
+			return query;
+		}
+
+		public ParseQuery<T> OrderByDescending(string key)
+		{
+			ParseQuery<T> query = copy();
+			query.order_.Clear();
+			query.order_.Add(new KeyValuePair<string, bool>(key, true));
+			return query;
+		}
+
+		public ParseQuery<T> Skip(int count)
+		{
+			ParseQuery<T> query = copy();
+			query.skip_ = count;
+			return query;
+		}
+
+		public ParseQuery<T> Limit(int count)
+		{
+			ParseQuery<T> query = copy();
+			query.limit_ = count;
+			return query;
+		}
+
+		List<T> matches()
+		{
+			List<ParseObject> list;
+			if (!ParseObject.store_.TryGetValue(class_name_, out list))
+				return new List<T>();
+			List<T> found = list.Where(o => filters_.All(f => f(o))).OfType<T>().ToList();
+			if (order_.Count > 0)
+			{
+				// stable sort; objects without the key come first, as on the server
+				string key = order_[0].Key;
+				int sign = order_[0].Value ? -1 : 1;
+				found = found.Select((o, i) => new KeyValuePair<T, int>(o, i)).ToList()
+					.OrderBy(p => p, Comparer<KeyValuePair<T, int>>.Create((a, b) =>
+					{
+						int c = sign * Compare(a.Key.ContainsKey(key) ? a.Key[key] : null, b.Key.ContainsKey(key) ? b.Key[key] : null);
+						return c != 0 ? c : a.Value.CompareTo(b.Value);
+					}))
+					.Select(p => p.Key).ToList();
+			}
+			return found;
+		}
+
+		public Task<IEnumerable<T>> FindAsync()
+		{
+			IEnumerable<T> page = matches().Skip(skip_).Take(limit_).ToList();
+			return Task.FromResult(page);
+		}
+
+		public Task<int> CountAsync()
+		{
+			return Task.FromResult(matches().Count);
+		}
+
+		public Task<T> GetAsync(string objectId)
+		{
+			T found = ParseObject.Find(class_name_, objectId) as T;
+			if (found == null)
+				return Task.FromException<T>(new InvalidOperationException("Object not found: " + class_name_ + " " + objectId));
+			return Task.FromResult(found);
+		}
+
+		static bool IsNumber(object value)
+		{
+			return value is sbyte || value is byte || value is short || value is ushort || value is int || value is uint
+				|| value is long || value is ulong || value is float || value is double || value is decimal;
+		}
+
+		static bool Same(object a, object b)
+		{
+			ParseObject pa = a as ParseObject, pb = b as ParseObject;
+			if (pa != null && pb != null)
+				return pa == pb || (pa.ObjectId != null && pa.ObjectId == pb.ObjectId && pa.ClassName == pb.ClassName);
+			if (IsNumber(a) && IsNumber(b))
+				return Convert.ToDouble(a) == Convert.ToDouble(b);
+			return Equals(a, b);
+		}
+
+		// null (or a missing key) is the lowest
+		static int Compare(object a, object b)
+		{
+			if (a == null || b == null)
+				return (a == null ? 0 : 1) - (b == null ? 0 : 1);
+			if (IsNumber(a) && IsNumber(b))
+				return Convert.ToDouble(a).CompareTo(Convert.ToDouble(b));
+			if (a is string || b is string)
+				return string.CompareOrdinal(a.ToString(), b.ToString());
+			if (a.GetType() == b.GetType() && a is IComparable)
+				return ((IComparable)a).CompareTo(b);
+			return string.CompareOrdinal(a.ToString(), b.ToString());
+		}
+	}
+
+	public static class ParseCloud
+	{
+		public static Task<T> CallFunctionAsync<T>(string name, IDictionary<string, object> parameters)
+		{
+			return Task.FromException<T>(new InvalidOperationException("No cloud code here: " + name));
+		}
+	}
+
+	public static class ParseFacebookUtils
+	{
+		public static Task<ParseUser> LogInAsync(string userId, string accessToken, DateTime expiration)
+		{
+			return Task.FromException<ParseUser>(new InvalidOperationException("No Facebook here."));
+		}
+	}
+}
