@@ -121,7 +121,7 @@ public class GameInitialization : MonoBehaviour
         string uniqueid = String.Empty;
 
 #if !SANS_MANAGED
-        if (SingletonManager.CommunityManager.ComServiceState >= CommunityService.ServiceState.LOGGED_IN)
+        if (SingletonManager.CommunityManager.ComServiceState >= CommunityManager.CommunityServiceState.PLAYER_LOGGED_IN)
             uniqueid = SingletonManager.SaveGame.CommunityID;
 #endif
 
@@ -133,7 +133,7 @@ public class GameInitialization : MonoBehaviour
         if (!PlayerPrefs.HasKey("ReportedFlurryGameLoaded"))
         {
             PlayerPrefs.SetInt("ReportedFlurryGameLoaded",1);
-            if(SaveGame.version_ <= SaveGame.v1_5_VERSION)
+            if(SingletonManager.SaveGame.version_ <= SaveGame.v1_5_VERSION)
                 TelemetryUtils.SetCareerStep("GameLoadedPreV16");
             else
                 TelemetryUtils.SetCareerStep("GameLoadedPostV16");

@@ -66,6 +66,7 @@ public class GameMode : ScriptableObject {
 				{
 	                player.vehicle_.AddCrashDelegate(VehicleCrashed);
 	                player.vehicle_.AddRespawnDelegate(VehicleRespawned);
+	                player.vehicle_.AddOvertakeDelegate(VehicleOvertaken);
 				}
                 player.vehicle_.AddCollisionListener(VehicleTakedown);
             }
@@ -96,6 +97,7 @@ public class GameMode : ScriptableObject {
             if ((bool)vehicle) {
                 vehicle.RemoveCrashDelegate(VehicleCrashed);
                 vehicle.RemoveRespawnDelegate(VehicleRespawned);
+                vehicle.RemoveOvertakeDelegate(VehicleOvertaken);
                 vehicle.RemoveCollisionListener(VehicleTakedown);
             }
         }
@@ -258,7 +260,7 @@ public class GameMode : ScriptableObject {
 
     public void VehicleOvertaken(SlotVehicle vehicle, SlotVehicle overtaken_vehicle, int rank_change) {
         Player player = SingletonManager.PlayerManager.getPlayerByVehicle(vehicle);
-        if ((bool)player && player.Quadrant == 0) {
+        if ((bool)player && player.Quadrant == 0 && rank_change < 0) {
             player.PlayerOvertaken();
             ui_.obj_marker_.SetDescription(Localization.Get ("LB_IG_OVERTAKE"), 2f);
         }
@@ -391,7 +393,7 @@ public class GameMode : ScriptableObject {
     }
 
     public virtual bool pickCollectible(Collectible collectible, SlotVehicle vehicle) {
-        if (collectible.collectible_type_ == Collectible.Type.COIN) {
+        if (collectible.collectible_type_ == CollectibleType.PREMIUM_DROP_) {
 			Player player = SingletonManager.PlayerManager.getPlayerByVehicle(vehicle);
 			if (player == null || player.Quadrant != 0)
 				return false;

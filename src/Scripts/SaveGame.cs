@@ -406,7 +406,7 @@ public class SaveGame
 		return true;		
 	}
 
-	public bool buyVehicle(int id, int price, int deliverytime){
+	public bool buyVehicle(int id, int price = 0, int deliverytime = 0){
 		if (current_cash_ < price){
 			return false;
 		}

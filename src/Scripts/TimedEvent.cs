@@ -1,6 +1,6 @@
 using UnityEngine;
 
-public class TimedEvent : MonoBehaviour
+public class TimedEvent : CustomMonoBehaviour
 {
 	public float event_finish_time_ = 1.0f;
 	public bool destroy_on_finish_ = true;

@@ -1,7 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 
-public class Utils {
+public static class Utils {
 
 	public enum TimeType {
 		MIN_SEC_MS_2DIGITS,
@@ -106,7 +106,7 @@ public class Utils {
 	}
 	
 	//------------------------------------------------------------------------------
-	public static string GetFormattedNumber(int number) {
+	public static string GetFormattedNumber(this int number) {
 		if (number < 1000) {
 			return number.ToString();
 		}
@@ -130,7 +130,7 @@ public class Utils {
 		return string.Format(info, "{0:0,0}", number);
 	}
 	
-	public static string TruncateString(string value, int max_length) {
+	public static string TruncateString(this string value, int max_length) {
 		if(value == null)
 			return string.Empty;
 		

@@ -79,11 +79,43 @@ namespace UnityEngine
 		public Component AddComponent(Type type)
 		{
 			var c = (Component)Activator.CreateInstance(type, true);
+			if (type.Assembly != typeof(GameObject).Assembly)
+				FillSerialized(c, 0);
 			c.game_object_ = this;
 			components_.Add(c);
 			if (activeInHierarchy)
 				c.Activated();
 			return c;
+		}
+
+		// As Unity's serializer does for a new component: a serialized field of a string, array, list or
+		// serializable class is never null.
+		internal static void FillSerialized(object target, int depth)
+		{
+			if (depth > 7)
+				return;
+			for (Type t = target.GetType(); t != null && t.Assembly != typeof(GameObject).Assembly; t = t.BaseType)
+			{
+				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+				{
+					if (f.GetValue(target) != null || f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute), false) || !(f.IsPublic || f.IsDefined(typeof(SerializeFieldAttribute), false)))
+						continue;
+					Type ft = f.FieldType;
+					if (ft == typeof(string))
+						f.SetValue(target, "");
+					else if (ft.IsArray && ft.GetArrayRank() == 1)
+						f.SetValue(target, Array.CreateInstance(ft.GetElementType(), 0));
+					else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>))
+						f.SetValue(target, Activator.CreateInstance(ft));
+					else if (ft.IsClass && !ft.IsAbstract && !typeof(Object).IsAssignableFrom(ft) && !typeof(Delegate).IsAssignableFrom(ft)
+						&& ft.IsDefined(typeof(SerializableAttribute), false) && ft.GetConstructor(Type.EmptyTypes) != null && ft.Namespace == null)
+					{
+						object value = Activator.CreateInstance(ft);
+						f.SetValue(target, value);
+						FillSerialized(value, depth + 1);
+					}
+				}
+			}
 		}
 
 		internal void RemoveComponent(Component c)
@@ -102,7 +134,8 @@ namespace UnityEngine
 		public Component GetComponent(string type) { return components_.FirstOrDefault(c => c.GetType().Name == type); }
 		public T[] GetComponents<T>() { return components_.OfType<T>().ToArray(); }
 
-		public T GetComponentInChildren<T>() { return (T)(object)GetComponentInChildren(typeof(T)); }
+		public T GetComponentInChildren<T>() { return GetComponentInChildren<T>(false); }
+		public T GetComponentInChildren<T>(bool includeInactive) { return GetComponentsInChildren<T>(includeInactive).FirstOrDefault(); }
 		public Component GetComponentInChildren(Type type) { return GetComponentsInChildren(type, false).FirstOrDefault(); }
 		public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }
 		public T[] GetComponentsInChildren<T>(bool includeInactive) { return GetComponentsInChildren(typeof(T), includeInactive).Cast<T>().ToArray(); }

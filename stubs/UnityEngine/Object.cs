@@ -190,6 +190,7 @@ namespace UnityEngine
 		public Component GetComponent(string type) { return game_object_.GetComponent(type); }
 		public T[] GetComponents<T>() { return game_object_.GetComponents<T>(); }
 		public T GetComponentInChildren<T>() { return game_object_.GetComponentInChildren<T>(); }
+		public T GetComponentInChildren<T>(bool includeInactive) { return game_object_.GetComponentInChildren<T>(includeInactive); }
 		public Component GetComponentInChildren(Type type) { return game_object_.GetComponentInChildren(type); }
 		public T[] GetComponentsInChildren<T>() { return game_object_.GetComponentsInChildren<T>(); }
 		public T[] GetComponentsInChildren<T>(bool includeInactive) { return game_object_.GetComponentsInChildren<T>(includeInactive); }
@@ -257,6 +258,7 @@ namespace UnityEngine
 		public static ScriptableObject CreateInstance(Type type)
 		{
 			var so = (ScriptableObject)Activator.CreateInstance(type, true);
+			GameObject.FillSerialized(so, 0);
 			MonoBehaviour.Message(so, "Awake");
 			MonoBehaviour.Message(so, "OnEnable");
 			return so;

@@ -44,7 +44,7 @@ public class VehicleCorneringController : CustomMonoBehaviour {
 	// Per frame logic
 	void Update() {
 		if (vehicle_ == null) return;
-		if (vehicle_.my_hinge_joint_ == null || vehicle_.current_state_ != SlotVehicle.VehicleState.RACING ||
+		if (vehicle_.my_hinge_joint_ == null || vehicle_.current_state_ != CarState.ATTACHED ||
 			!vehicle_.reg_vehicle_.current_laneitems_valid_)
 			return;
 

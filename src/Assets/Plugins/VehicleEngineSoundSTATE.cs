@@ -476,7 +476,7 @@ public class VehicleEngineSoundSTATE : MonoBehaviour
 	
 	void updateHUMANControlled() 
 	{
-		if( updateEngineSound == false || engine_sound_container_.engine_type_ == EngineSoundType._NONE ) 
+		if( updateEngineSound == false || engine_sound_container_.engine_type_ == EngineType._NONE ) 
 		{
 			fadeOutAcceleration( true );
 			fadeOutDeceleration();

@@ -84,7 +84,7 @@ public class LevelSystem : ScriptableObject
 		return (level_reqs_[current_lvl_step] - current_xp);
 	}
 
-	public int GetXPNeededForLevel(int lvl, bool without_prev_lvl)
+	public int GetXPNeededForLevel(int lvl, bool without_prev_lvl = false)
 	{
 		if (lvl >= level_reqs_.Length)
 			return 0;

@@ -290,7 +290,7 @@ public  class GhostSampler
             sample.time_on_track_ < last_track_time_) || 
             vehicle_.current_state_ == CarState.DETACHED)
         {
-            if (vehicle_.current_state_ == CarState.ON_TRACK)
+            if (vehicle_.current_state_ == CarState.ATTACHED)
             {
                 vehicle_.vehicle_params_.crash_enabled_ = true;
                 StaticDbg.__LOG(" Ghost Crash");

@@ -7,7 +7,8 @@ public class InAppProduct : ScriptableObject {
 	public enum ProductType {
 		CASH_PACKAGE = 0,
 		PREMIUM_PACKAGE = 1,
-		COMBO_PACKAGE = 2
+		COMBO_PACKAGE = 2,
+		CURRENCY = CASH_PACKAGE
 	}
 
 	public string			identifier_;

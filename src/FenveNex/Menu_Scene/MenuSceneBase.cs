@@ -132,7 +132,7 @@ public class MenuSceneBase : MonoBehaviour
         GameInfo game_info = SingletonManager.GameInfo;
         SaveGame savedata = SingletonManager.SaveGame;
 
-        GameModeTypes gamemode = SingletonManager.GameInfo.SelectedEvent == null ? GameModeTypes.DAILY_CHALLENGE : SingletonManager.GameInfo.SelectedEvent.mode_;
+        GameModeTypes gamemode = SingletonManager.GameInfo.SelectedEvent == null ? GameModeTypes.NO_MODE : SingletonManager.GameInfo.SelectedEvent.mode_;
 
         string init_state = "MainMenu";
         if (game_info.SelectedEvent == null) { init_state = "DailyChallengeState"; }
@@ -173,7 +173,7 @@ public class MenuSceneBase : MonoBehaviour
                 }
             }
 
-            RaceResult race_result = game_info.last_result_;
+            LastResult race_result = game_info.last_result_;
             if (race_result.won_ && savedata.GetRaceResult((series_group_[1].series_list_[0].event_groups_[0].events_[1].id_)).best_rank_ > 0)
             {
                 if (savedata.EventsUntilRating <= 0)
@@ -597,7 +597,7 @@ public class MenuSceneBase : MonoBehaviour
             int unlocked_tier = savedata.GetCompletedTier(objectives_[o].id_);
             for (int t = 0; t < unlocked_tier; t++)
             {
-                ComponentSingleton<AchievementManager>.Instance.CompleteNonManagedAchievement(objectives_[o].GetAchievementID(t));
+                ComponentSingleton<AchievementManager>.Instance.CompleteNonManagedAchievement(objectives_[o].GetAchievementID(t), false);
             }
         }
     }
@@ -1754,7 +1754,7 @@ public class MenuSceneBase : MonoBehaviour
         }
 
         GameModeTypes mode = game_info.SelectedEvent.mode_;
-        if (mode == GameModeTypes.FREE_PRACTICE || mode == GameModeTypes.ENDURANCE
+        if (mode == GameModeTypes.LADDER_RACE || mode == GameModeTypes.ENDURANCE
                 || mode == GameModeTypes.ELIMINATION)
         {
             game_info.upcoming_lbs_ = selected_serie.GetLBIDsOfEventType(mode);

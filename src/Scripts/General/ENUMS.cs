@@ -32,10 +32,10 @@ public enum CrashType {DRIFT_CRASH, SPEED_DEPENDANT_CRASH, VEHICLE_COLLISION_CRA
 
 public enum ComparisonType { MATCH_VALUE = 0, LOWER_VALUE, BIGGER_EQUAL_VALUE };
 
-public enum VehicleType { Standard_Car_ = 0,  Bike, Motocross_Bike };
+public enum VehicleType { Standard_Car_ = 0,  Bike, Motocross_Bike, TRUCK };
 
 [System.Serializable]
-public enum EngineType { ENGINE_TYPE_RPM = 0, ENGINE_TYPE_STATE };
+public enum EngineType { ENGINE_TYPE_RPM = 0, ENGINE_TYPE_STATE, _NONE };
 public enum XPTypes {CORNERS, COLLISIONS, OVERTAKES, NUM_TYPES};
 
 public enum ENUMLoadParams {
@@ -65,9 +65,10 @@ public enum StartType { NO_START = 0, SLOW_START, BOOST_START};
 
 enum BikeEngineState {ACCELERATE = 0, ACCELERATE_1ST, DECELERATE, DECELERATE_AIR, IDLE, NUM_STATES};
 
-public enum ShaderTest { CubeMap = 0, NoCubemap, NONE };
+public enum ShaderTest { CubeMap = 0, NoCubemap, NONE, Redify = CubeMap };
 
-public enum TopMenuStyle { CASH_INFO_WITHOUT_BACK_BUTTON = 0, CASH_INFO_WITH_BACK_BUTTON, FULL_INFO_WITHOUT_BACK_BUTTON, FULL_INFO_WITH_BACK_BUTTON};
+public enum TopMenuStyle { CASH_INFO_WITHOUT_BACK_BUTTON = 0, CASH_INFO_WITH_BACK_BUTTON, FULL_INFO_WITHOUT_BACK_BUTTON, FULL_INFO_WITH_BACK_BUTTON,
+	WITHOUT_HOME_BUTTON = CASH_INFO_WITH_BACK_BUTTON, WITHOUT_OPENIAB_BUTTONS = FULL_INFO_WITH_BACK_BUTTON};
 
 public enum GameStateCommands { CHANGE_STATE = 0, PUSH_STATE, POP_STATE};
 
@@ -79,11 +80,13 @@ public enum VehicleCardStatus { LOCKED = 0, CAN_BUY, HAS_BOUGHT, DELIVERY_PENDIN
 
 public enum TutorialTypes { SINGLE_LEFTDOWN, SINGLE_RIGHTUP }
 
-public enum GuideMode { COMPLETE, AIR };
+public enum GuideMode { COMPLETE, AIR, START };
 
 public enum TextureLimit {full = 0, half, quater, eighth};
 
-public enum TextureLifetime { KEEP_FOREVER = 0, KEEP_UNTIL_SCENE_CHANGE, KEEP_UNTIL_LIMIT, KEEP_UNTIL_FIRST_CLEAR };
+public enum TextureLifetime { KEEP_FOREVER = 0, KEEP_UNTIL_SCENE_CHANGE, KEEP_UNTIL_LIMIT, KEEP_UNTIL_FIRST_CLEAR,
+	LIVES_FOREVER = KEEP_FOREVER, SCENE = KEEP_UNTIL_SCENE_CHANGE, KEEP_UNTIL_RACE_FINISHED = KEEP_UNTIL_SCENE_CHANGE,
+	KEEP_UNTIL_REUSED = KEEP_UNTIL_LIMIT, NEXT_SCREEN_CHANGE = KEEP_UNTIL_FIRST_CLEAR, DEFAULT = KEEP_UNTIL_FIRST_CLEAR };
 
 public enum LaneItem {PREV = 0, CURRENT, NEXT, LAST};
 
@@ -130,7 +133,16 @@ public enum TutorialScreens { CAREER_START_SCREEN = 0,
 							  RAMMBOCK_TRIAL,
 							  NUM_SCREENS } ;
 
-public enum PowerUpTypes { TRACK_GUIDE, STABILIZER, QUICK_RECOVERY, COLLISION_SHIELD, XP_BOOSTER };
+public enum PowerUpTypes { TRACK_GUIDE, STABILIZER, QUICK_RECOVERY, COLLISION_SHIELD, XP_BOOSTER, PU_NONE };
+
+// the powerup slots of the save game
+public enum GearType { SPEED_GUIDE = 0, XP_BOOST, QUICK_RECOVERY, RAMMBOCK };
+
+// the video ads; the value is handed on to Vungle.playAd like the booster ads do
+public enum AdType { BATTERY = 6 };
+
+// the states of a track group in the level selection (see TrackGroupSelection.InitGroup)
+public enum GroupUnlockStatus { BLOCKED = 0, OPEN, INACTIVE, SOCIAL };
 
 enum IngameMessageType { STANDARD_MSG = 0, LAP_DONE_MSG, LAP_RECORD_MSG, OBJECTIVE_DONE_MSG };
 
@@ -139,14 +151,14 @@ public enum GameModeTypes { LADDER_RACE = 0,
 	TIME_ATTACK_LOCAL, TIME_ATTACK_FRIENDS, HEAD_TO_HEAD, ENDURANCE, COMPETITION_MODE, TUTORIAL, TIME_CHALLENGE, DRIFT_MODE, CRASH_MODE, NUM_GAME_MODES, NO_MODE
 };
 
-public enum DailyChallengeType { BRONZE_CHALLENGE = 0, SILVER_CHALLENGE, GOLD_CHALLENGE};
+public enum DailyChallengeType { BRONZE_CHALLENGE = 0, SILVER_CHALLENGE, GOLD_CHALLENGE, Bucks};
 
 public enum SystemConfigrationParams { operatingSystem = 0, platform, 
 										processorType, processorCount, systemMemorySize,
 										graphicsMemorySize, 
 										graphicsDeviceName, graphicsDeviceVendor, graphicsDeviceID, graphicsDeviceVendorID, graphicsDeviceVersion, graphicsShaderLevel, graphicsPixelFillrate, supportsShadows, supportsRenderTextures, supportsImageEffects, supports3DTextures, supportsComputeShaders, supportsInstancing, supportedRenderTargetCount, npotSupport, 
 										deviceUniqueIdentifier, deviceName, deviceModel, supportsAccelerometer, supportsGyroscope, supportsLocationService, supportsVibration, deviceType, maxTextureSize,
-										Screen_Width, Screen_Height,
+										screenWidth, screenHeight,
 										NUM_PARAMS_};
 
 [System.Serializable]

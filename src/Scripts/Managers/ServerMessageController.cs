@@ -300,8 +300,8 @@ public class ServerMessageController
 
     }   // UploadUserdata
 
-    public IEnumerator UploadCredentials(string user_id, string user_name, string fb_id, string nationality, string firstname, string lastname, string birthday, string email, string country,
-                                            string postal, string addr1, string addr2, Action<bool> callback)
+    public IEnumerator UploadCredentials(string user_id, string user_name, string fb_id, string nationality, string firstname, string lastname, string birthday, string country, string email,
+                                            string addr1, string postal, string addr2, Action<bool> callback)
     {
         string upload_url = serverURL + "scripts/upload_credentials.php";
 

@@ -342,7 +342,7 @@ public class RewardsUI : MonoBehaviour
 
 		CommunityManager com = SingletonManager.CommunityManager;
 		string facebook_id = obj.name;
-		FriendInfo info = com.GetFriendInfo(facebook_id);
+		Friend info = com.GetFriendInfo(facebook_id);
 
 		if(info == null)
 			return;

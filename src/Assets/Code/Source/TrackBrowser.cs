@@ -102,6 +102,19 @@ public class TrackBrowser : GameState
 	private void addMyTracks()
 	{
 		my_tracks_.Clear();
+		
+		// the tracks saved by the editor: <username>_<slot>.track with its <username>_<slot>.jpg
+		for(int a=0; a<SingletonManager.SaveGame.bought_trackslots_; a++)
+		{
+			string trackname = SingletonManager.SaveGame.Username+"_"+a;
+			string path = Application.persistentDataPath + "/tracks/" + trackname;
+			if(!File.Exists(path+".track")) {continue;}
+			
+			TrackPreview preview_info = new TrackPreview(a, trackname);
+			if(File.Exists(path+".jpg"))
+				preview_info.ImageData = File.ReadAllBytes(path+".jpg");
+			my_tracks_.Add(preview_info);
+		}
 	}
 	
 	private void OnFilterMine()

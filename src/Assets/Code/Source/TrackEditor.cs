@@ -356,6 +356,9 @@ public class TrackEditor : GameState
 	
 	private void saveTrack()
 	{		
+		track_builder_.SerializeTrack(trackname_);
+		track_saved_ = true;
+		
 		TrackSection previous_selected = selected_track_section_;
 		setSelectedElement(null);
 		
@@ -489,7 +492,7 @@ public class TrackEditor : GameState
 	
 	private void saveTrackdata()
 	{
-		string saving_path = Application.persistentDataPath + "/Tracks/" + trackname_;
+		string saving_path = Application.persistentDataPath + "/tracks/" + trackname_;
 
 		int image_width = 256;
 		int image_height = 256;
@@ -552,7 +555,7 @@ public class TrackEditor : GameState
 		
 		saving_trackdata_ = false;
 		
-		string saving_path = Application.persistentDataPath + "/Tracks/" + trackname_;
+		string saving_path = Application.persistentDataPath + "/tracks/" + trackname_;
 		
 		trackdata_ = encoder_.GetBytes();
 		File.WriteAllBytes(saving_path+".jpg", encoder_.GetBytes());

@@ -156,7 +156,7 @@ public class LeaderboardDataPusher
 		if (upload_data_.entry_id_ != string.Empty)
 		{
 			// we already have a score. just check it
-			if (parse_mode_ == ParseOperationMode.POSIX)
+			if (parse_mode_ == ParseOperationMode.STANDARD_MODE)
 			{
 				query = ParseObject.GetQuery(upload_data_.lb_name_);
 
@@ -208,7 +208,7 @@ public class LeaderboardDataPusher
 	{
 		current_state_ = State.CHECK_EXISTING_METADATA_PENDING;
 
-		if (upload_data_.ghost_id_ == string.Empty || parse_mode_ == ParseOperationMode.POSIX)
+		if (upload_data_.ghost_id_ == string.Empty || parse_mode_ == ParseOperationMode.STANDARD_MODE)
 		{
 			var ghost = obj.Get<ParseObject>(upload_data_.upload_prefix_ + "Ghost");
 			var query_t = ghost.FetchIfNeededAsync();
@@ -286,7 +286,7 @@ public class LeaderboardDataPusher
 			user_obj_ = fetched_obj;
 			int score = user_obj_.Get<int>(upload_data_.upload_prefix_ + "Score");
 
-			if (parse_mode_ == ParseOperationMode.POSIX)
+			if (parse_mode_ == ParseOperationMode.STANDARD_MODE)
 			{
 				// abort here if no competitive score
 				if ((upload_data_.sort_lowest_best_ && score <= upload_data_.score_)

@@ -599,7 +599,7 @@ public class TimeTrialMode : GameMode
                 finished = true;
             }
 
-            SingletonManager.CommunityManager.InitChallengeUpload((!finished) ? ChallengeDataPusher.ReportType.REPORT_CHALLENGE_FAILED : ChallengeDataPusher.ReportType.REPORT_CHALLENGE_SUCCESS, ud);
+            SingletonManager.CommunityManager.InitChallengeUpload((!finished) ? ChallengeDataPusher.ReportType.REPORT_LOSS : ChallengeDataPusher.ReportType.REPORT_WIN, ud);
         }
 
         return true;

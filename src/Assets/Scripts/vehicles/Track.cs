@@ -431,7 +431,7 @@ public class Track : MonoBehaviour
 
                     Vector3 forward = Vector3.Normalize(current_cp.getPos() - last_cp.getPos());
 
-                    float dot = Utils.Vec3AproxEquals(last_forward, forward) ? 0 : Mathf.Abs(Vector3.Dot(last_forward, forward));
+                    float dot = Utils.Vec3AproxEquals(last_forward, forward, 0.0001f) ? 0 : Mathf.Abs(Vector3.Dot(last_forward, forward));
                     float control_point_angle = dot == 0 ? 0 : Mathf.Acos(dot) * Mathf.Rad2Deg * lane.angle_multiplyer_;
                     last_cp.angular_movement_factor_ = Mathf.Min(this.max_element_delta_angle_, Mathf.Max(last_cp.angular_movement_factor_, control_point_angle));
                     if (Single.IsNaN(last_cp.angular_movement_factor_))
@@ -460,7 +460,7 @@ public class Track : MonoBehaviour
 
                     Vector3 forward = Vector3.Normalize(current_cp.getPos() - last_cp.getPos());
 
-                    float dot = Utils.Vec3AproxEquals(last_forward, forward) ? 0 : Mathf.Abs(Vector3.Dot(last_forward, forward));
+                    float dot = Utils.Vec3AproxEquals(last_forward, forward, 0.0001f) ? 0 : Mathf.Abs(Vector3.Dot(last_forward, forward));
                     float control_point_angle = dot == 0 ? 0 : Mathf.Acos(dot) * Mathf.Rad2Deg * lane.angle_multiplyer_;
                     last_cp.angular_movement_factor_ = Mathf.Min(this.max_element_delta_angle_, Mathf.Max(last_cp.angular_movement_factor_, control_point_angle));
                     if (Single.IsNaN(last_cp.angular_movement_factor_))
@@ -886,7 +886,7 @@ public class Track : MonoBehaviour
     }
     void changeLane(RegisteredSlotVehicle registered_vehicle)
     {
-        if (!registered_vehicle.current_lane_items_[3].track_section_.track_section_type_.allow_lane_changes_ || registered_vehicle.slot_vehicle_.current_state_ != CarState.OK ||
+        if (!registered_vehicle.current_lane_items_[3].track_section_.track_section_type_.allow_lane_changes_ || registered_vehicle.slot_vehicle_.current_state_ != CarState.ATTACHED ||
             registered_vehicle.current_lane_items_[3].current_lane_index_ != registered_vehicle.current_lane_items_[1].current_lane_index_)
         {
             registered_vehicle.slot_vehicle_.pending_lane_change_timer_ += Time.deltaTime;

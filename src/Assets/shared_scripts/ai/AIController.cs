@@ -311,7 +311,7 @@ public class AIController : PlayerController
 	{
 		Track track = this.player_.vehicle_.getTrack();
 		SlotVehicle human = this.getmainPlayer();
-		if (human == null || human.current_state_ != Vehicle.PlayerState.PLAYER_GAME || human.getRegisteredSlotVehicle().race_distance_velocity_ <= 0)
+		if (human == null || human.current_state_ != CarState.ATTACHED || human.getRegisteredSlotVehicle().race_distance_velocity_ <= 0)
 		{
 			//if there's no human racer, than AI vehicles use a standardized dot
 			return this.current_DOT_ * 1.3f;
@@ -373,7 +373,7 @@ public class AIController : PlayerController
             SlotVehicle close_vehicle = this.closest_vehicles_[i];
             if (
                 lane_index == close_vehicle.getRegisteredSlotVehicle().current_lane_items_[1].current_lane_index_ &&
-                close_vehicle.current_state_ == Vehicle.PlayerState.PLAYER_GAME &&
+                close_vehicle.current_state_ == CarState.ATTACHED &&
                 (!ignore_zero_speed_ || close_vehicle.speed_factor_ > 0) &&
                 close_vehicle.gameObject.activeSelf&&
                 !(target_time_priority_ && close_vehicle.isAIControlled) &&

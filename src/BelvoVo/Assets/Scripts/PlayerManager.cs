@@ -24,8 +24,8 @@ public class PlayerManager : MonoBehaviour
 		// init and create all players
 		for (int i = 0; i < num_players; ++i)
 		{
-			Player.PlayerTypes ptype = (i < num_human) ? Player.PlayerTypes.TYPE_HUMAN :
-									   (i < num_human + num_ai) ? Player.PlayerTypes.TYPE_AI : Player.PlayerTypes.TYPE_GHOST;
+			Player.PlayerTypes ptype = (i < num_human) ? Player.PlayerTypes.HUMAN :
+									   (i < num_human + num_ai) ? Player.PlayerTypes.AI : Player.PlayerTypes.GHOST;
 			
 			string player_name = (i == 0) ? SingletonManager.SaveGame.Username : "Player" + i;
 			

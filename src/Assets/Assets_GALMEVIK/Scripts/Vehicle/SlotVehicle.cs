@@ -1081,7 +1081,7 @@ public class SlotVehicle : CamTarget
         //Jump start
         if (reg_vehicle_.current_lane_items_ != null && reg_vehicle_.current_laneitems_valid_)
         {
-            if (reg_vehicle_.current_lane_items_[(int)TrackGuide.GuidedLaneItems.CURRENT_CONTROL_POINT_].control_point_.point_type_ == LaneControlPointType.SPEED_DEPENDENT_)
+            if (reg_vehicle_.current_lane_items_[(int)LaneItem.CURRENT].control_point_.point_type_ == LaneControlPointType.SPEED_DEPENDENT_)
             {
 
                 if (!is_jumping_)
@@ -1291,7 +1291,7 @@ public class SlotVehicle : CamTarget
 
             if(getRegisteredSlotVehicle() != null)
             {
-                track_enviroment_type = getRegisteredSlotVehicle().current_lane_items_[(int)TrackGuide.GuidedLaneItems.CURRENT_CONTROL_POINT_].track_section_.getSectionType().enviroment_type_;
+                track_enviroment_type = getRegisteredSlotVehicle().current_lane_items_[(int)LaneItem.CURRENT].track_section_.getSectionType().enviroment_type_;
             }
 
             if (left_tire_smoke_ != null)
@@ -1358,10 +1358,10 @@ public class SlotVehicle : CamTarget
 
         float target_dir_magnitude = guided_rigid_body_.velocity.magnitude;
 
-        if (reg_vehicle_.current_lane_items_[(int)TrackGuide.GuidedLaneItems.CURRENT_CONTROL_POINT_].control_point_.point_type_ != LaneControlPointType.NORMAL_ && reg_vehicle_.current_lane_items_[(int)TrackGuide.GuidedLaneItems.NEXT_].control_point_.point_type_ != LaneControlPointType.NORMAL_)
+        if (reg_vehicle_.current_lane_items_[(int)LaneItem.CURRENT].control_point_.point_type_ != LaneControlPointType.NORMAL_POINT_ && reg_vehicle_.current_lane_items_[(int)LaneItem.NEXT].control_point_.point_type_ != LaneControlPointType.NORMAL_POINT_)
         {
-            float section_lower_cap = reg_vehicle_.current_lane_items_[(int)TrackGuide.GuidedLaneItems.CURRENT_CONTROL_POINT_].track_section_.track_section_type_.lower_speed_cap_;
-            float section_upper_cap = reg_vehicle_.current_lane_items_[(int)TrackGuide.GuidedLaneItems.CURRENT_CONTROL_POINT_].track_section_.track_section_type_.upper_speed_cap_;
+            float section_lower_cap = reg_vehicle_.current_lane_items_[(int)LaneItem.CURRENT].track_section_.track_section_type_.lower_speed_cap_;
+            float section_upper_cap = reg_vehicle_.current_lane_items_[(int)LaneItem.CURRENT].track_section_.track_section_type_.upper_speed_cap_;
 
             if (section_upper_cap != float.PositiveInfinity)
             {
@@ -2233,7 +2233,7 @@ public class SlotVehicle : CamTarget
             }
             else if (temp != null)
             {
-                float angular_factor = Mathf.Clamp01(temp[(int)TrackGuide.GuidedLaneItems.NEXT_].control_point_.angular_movement_factor_ / track_.max_element_delta_angle_);
+                float angular_factor = Mathf.Clamp01(temp[(int)LaneItem.NEXT].control_point_.angular_movement_factor_ / track_.max_element_delta_angle_);
                 decell_factor = angular_factor * physic_params_.cornering_deceleration_increase_ * current_speed_ * physic_params_.corner_decell_curve_.Evaluate(speed_factor_) * (1.0f - slip_factor_);
             }
 
@@ -2248,9 +2248,9 @@ public class SlotVehicle : CamTarget
 
 		// gradient push
 		float grad_drag = 0.0f;
-        if (!pushed_ && (int)reg_vehicle_.current_lane_items_[(int)TrackGuide.GuidedLaneItems.CURRENT_CONTROL_POINT_].control_point_.point_type_ == (int)LaneControlPointType.NORMAL_ && reg_vehicle_.current_lane_items_[(int)TrackGuide.GuidedLaneItems.CURRENT_CONTROL_POINT_].track_section_.getSectionType().allow_drag_)
+        if (!pushed_ && (int)reg_vehicle_.current_lane_items_[(int)LaneItem.CURRENT].control_point_.point_type_ == (int)LaneControlPointType.NORMAL_POINT_ && reg_vehicle_.current_lane_items_[(int)LaneItem.CURRENT].track_section_.getSectionType().allow_drag_)
 		{
-            grad_drag = (reg_vehicle_.current_lane_items_[(int)TrackGuide.GuidedLaneItems.NEXT_].getControlPointPosition().y - reg_vehicle_.current_lane_items_[(int)TrackGuide.GuidedLaneItems.CURRENT_CONTROL_POINT_].getControlPointPosition().y) * current_speed_;
+            grad_drag = (reg_vehicle_.current_lane_items_[(int)LaneItem.NEXT].getControlPointPosition().y - reg_vehicle_.current_lane_items_[(int)LaneItem.CURRENT].getControlPointPosition().y) * current_speed_;
 		}
         float final_grad = Mathf.Clamp(grad_drag * grad_drag_weight_, 0.0f, grad_drag_max_);
         if (guided_rigid_body_.drag == 0)
@@ -2284,7 +2284,7 @@ public class SlotVehicle : CamTarget
 		Vector3 forward_alignment = Vector3.Slerp(render_pose.forward, applied_transform.forward, 333 * Time.deltaTime);
         Vector3 upward_alignment = applied_transform.up;
 
-		if(physic_params_.vehicle_type != VehicleType.Car)
+		if(physic_params_.vehicle_type != VehicleType.Standard_Car_)
 		{
 			bike_tilt_ = Mathf.Clamp(pivot_velocity_ * speed_factor_ * speed_factor_ * speed_factor_ * physic_params_.bike_tilt_target_factor_, -physic_params_.bike_tilt_target_cap_, physic_params_.bike_tilt_target_cap_);
 

@@ -63,7 +63,7 @@ public class SharedTopMenu : MonoBehaviour
 		ComponentSingleton<InAppStoreManager>.Instance.purchase_delegate_ -= applyBoughtProduct;
 	}
 
-	public void SetMenuStyle(TopMenuStyle menu_style, Action button_event)
+	public void SetMenuStyle(TopMenuStyle menu_style, Action button_event = null)
 	{
 		bool flag = menu_style == TopMenuStyle.FULL_INFO_WITH_BACK_BUTTON || menu_style == TopMenuStyle.CASH_INFO_WITH_BACK_BUTTON;
 		NGUITools.SetActive(back_button_.gameObject, flag);
@@ -71,7 +71,7 @@ public class SharedTopMenu : MonoBehaviour
 		{
 			back_button_.onClick.Clear();
 		}
-		NGUITools.SetActive(button_transform_.gameObject, menu_style >= TopMenuStyle.CASH_INFO);
+		NGUITools.SetActive(button_transform_.gameObject, menu_style > TopMenuStyle.CASH_INFO_WITH_BACK_BUTTON);
 	}
 
 	public void SetBackButton(string name, MonoBehaviour button_listener)

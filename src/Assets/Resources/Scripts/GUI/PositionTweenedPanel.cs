@@ -84,7 +84,7 @@ public class PositionTweenedPanel : MonoBehaviour
 			callback_();
 	}
 	
-	public void ShowPanel(System.Action callback)
+	public void ShowPanel(System.Action callback = null)
 	{
 		if (active_) return;
 		
@@ -97,7 +97,7 @@ public class PositionTweenedPanel : MonoBehaviour
 		movePanel(from_, to_, delay_);
 	}
 	
-	public void HidePanel(bool with_delay, System.Action callback)
+	public void HidePanel(bool with_delay, System.Action callback = null)
 	{
 		if (!active_) return;
 		
@@ -110,7 +110,7 @@ public class PositionTweenedPanel : MonoBehaviour
 		movePanel(to_, from_, with_delay ? delay_ : 0.0f);
 	}
 	
-	public void MovePanelTo(Vector3 dest, float delay, System.Action callback)
+	public void MovePanelTo(Vector3 dest, float delay, System.Action callback = null)
 	{
 		if (!active_) return;
 		

@@ -168,7 +168,7 @@ public class TrackGuide : MonoBehaviour
 		else if (this.rebuild_buffer_)
 		{
 			this.lane_build_timer_ += Time.deltaTime;
-			if (this.lane_build_timer_ > 0.33f && this.attached_Vehicle_.current_state_ == SlotVehicle.random_spawn)
+			if (this.lane_build_timer_ > 0.33f && this.attached_Vehicle_.current_state_ == CarState.ATTACHED)
 			{
 				IndexedLanePosition[] current_lane_items_2 = this.attached_Vehicle_.getRegisteredSlotVehicle().current_lane_items_;
 				this.new_buffer_start_position_.fillTrackSectionInfo(current_lane_items_2[1]);

@@ -44,7 +44,7 @@ public class LaneControlPoint:CustomMonoBehaviour {
       if(point_type_==LaneControlPointType.speed_bump_)
         Gizmos.color=Color.red;
       else
-        Gizmos.color=(point_type_==LaneControlPointType.default_position_)?Color.green:Color.blue;
+        Gizmos.color=(point_type_==LaneControlPointType.NORMAL_POINT_)?Color.green:Color.blue;
       Gizmos.DrawSphere(transform.position+transform.up*cp_gizmo_size_*1.2f,0.1f);
     }
   }

@@ -84,8 +84,8 @@ public class BailEffects : BailEffectsBase {
 		}
 
 		bailed_from_jump_ = (
-			vehicle_.reg_vehicle_.current_lane_items_[(int)IndexedLanePosition.LanePositionType.CURRENT].control_point_.point_type_ != LaneControlPointType.NORMAL_POINT_ &&
-			vehicle_.reg_vehicle_.current_lane_items_[(int)IndexedLanePosition.LanePositionType.PREV].control_point_.point_type_ != LaneControlPointType.NORMAL_POINT_ );
+			vehicle_.reg_vehicle_.current_lane_items_[(int)LaneItem.CURRENT].control_point_.point_type_ != LaneControlPointType.NORMAL_POINT_ &&
+			vehicle_.reg_vehicle_.current_lane_items_[(int)LaneItem.PREV].control_point_.point_type_ != LaneControlPointType.NORMAL_POINT_ );
 	}
 
 	public override void endBailEffects() {

@@ -52,7 +52,7 @@ public class CapturePoint : MonoBehaviour {
 	}
 
 	public bool setCapfactor( float cap_factor ) {
-		if ( current_cap_state_ != CapState.DISABLED && vehicle_.current_state_ == SlotVehicle.State.PLAYER ) {
+		if ( current_cap_state_ != CapState.DISABLED && vehicle_.current_state_ == CarState.ATTACHED ) {
 			UpdateAlignment();
 		}
 
@@ -110,9 +110,9 @@ public class CapturePoint : MonoBehaviour {
 			return;
 		}
 
-		Vector3 target_up = reg_vehicle.current_lane_items_[(int)IndexedLanePosition.LanePositionType.CURRENT].control_point_.transform.up;
+		Vector3 target_up = reg_vehicle.current_lane_items_[(int)LaneItem.CURRENT].control_point_.transform.up;
 		Vector3 target_pos = vehicle_.render_pose.position - vehicle_.render_pose.forward * distance_behind_;
-		target_pos.y = reg_vehicle.current_lane_items_[(int)IndexedLanePosition.LanePositionType.CURRENT].control_point_.transform.position.y;
+		target_pos.y = reg_vehicle.current_lane_items_[(int)LaneItem.CURRENT].control_point_.transform.position.y;
 		target_pos += target_up * 0.2f;
 
 		transform.position = Vector3.SmoothDamp( transform.position, target_pos, ref pos_vel, 0.22f );

@@ -51,7 +51,7 @@ public class TutorialMessageUI : MonoBehaviour
 
 
 
-	public void SetTutorialMarker(Transform target, GameObject panel_req_obj)
+	public void SetTutorialMarker(Transform target, GameObject panel_req_obj = null)
 	{
 		target_ = target;
 

@@ -477,7 +477,7 @@ public class RaceEnd : GameState
 		{
 			CommunityManager comm_man = SingletonManager.CommunityManager;
 			
-			if(comm_man.ComServiceState < CommunityManager.CommunityState.LOGGED_IN_NAME)
+			if(comm_man.ComServiceState < CommunityManager.CommunityServiceState.PLAYER_LOGGED_IN)
 			{
 				OnInputDismissed();
 				return;

@@ -313,7 +313,7 @@ public class TrackSection : RuleItem
         return point.getPos();
     }
 
-    public float getAvCorneringValue(int lane_id)
+    public float getAvCorneringValue(int lane_id = 0)
     {
         float av = 0;
         for (int i = 0; i < track_section_lanes_[lane_id].lane_control_points_.Length; i++)

@@ -94,7 +94,7 @@ public class CrashMode : GameMode
 
 		base.UpdateMode();
 
-		if (vehicle_.current_state_ == CarState.SLOT)
+		if (vehicle_.current_state_ == CarState.ATTACHED)
 		{
 			if (Input.GetKeyDown(KeyCode.Space))
 			{

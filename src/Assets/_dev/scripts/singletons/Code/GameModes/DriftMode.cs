@@ -55,7 +55,7 @@ public struct MonitoredVehicle
 				{
 					current_state_ = MonitoredState.COMPLETED;
 				}
-				else if (vehicle_.current_state_ != CarState.SLOT)
+				else if (vehicle_.current_state_ != CarState.ATTACHED)
 				{
 					current_state_ = MonitoredState.FAILED;
 				}

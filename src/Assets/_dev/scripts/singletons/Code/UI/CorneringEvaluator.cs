@@ -69,7 +69,7 @@ public class CorneringEvaluator : MonoBehaviour
 
 	void Update()
 	{
-		if (update_factor_ && vehicle_.current_state_ != CarState.SLOT)
+		if (update_factor_ && vehicle_.current_state_ != CarState.ATTACHED)
 		{
 			update_factor_ = false;
 			if (history_[0] == null)

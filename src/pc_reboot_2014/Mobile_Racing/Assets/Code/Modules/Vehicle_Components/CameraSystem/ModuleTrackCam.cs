@@ -364,7 +364,7 @@ public class ModuleTrackCam : CustomMonoBehaviour
         look_at_screen_velosity_mag = 1;
         set_fov_ = Mathf.SmoothDamp(camera.fieldOfView, fov, ref fov_smoothing_vel_, fov_smoothing_);
 
-        if (target_vehicle_.current_state_ == SlotVehicle.State.START || (target_vehicle_.getRegisteredSlotVehicle() != null &&target_vehicle_.getRegisteredSlotVehicle().guide_mode_ == GuideMode.AIR))
+        if (target_vehicle_.current_state_ == CarState.ATTACHED || (target_vehicle_.getRegisteredSlotVehicle() != null &&target_vehicle_.getRegisteredSlotVehicle().guide_mode_ == GuideMode.AIR))
         {
             set_eye_ = eye_pos + target_dir * pinch_zoom_;
         }
@@ -402,7 +402,7 @@ public class ModuleTrackCam : CustomMonoBehaviour
                 target = raw_eye_;
                 break;
         }
-        if (vehicle_track_info != null && vehicle_track_info.slot_vehicle_.current_state_ != SlotVehicle.State.START && vehicle_track_info.guide_mode_ != GuideMode.AIR)
+        if (vehicle_track_info != null && vehicle_track_info.slot_vehicle_.current_state_ != CarState.ATTACHED && vehicle_track_info.guide_mode_ != GuideMode.AIR)
         {
             target = transform_target_.position + offset;
         }

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+// the players' input; PlayerSetup shows its buttons
+public class PlayerInput : MonoBehaviour
+{
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+// moves its object (e.g. a camera) along the track
+public class TrackFollower : MonoBehaviour
+{
+}
