@@ -32,19 +32,10 @@ namespace UnityEngine
 			Console.Error.WriteLine("Exception: " + e);
 		}
 
-		// One frame: fixed steps, Start, Update, coroutines, LateUpdate, end of frame, destroys, scene loads.
+		// One frame: Start, fixed steps, Update, coroutines, LateUpdate, end of frame, destroys, scene loads.
 		public static void Step(float delta_time)
 		{
 			Time.BeginFrame(delta_time);
-			fixed_accumulator_ += Time.deltaTime;
-			for (int i = 0; fixed_accumulator_ >= Time.fixedDeltaTime && i < 10; ++i)
-			{
-				fixed_accumulator_ -= Time.fixedDeltaTime;
-				Time.in_fixed_step_ = true;
-				Each(mb => MonoBehaviour.Message(mb, "FixedUpdate"));
-				Physics.Simulate(Time.fixedDeltaTime);
-				Time.in_fixed_step_ = false;
-			}
 			Each(mb =>
 			{
 				if (!mb.started_)
@@ -53,9 +44,18 @@ namespace UnityEngine
 					MonoBehaviour.Message(mb, "Start");
 				}
 			});
-			Each(mb => MonoBehaviour.Message(mb, "Update"));
+			fixed_accumulator_ += Time.deltaTime;
+			for (int i = 0; fixed_accumulator_ >= Time.fixedDeltaTime && i < 10; ++i)
+			{
+				fixed_accumulator_ -= Time.fixedDeltaTime;
+				Time.in_fixed_step_ = true;
+				Each(mb => { if (mb.started_) MonoBehaviour.Message(mb, "FixedUpdate"); });
+				Physics.Simulate(Time.fixedDeltaTime);
+				Time.in_fixed_step_ = false;
+			}
+			Each(mb => { if (mb.started_) MonoBehaviour.Message(mb, "Update"); });
 			RunCoroutines(false);
-			Each(mb => MonoBehaviour.Message(mb, "LateUpdate"));
+			Each(mb => { if (mb.started_) MonoBehaviour.Message(mb, "LateUpdate"); });
 			RunCoroutines(true);
 			DestroyDue();
 			LoadPending();

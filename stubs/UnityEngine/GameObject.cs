@@ -78,6 +78,10 @@ namespace UnityEngine
 
 		public Component AddComponent(Type type)
 		{
+			foreach (RequireComponentAttribute r in type.GetCustomAttributes(typeof(RequireComponentAttribute), true))
+				foreach (Type t in new[] { r.m_Type0, r.m_Type1, r.m_Type2 })
+					if (t != null && GetComponent(t) == null)
+						AddComponent(t);
 			var c = (Component)Activator.CreateInstance(type, true);
 			if (type.Assembly != typeof(GameObject).Assembly)
 				FillSerialized(c, 0);

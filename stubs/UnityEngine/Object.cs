@@ -172,7 +172,9 @@ namespace UnityEngine
 					if (type.IsInstanceOfType(c))
 						found.Add(c);
 			}
-			return found.ToArray();
+			var typed = (Object[])Array.CreateInstance(type, found.Count);
+			found.CopyTo(typed);
+			return typed;
 		}
 	}
 

@@ -1,0 +1,293 @@
+// The start of the game: the game's data, as Unity loads it from the asset files that the scenes point at.
+// A small set: the track and its section types, a few vehicles with their upgrades, one series group of
+// events on the track, the tutorial race, objectives, a daily challenge and the game's settings.
+using UnityEngine;
+
+public class Content
+{
+	public const string TRACK_SCENE = "Oval_Track";
+
+	public readonly TrackSectionDesc start_section_;
+	public readonly TrackSectionDesc straight_section_;
+	public readonly TrackSectionDesc curve_section_;
+	public readonly TrackDescription track_;
+	public readonly VehicleRoot vehicle_prefab_;
+	public readonly VehicleDescription[] vehicles_;
+	public readonly VehicleDescription tutorial_vehicle_;
+	public readonly EventSeriesGroup[] series_groups_;
+	public readonly EventSeries tutorial_;
+	public readonly ContentPack content_pack_;
+	public readonly GameConfig game_config_;
+	public readonly GameMode[] game_modes_;
+	public readonly CompetitionEvent competition_;
+	public readonly MenuSceneAudio menu_audio_;
+
+	// The prefabs: inactive and kept over scene loads, as Unity keeps its assets; a copy of one is active.
+	readonly GameObject prefabs_;
+
+	public Content()
+	{
+		prefabs_ = new GameObject("Prefabs");
+		prefabs_.SetActive(false);
+		Object.DontDestroyOnLoad(prefabs_);
+
+		// ---- the track ----
+		start_section_ = SceneFile.Asset(new TrackSectionDesc { name = "StartStraight", is_start_section_ = true });
+		straight_section_ = SceneFile.Asset(new TrackSectionDesc { name = "Straight" });
+		curve_section_ = SceneFile.Asset(new TrackSectionDesc { name = "Curve180" });
+		track_ = SceneFile.Asset(new TrackDescription
+		{
+			name = "Oval",
+			trackid_ = 1,
+			displayname_ = "TRACK_OVAL",
+			scenename_ = TRACK_SCENE,
+			type_ = TrackDescription.TrackType.SHIPPED_TRACK,
+			targettimes_ = new float[] { 62f, 58f, 55f },
+			allowed_vehicles_ = new int[] { 0, 6, 7 },
+		});
+
+		// ---- the vehicles: karts that share their physics, looks, effects and sound ----
+		vehicle_prefab_ = vehiclePrefab();
+		VehicleDescription kart = new VehicleDescription
+		{
+			physic_desc_ = SceneFile.Asset(new VehiclePhysicDesc
+			{
+				name = "KartPhysics",
+				wheel_desc_ = SceneFile.Asset(new WheelDesc { name = "KartWheels" }),
+				vehicle_motor_ = SceneFile.Asset(new MotorDesc { name = "KartMotor" }),
+			}),
+			crash_params_ = SceneFile.Asset(new CrashDesc { name = "KartCrash" }),
+			vehicle_attributes_ = SceneFile.Asset(new VehicleAttributeSet { name = "KartAttributes" }),
+			paramiter_ranges_ = SceneFile.Asset(new VehicleParameterRange { name = "KartRanges" }),
+			vehicle_renderables_ = SceneFile.Asset(new RenderableDesc { name = "KartRenderables", renderable_prefab_ = renderablesPrefab() }),
+			vehicle_effect_params_ = SceneFile.Asset(new EffectsDesc { name = "KartEffects", enable_shield_effect_ = true, shield_effect_prefab_ = shieldPrefab() }),
+			audio_desc_ = SceneFile.Asset(new AudioDesc { name = "KartAudio" }),
+		};
+		vehicles_ = new VehicleDescription[]
+		{
+			vehicle(kart, 0, "Street Racer", "STREET", 300, 1, 0),
+			vehicle(kart, 6, "Kart 250cc", "FORMULA", 400, 1, 0),
+			vehicle(kart, 7, "Kart 500cc", "FORMULA", 500, 5, 20000),
+		};
+		tutorial_vehicle_ = vehicles_[0];
+
+		// ---- the events ----
+		AiConfig ai_config = SceneFile.Asset(new AiConfig
+		{
+			name = "StreetAI",
+			profile_collection_ = new AISetup[]
+			{
+				aiSetup(1, "Rico", vehicles_[0]),
+				aiSetup(2, "Mara", vehicles_[1]),
+				aiSetup(3, "Jules", vehicles_[0]),
+			},
+		});
+
+		// a cup of three races, and the race against the friends' best times that every series has
+		EventSeries street_cup = SceneFile.Asset(new EventSeries
+		{
+			name = "StreetCup",
+			id_ = 0,
+			series_name_ = "STREET_1",
+			pic_ = "STREET_1",
+			ai_config_ = ai_config,
+			req_vehicle_ = new int[] { 0, 6, 7 },
+			performanceindex_range_ = new int[] { 0, 1000 },
+			event_groups_ = new EventGroupDescription[]
+			{
+				new EventGroupDescription
+				{
+					group_id_ = 0,
+					events_ = new EventConfig[] { raceEvent(1, 101, GameModeTypes.LADDER_RACE), raceEvent(2, 102, GameModeTypes.LADDER_RACE), raceEvent(3, 103, GameModeTypes.LADDER_RACE) },
+					ai_upgrades_ = new float[] { 0f, 0f, 0f, 0f },
+				},
+				new EventGroupDescription
+				{
+					group_id_ = 1,
+					events_ = new EventConfig[] { raceEvent(4, 104, GameModeTypes.TIME_ATTACK_FRIENDS) },
+					ai_upgrades_ = new float[] { 0.1f, 0.1f, 0.1f, 0.1f },
+				},
+			},
+		});
+		series_groups_ = new EventSeriesGroup[]
+		{
+			SceneFile.Asset(new EventSeriesGroup { name = "Street", group_name_ = "STREET", group_picture_ = "STREET", series_list_ = new EventSeries[] { street_cup } }),
+		};
+
+		// the tutorial mini-series: one race
+		tutorial_ = SceneFile.Asset(new EventSeries
+		{
+			name = "Tutorial",
+			id_ = 100,
+			series_name_ = "TUTORIAL",
+			pic_ = "STREET_1",
+			ai_config_ = ai_config,
+			req_vehicle_ = new int[] { 0 },
+			performanceindex_range_ = new int[] { 0 },
+			event_groups_ = new EventGroupDescription[]
+			{
+				new EventGroupDescription
+				{
+					events_ = new EventConfig[] { raceEvent(0, -1, GameModeTypes.TUTORIAL) },
+					ai_upgrades_ = new float[] { 0f, 0f, 0f, 0f },
+				},
+			},
+		});
+
+		// ---- the content pack of the menu ----
+		content_pack_ = SceneFile.Asset(new ContentPack
+		{
+			name = "ContentPackDefault",
+			series_group_ = series_groups_,
+			vehicle_descriptions_ = vehicles_,
+			vehicle_upgrades_ = new VehicleUpgradeDescription[] { upgrades(vehicles_[0], 500), upgrades(vehicles_[1], 800), upgrades(vehicles_[2], 1500) },
+			objectives_ = new Objective[]
+			{
+				objective(1, "CupRacesWon", "OBJ_CUP_RACES_WON", new int[] { 1, 10, 50 }, new int[] { 5, 10, 20 }),
+				objective(2, "LaneSwitch", "OBJ_LANE_SWITCH", new int[] { 10, 100, 1000 }, new int[] { 2, 5, 10 }),
+			},
+			daily_challenges_ = new Challenge[]
+			{
+				SceneFile.Asset(new Challenge
+				{
+					name = "DailyCupRaces",
+					type_ = DailyChallengeType.BRONZE_CHALLENGE,
+					id_ = 1,
+					requirement_ = 3,
+					reward_ = 500,
+					series_id_ = -1,
+					showup_min_ = 0,
+					showup_max_ = 10,
+					statname_ = "CupRacesWon",
+					description_ = "DAILY_CUP_RACES_WON",
+				}),
+			},
+			tracks_ = new TrackDescription[] { track_ },
+		});
+
+		// ---- the settings ----
+		game_config_ = SceneFile.Asset(new GameConfig
+		{
+			name = "GameConfig",
+			levelsys_ = SceneFile.Asset(new LevelSystem
+			{
+				name = "LevelSystem",
+				level_reqs_ = new int[] { 0, 100, 600, 1500, 3000, 5000, 8000, 12000, 17000, 23000, 30000 },
+				xp_boost_steps_ = new int[] { 5 },
+				xp_boost_values_ = new float[] { 0.5f },
+			}),
+			challengemode_ = SceneFile.Asset(new ChallengeModeConfig { name = "ChallengeModeConfig" }),
+			event_basecash_ = 500,
+			event_basexp_ = 100,
+			premium_per_levelup_ = 5,
+			premium_dropchance_ = 2f,
+			cost_per_fuel_ = 2,
+		});
+
+		// the game mode of each type of event, at the index of its type
+		game_modes_ = new GameMode[(int)GameModeTypes.TUTORIAL + 1];
+		game_modes_[(int)GameModeTypes.LADDER_RACE] = SceneFile.Asset(new LadderRaceMode { name = "LadderRace", type_ = GameModeTypes.LADDER_RACE });
+		game_modes_[(int)GameModeTypes.TUTORIAL] = SceneFile.Asset(new LadderRaceMode { name = "Tutorial", type_ = GameModeTypes.TUTORIAL, base_laps_ = 2, num_opponents_ = 1 });
+
+		// the quality settings of the devices the game knows; with no device of its own, one for all
+		Resources.Add("CompatibilityResources/Platforms/Default", SceneFile.Asset(new PlatformConfig { name = "Default" }));
+
+		competition_ = SceneFile.Asset(new CompetitionEvent { name = "Competition", id_ = 900, lb_id_ = -1, track_ = track_ });
+		menu_audio_ = SceneFile.Asset(new MenuSceneAudio { name = "MenuSceneAudio" });
+	}
+
+	// A slot car: the body on its guide, pinned to the slot by a hinge.
+	VehicleRoot vehiclePrefab()
+	{
+		var scene = new SceneFile();
+		GameObject root = scene.Child(prefabs_, "SlotCar");
+		VehicleRoot vehicle = scene.Add<VehicleRoot>(root);
+
+		Rigidbody guide = scene.Child<Rigidbody>(root, "Guide");
+		GameObject body = scene.Child(root, "Body");
+		SlotVehicle slot_vehicle = scene.Add<SlotVehicle>(body);
+		scene.Add<Rigidbody>(body);
+		scene.Add<BoxCollider>(body);
+		scene.Add<HingeJoint>(body);
+		slot_vehicle.guided_rigid_body_ = guide;
+		slot_vehicle.pivot_pin_position = scene.Child(body, "PivotPin").transform;
+		return vehicle;
+	}
+
+	// What the player sees of a kart: the chassis and where its trails start.
+	GameObject renderablesPrefab()
+	{
+		var scene = new SceneFile();
+		GameObject root = scene.Child(prefabs_, "Kart");
+		scene.Child(root, "Chasis");
+		scene.Child(root, "LeftTrail").transform.localPosition = new Vector3(-0.3f, 0f, -0.6f);
+		scene.Child(root, "RightTrail").transform.localPosition = new Vector3(0.3f, 0f, -0.6f);
+		return root;
+	}
+
+	GameObject shieldPrefab()
+	{
+		var scene = new SceneFile();
+		return scene.Child<ShieldBooster>(prefabs_, "Shield").gameObject;
+	}
+
+	// a vehicle of its own name, price and level, with the kart's parts
+	static VehicleDescription vehicle(VehicleDescription kart, int id, string name, string category, int performance_index, int level_required, int price)
+	{
+		return SceneFile.Asset(new VehicleDescription
+		{
+			name = name,
+			id_ = id,
+			name_ = name,
+			category_ = category,
+			performanceindex_ = performance_index,
+			levelreq_ = level_required,
+			price_ = price,
+			physic_desc_ = kart.physic_desc_,
+			crash_params_ = kart.crash_params_,
+			vehicle_attributes_ = kart.vehicle_attributes_,
+			paramiter_ranges_ = kart.paramiter_ranges_,
+			vehicle_renderables_ = kart.vehicle_renderables_,
+			vehicle_effect_params_ = kart.vehicle_effect_params_,
+			audio_desc_ = kart.audio_desc_,
+		});
+	}
+
+	// the upgrade prices of a vehicle
+	static VehicleUpgradeDescription upgrades(VehicleDescription vehicle, int base_price)
+	{
+		return SceneFile.Asset(new VehicleUpgradeDescription
+		{
+			name = vehicle.name + "Upgrades",
+			id_ = vehicle.id_,
+			base_price_ = base_price,
+			tiers_ = new UpgradeTier[]
+			{
+				new UpgradeTier { price_factor_ = 1f, delivery_time_ = 0 },
+				new UpgradeTier { price_factor_ = 1.5f, delivery_time_ = 60 },
+				new UpgradeTier { price_factor_ = 2f, delivery_time_ = 300 },
+				new UpgradeTier { price_factor_ = 3f, delivery_time_ = 900 },
+				new UpgradeTier { is_premium_ = true, price_factor_ = 10f, delivery_time_ = 0 },
+			},
+		});
+	}
+
+	static Objective objective(int id, string stat, string description, int[] requirements, int[] rewards)
+	{
+		return SceneFile.Asset(new Objective { name = stat, id_ = id, statname_ = stat, description_ = description, requirements_ = requirements, rewards_ = rewards });
+	}
+
+	static AISetup aiSetup(int id, string user_name, VehicleDescription vehicle)
+	{
+		return new AISetup
+		{
+			profile_ = SceneFile.Asset(new AiProfile { name = user_name, id_ = id, user_name_ = user_name, skill_factor_ = 0.5f }),
+			vehicle_ = vehicle,
+		};
+	}
+
+	EventConfig raceEvent(int id, int lb_id, GameModeTypes mode)
+	{
+		return SceneFile.Asset(new EventConfig { name = "Event" + id, id_ = id, lb_id_ = lb_id, mode_ = mode, track_ = track_, cash_factor_ = 1f, xp_factor_ = 1f });
+	}
+}
