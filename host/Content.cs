@@ -6,6 +6,7 @@ using UnityEngine;
 public class Content
 {
 	public const string TRACK_SCENE = "Oval_Track";
+	const string KART_ENGINE_SOUND = "Sounds/Engines/Kart";     // the engine sounds of the karts, a resource
 
 	public readonly TrackSectionDesc start_section_;
 	public readonly TrackSectionDesc straight_section_;
@@ -21,6 +22,7 @@ public class Content
 	public readonly GameMode[] game_modes_;
 	public readonly CompetitionEvent competition_;
 	public readonly MenuSceneAudio menu_audio_;
+	public readonly PromotionDescription promotion_;
 
 	// The prefabs: inactive and kept over scene loads, as Unity keeps its assets; a copy of one is active.
 	readonly GameObject prefabs_;
@@ -53,6 +55,10 @@ public class Content
 			physic_desc_ = SceneFile.Asset(new VehiclePhysicDesc
 			{
 				name = "KartPhysics",
+				// the forces push the light guide of the slot (velocity change a step): a kart's worth of them
+				motor_power_ = 10f,
+				break_force_ = 60f,
+				cornering_deceleration_increase_ = 20f,
 				wheel_desc_ = SceneFile.Asset(new WheelDesc { name = "KartWheels" }),
 				vehicle_motor_ = SceneFile.Asset(new MotorDesc { name = "KartMotor" }),
 			}),
@@ -60,16 +66,18 @@ public class Content
 			vehicle_attributes_ = SceneFile.Asset(new VehicleAttributeSet { name = "KartAttributes" }),
 			paramiter_ranges_ = SceneFile.Asset(new VehicleParameterRange { name = "KartRanges" }),
 			vehicle_renderables_ = SceneFile.Asset(new RenderableDesc { name = "KartRenderables", renderable_prefab_ = renderablesPrefab() }),
-			vehicle_effect_params_ = SceneFile.Asset(new EffectsDesc { name = "KartEffects", enable_shield_effect_ = true, shield_effect_prefab_ = shieldPrefab() }),
-			audio_desc_ = SceneFile.Asset(new AudioDesc { name = "KartAudio" }),
+			vehicle_effect_params_ = SceneFile.Asset(new EffectsDesc { name = "KartEffects", enable_shield_effect_ = true, shield_effect_prefab_ = shieldPrefab(), enable_nitro_effect_ = true, track_guide_prefab_ = trackGuidePrefab() }),
+			audio_desc_ = SceneFile.Asset(new AudioDesc { name = "KartAudio", vehicle_engine_path_ = KART_ENGINE_SOUND }),
 		};
+		Resources.Add(KART_ENGINE_SOUND, SceneFile.Asset(new VehicleEngineSoundContainer { name = "KartEngine" }));
 		vehicles_ = new VehicleDescription[]
 		{
 			vehicle(kart, 0, "Street Racer", "STREET", 300, 1, 0),
 			vehicle(kart, 6, "Kart 250cc", "FORMULA", 400, 1, 0),
-			vehicle(kart, 7, "Kart 500cc", "FORMULA", 500, 5, 20000),
+			vehicle(kart, 7, "Kart 500cc", "FORMULA", 500, 5, 2000),
 		};
 		tutorial_vehicle_ = vehicles_[0];
+		vehicle_prefab_.vehicle_description_ = tutorial_vehicle_;     // the car of a race for which none is selected
 
 		// ---- the events ----
 		AiConfig ai_config = SceneFile.Asset(new AiConfig
@@ -109,9 +117,14 @@ public class Content
 				},
 			},
 		});
+		// the special races, a series of its own each (so that its first event is open): a time trial, a drift
+		// and a crash event
+		EventSeries time_trial = specialSeries(1, "TIME_TRIAL_1", ai_config, raceEvent(21, -1, GameModeTypes.TIME_TRIAL));
+		EventSeries drift = specialSeries(2, "DRIFT_1", ai_config, raceEvent(22, -1, GameModeTypes.DRIFT_MODE));
+		EventSeries crash = specialSeries(3, "CRASH_1", ai_config, raceEvent(23, -1, GameModeTypes.CRASH_MODE));
 		series_groups_ = new EventSeriesGroup[]
 		{
-			SceneFile.Asset(new EventSeriesGroup { name = "Street", group_name_ = "STREET", group_picture_ = "STREET", series_list_ = new EventSeries[] { street_cup } }),
+			SceneFile.Asset(new EventSeriesGroup { name = "Street", group_name_ = "STREET", group_picture_ = "STREET", series_list_ = new EventSeries[] { street_cup, time_trial, drift, crash } }),
 		};
 
 		// the tutorial mini-series: one race
@@ -150,7 +163,7 @@ public class Content
 			{
 				SceneFile.Asset(new Challenge
 				{
-					name = "DailyCupRaces",
+					name = "DailyRacesWon",
 					type_ = DailyChallengeType.BRONZE_CHALLENGE,
 					id_ = 1,
 					requirement_ = 3,
@@ -158,8 +171,8 @@ public class Content
 					series_id_ = -1,
 					showup_min_ = 0,
 					showup_max_ = 10,
-					statname_ = "CupRacesWon",
-					description_ = "DAILY_CUP_RACES_WON",
+					statname_ = "EventsWon",
+					description_ = "DAILY_EVENTS_WON",
 				}),
 			},
 			tracks_ = new TrackDescription[] { track_ },
@@ -182,18 +195,38 @@ public class Content
 			premium_per_levelup_ = 5,
 			premium_dropchance_ = 2f,
 			cost_per_fuel_ = 2,
+			cash_diamond_ratio_ = 100,
 		});
 
 		// the game mode of each type of event, at the index of its type
-		game_modes_ = new GameMode[(int)GameModeTypes.TUTORIAL + 1];
+		game_modes_ = new GameMode[(int)GameModeTypes.NUM_GAME_MODES];
 		game_modes_[(int)GameModeTypes.LADDER_RACE] = SceneFile.Asset(new LadderRaceMode { name = "LadderRace", type_ = GameModeTypes.LADDER_RACE });
 		game_modes_[(int)GameModeTypes.TUTORIAL] = SceneFile.Asset(new LadderRaceMode { name = "Tutorial", type_ = GameModeTypes.TUTORIAL, base_laps_ = 2, num_opponents_ = 1 });
+		// the special modes, the player alone on the track: laps against the ghost of the best lap, drifts for
+		// points, crashes for points in a given time
+		game_modes_[(int)GameModeTypes.TIME_TRIAL] = SceneFile.Asset(new TimeTrialMode { name = "TimeTrial", type_ = GameModeTypes.TIME_TRIAL, base_laps_ = 2, num_opponents_ = 0, target_time_ = 30f });
+		game_modes_[(int)GameModeTypes.DRIFT_MODE] = SceneFile.Asset(new DriftMode { name = "Drift", type_ = GameModeTypes.DRIFT_MODE, base_laps_ = 1, num_opponents_ = 0, collectable_prefab_ = collectiblePrefab(CollectibleType.MULTI_2X) });
+		game_modes_[(int)GameModeTypes.CRASH_MODE] = SceneFile.Asset(new CrashMode { name = "Crash", type_ = GameModeTypes.CRASH_MODE, num_opponents_ = 0, event_timme_sec_ = 10f, crash_mode_effects_ = crashEffectsPrefab() });
 
 		// the quality settings of the devices the game knows; with no device of its own, one for all
 		Resources.Add("CompatibilityResources/Platforms/Default", SceneFile.Asset(new PlatformConfig { name = "Default" }));
 
 		competition_ = SceneFile.Asset(new CompetitionEvent { name = "Competition", id_ = 900, lb_id_ = -1, track_ = track_ });
 		menu_audio_ = SceneFile.Asset(new MenuSceneAudio { name = "MenuSceneAudio" });
+
+		// the offers: the welcome package brings the Kart 500cc
+		promotion_ = SceneFile.Asset(new PromotionDescription { name = "Promotion", welcome_vehicle_ = 7, xmas_vehicle_ = 7 });
+
+		// the store's products, in the game's Resources folder: premium packs paid through the store's billing,
+		// cash packs paid with premium, the welcome package (made once: an asset outlives the scenes)
+		if (Resources.LoadAll("InAppProducts", typeof(InAppProduct)).Length == 0)
+		{
+			product("PremiumPack1", "premium_pack_1", InAppProduct.ProductType.PREMIUM_PACKAGE, 100, 0);
+			product("PremiumPack2", "premium_pack_2", InAppProduct.ProductType.PREMIUM_PACKAGE, 500, 0);
+			product("CashPack1", "cash_pack_1", InAppProduct.ProductType.CASH_PACKAGE, 5000, 0);
+			product("CashPack2", "cash_pack_2", InAppProduct.ProductType.CASH_PACKAGE, 20000, 10);
+			product("WelcomePackage1", "welcome_package_1", InAppProduct.ProductType.COMBO_PACKAGE, 0, 0);
+		}
 	}
 
 	// A slot car: the body on its guide, pinned to the slot by a hinge.
@@ -214,7 +247,7 @@ public class Content
 		return vehicle;
 	}
 
-	// What the player sees of a kart: the chassis and where its trails start.
+	// What the player sees of a kart: the chassis, where its trails start and its nitro.
 	GameObject renderablesPrefab()
 	{
 		var scene = new SceneFile();
@@ -222,7 +255,32 @@ public class Content
 		scene.Child(root, "Chasis");
 		scene.Child(root, "LeftTrail").transform.localPosition = new Vector3(-0.3f, 0f, -0.6f);
 		scene.Child(root, "RightTrail").transform.localPosition = new Vector3(0.3f, 0f, -0.6f);
+		scene.Child<NitroBooster>(root, "nitro").nitro_active_time_ = 2f;     // the boost of a good start
 		return root;
+	}
+
+	// the line ahead of the player's car that shows how fast it may take the next corner
+	GameObject trackGuidePrefab()
+	{
+		var scene = new SceneFile();
+		return scene.Child<TrackGuide>(prefabs_, "TrackGuide").gameObject;
+	}
+
+	// a pickup on the track, taken when a car drives through it
+	GameObject collectiblePrefab(CollectibleType type)
+	{
+		var scene = new SceneFile();
+		Collectible collectible = scene.Child<Collectible>(prefabs_, "Collectible" + type);
+		collectible.collectible_type_ = type;
+		scene.Add<BoxCollider>(collectible.gameObject).isTrigger = true;
+		return collectible.gameObject;
+	}
+
+	// what a crash of the crash mode does to the car
+	CrashModeBailEffects crashEffectsPrefab()
+	{
+		var scene = new SceneFile();
+		return scene.Child<CrashModeBailEffects>(prefabs_, "CrashModeBailEffects");
 	}
 
 	GameObject shieldPrefab()
@@ -272,6 +330,11 @@ public class Content
 		});
 	}
 
+	static void product(string name, string identifier, InAppProduct.ProductType type, int amount, int percent_reduced)
+	{
+		Resources.Add("InAppProducts/" + name, SceneFile.Asset(new InAppProduct { name = name, identifier_ = identifier, product_type_ = type, amount_ = amount, percent_reduced_ = percent_reduced }));
+	}
+
 	static Objective objective(int id, string stat, string description, int[] requirements, int[] rewards)
 	{
 		return SceneFile.Asset(new Objective { name = stat, id_ = id, statname_ = stat, description_ = description, requirements_ = requirements, rewards_ = rewards });
@@ -284,6 +347,25 @@ public class Content
 			profile_ = SceneFile.Asset(new AiProfile { name = user_name, id_ = id, user_name_ = user_name, skill_factor_ = 0.5f }),
 			vehicle_ = vehicle,
 		};
+	}
+
+	// a series of one event, open to the karts
+	static EventSeries specialSeries(int id, string series_name, AiConfig ai_config, EventConfig race_event)
+	{
+		return SceneFile.Asset(new EventSeries
+		{
+			name = series_name,
+			id_ = id,
+			series_name_ = series_name,
+			pic_ = series_name,
+			ai_config_ = ai_config,
+			req_vehicle_ = new int[] { 0, 6, 7 },
+			performanceindex_range_ = new int[] { 0, 1000 },
+			event_groups_ = new EventGroupDescription[]
+			{
+				new EventGroupDescription { group_id_ = 0, events_ = new EventConfig[] { race_event }, ai_upgrades_ = new float[] { 0f, 0f, 0f, 0f } },
+			},
+		});
 	}
 
 	EventConfig raceEvent(int id, int lb_id, GameModeTypes mode)

@@ -30,7 +30,7 @@ public static partial class Scenes
 		scene.Load();
 	}
 
-	// the race HUD: its mode UI (the cup race's), result title, buttons and counters
+	// the race HUD: the mode UIs (the cup race's, the elimination's, the time trial's, the drift's), the result, buttons, counters and messages
 	static IngameUI ingameUI(SceneFile scene, GameObject parent)
 	{
 		IngameUI ui = scene.Child<IngameUI>(parent, "IngameUI");
@@ -38,31 +38,112 @@ public static partial class Scenes
 
 		ui.active_gameplay_ = scene.Child(go, "ActiveGameplay");
 
-		LadderRaceUI ladder = scene.Child<LadderRaceUI>(go, "LadderRaceUI");
+		LadderRaceUI ladder = modeUI<LadderRaceUI>(scene, go, "LadderRaceUI");
 		GameObject progress = scene.Child(ladder.gameObject, "Progress");
 		ladder.progress_bar_ = scene.Child<UISprite>(progress, "Bar");
 		ladder.player_markers_ = new UISprite[] { scene.Child<UISprite>(progress, "Player0"), scene.Child<UISprite>(progress, "Player1"),
 			scene.Child<UISprite>(progress, "Player2"), scene.Child<UISprite>(progress, "Player3") };
-		ladder.popup_ = scene.Child<InfoPopup>(ladder.gameObject, "Popup");
-		ladder.popup_.GetComponent<TweenPosition>().enabled = false;
-		ladder.popup_.speedbar_ = speedBar(scene, ladder.popup_.gameObject);
-		ladder.gameObject.SetActive(false);
-		ui.mode_uis_ = new GameModeUI[] { ladder };
+		ladder.popup_own_time_ = scene.Child<UILabel>(ladder.popup_.content_, "OwnTime");
+		ladder.popup_time_diff_ = scene.Child<UILabel>(ladder.popup_.content_, "TimeDiff");
+
+		EliminationModeUI elimination = modeUI<EliminationModeUI>(scene, go, "EliminationUI");
+		elimination.background_ = scene.Child<UISprite>(elimination.gameObject, "TimeLeftBar");
+		elimination.rank_label_ = scene.Child<UILabel>(elimination.gameObject, "Rank");
+
+		// the time trial's: the lap time against the time to beat, and the popup of a lap's time
+		TimeTrialUI time_trial = modeUI<TimeTrialUI>(scene, go, "TimeTrialUI");
+		time_trial.player_time_ = scene.Child<UILabel>(time_trial.gameObject, "PlayerTime");
+		time_trial.opponent_time_ = scene.Child<UILabel>(time_trial.gameObject, "OpponentTime");
+		time_trial.popup_own_time_ = scene.Child<UILabel>(time_trial.popup_.content_, "OwnTime");
+		time_trial.popup_time_diff_ = scene.Child<UILabel>(time_trial.popup_.content_, "TimeDiff");
+		time_trial.playerpic_ = scene.Child<UITexture>(time_trial.gameObject, "PlayerPicture");
+		time_trial.rivalspics_ = new UITexture[] { scene.Child<UITexture>(time_trial.gameObject, "RivalPicture") };
+
+		// the drift's and the crash mode's: the points, the points of the drift (or crash) going on, its multiplier
+		DriftModeUI drift = modeUI<DriftModeUI>(scene, go, "DriftModeUI");
+		drift.lbl_drift_points_ = scene.Child<UILabel>(drift.gameObject, "Points");
+		drift.lbl_adding_points_ = scene.Child<UILabel>(drift.gameObject, "AddingPoints");
+		drift.lbl_points_multi_ = scene.Child<UILabel>(drift.gameObject, "Multiplier");
+		drift.countdown_ = scene.Child<UILabel>(drift.gameObject, "Countdown");
+
+		ui.mode_uis_ = new GameModeUI[] { ladder, elimination, time_trial, drift };
 
 		ui.result_panel_ = panel<PositionTweenedPanel>(scene, go, "Result");
 		ui.result_header_ = scene.Child<UILabel>(ui.result_panel_.gameObject, "Header");
+		ui.result_desc_ = scene.Child<UILabel>(ui.result_panel_.gameObject, "Description");
 		ui.result_icon_ = scene.Child<UISprite>(ui.result_panel_.gameObject, "Icon");
+		ui.continue_bt_ = scene.Child<UIEventTrigger>(ui.result_panel_.gameObject, "ContinueButton");
+
+		ui.laps_left_ = panel<AlphaTweenedPanel>(scene, go, "LapsLeft");
+		ui.laps_bg_ = scene.Child<UISprite>(ui.laps_left_.gameObject, "Background");
+		ui.laps_label_ = scene.Child<UILabel>(ui.laps_left_.gameObject, "Label");
+		ui.premium_drop_ = panel<AlphaTweenedPanel>(scene, go, "PremiumDrop");
+
+		ui.obj_marker_ = scene.Child<ObjectMarker>(go, "PlayerMarker");
+		ui.obj_marker_.world_offset_ = new Vector3(0f, 1f, 0f);
+		ui.obj_marker_.description_ = scene.Child<UILabel>(ui.obj_marker_.gameObject, "Description");
+		ui.obj_marker_.danger_ = scene.Child<UISprite>(ui.obj_marker_.gameObject, "Danger");
+		ui.rival_picture_ = scene.Child<AttachedUIObject>(go, "RivalPicture");
 
 		ui.camera_button_ = scene.Child(scene.Child(go, "CameraButton"), "Icon").transform;
 		ui.pause_button_ = scene.Child(scene.Child(go, "PauseButton"), "Icon").transform;
-		ui.switch_button_ = scene.Child<InputButton>(go, "SwitchButton");
+		ui.gas_button_ = inputButton(scene, go, "GasButton");
+		ui.switch_button_ = inputButton(scene, go, "SwitchButton");
 		ui.shield_button_ = scene.Child<PowerUpButton>(go, "ShieldButton");
 		ui.shield_button_.charges_ = scene.Child<UILabel>(ui.shield_button_.gameObject, "Charges");
+		ui.shield_button_.slider_ = scene.Child<UISlider>(ui.shield_button_.gameObject, "Slider");
 		ui.recovery_button_ = scene.Child<AttachedUIObject>(go, "RecoveryButton");
-		ui.xp_counter_ = scene.Child<XPCounter>(go, "XPCounter");
+		ui.xp_counter_ = xpCounter(scene, go);
 
 		go.SetActive(false);
 		return ui;
+	}
+
+	// a mode's HUD: the popup with the speed bar, and the performance of the last lap
+	static T modeUI<T>(SceneFile scene, GameObject parent, string name) where T : GameModeUI
+	{
+		T ui = scene.Child<T>(parent, name);
+		ui.popup_ = scene.Child<InfoPopup>(ui.gameObject, "Popup");
+		ui.popup_.GetComponent<TweenPosition>().enabled = false;
+		ui.popup_.content_ = scene.Child(ui.popup_.gameObject, "Content");
+		ui.popup_.speedbar_ = speedBar(scene, ui.popup_.gameObject);
+		ui.performance_desc_ = scene.Child<UILabel>(ui.gameObject, "Performance");
+		ui.gameObject.SetActive(false);
+		return ui;
+	}
+
+	// a button of the HUD that fades and grows while pressed
+	static InputButton inputButton(SceneFile scene, GameObject parent, string name)
+	{
+		GameObject go = scene.Child(parent, name);
+		scene.Add<TweenAlpha>(go).enabled = false;
+		scene.Add<TweenScale>(go).enabled = false;
+		InputButton button = scene.Add<InputButton>(go);
+		button.sprite_ = scene.Child<UISprite>(go, "Icon");
+		button.bg_ = scene.Child<UISprite>(go, "Background");
+		return button;
+	}
+
+	// the XP and premium of the race, and the gains that fly to them
+	static XPCounter xpCounter(SceneFile scene, GameObject parent)
+	{
+		XPCounter counter = scene.Child<XPCounter>(parent, "XPCounter");
+		GameObject total = scene.Child(counter.gameObject, "Total");
+		counter.xp_flyto_target_ = total.transform;
+		counter.total_xp_ = scene.Child<UILabel>(total, "XP");
+		counter.total_premium_ = scene.Child<UILabel>(counter.gameObject, "Premium");
+		for (int i = 0; i < counter.active_labels_.Length; ++i)
+		{
+			UILabel label = scene.Child<UILabel>(counter.gameObject, "Gain" + i);
+			counter.active_labels_[i] = label;
+			counter.alpha_[i] = scene.Add<TweenAlpha>(label.gameObject);
+			counter.alpha_[i].from = 1f;
+			counter.alpha_[i].to = 0f;
+			counter.mover_[i] = scene.Add<TweenPosition>(label.gameObject);
+			counter.alpha_[i].enabled = counter.mover_[i].enabled = false;
+			label.gameObject.SetActive(false);
+		}
+		return counter;
 	}
 
 	// the speed segments and the marker of the highest safe speed
@@ -87,6 +168,34 @@ public static partial class Scenes
 			scene.Child<UIEventTrigger>(ui.opener_.gameObject, "StartButton"),
 			scene.Child<UIEventTrigger>(ui.tutorial_opener_.gameObject, "StartButton"),
 		};
+		ui.button_ = scene.Child<UILabel>(ui.opener_.gameObject, "ButtonLabel");
+
+		// the drivers on the grid, one card per start position
+		ui.driver_intro_panel_ = panel<PositionTweenedPanel>(scene, ui.gameObject, "DriverIntro");
+		ui.driver_intros_ = new DriverIntroDescriptor[4];
+		for (int i = 0; i < ui.driver_intros_.Length; ++i)
+		{
+			DriverIntroDescriptor intro = panel<DriverIntroDescriptor>(scene, ui.driver_intro_panel_.gameObject, "Driver" + i);
+			intro.startpos_ = scene.Child<UILabel>(intro.gameObject, "StartPos");
+			intro.playername_ = scene.Child<UILabel>(intro.gameObject, "PlayerName");
+			intro.vehiclename_ = scene.Child<UILabel>(intro.gameObject, "VehicleName");
+			intro.upgradestatus_ = scene.Child<UILabel>(intro.gameObject, "Upgrades");
+			intro.fb_picture_ = scene.Child<UITexture>(intro.gameObject, "Picture");
+			ui.driver_intros_[i] = intro;
+		}
+
+		// the player against the rivals, and the note when there is none
+		ui.time_attack_scroller_ = scene.Child<TweenPosition>(ui.gameObject, "TimeAttack");
+		ui.player_scroller_ = scene.Child<TweenPosition>(ui.time_attack_scroller_.gameObject, "PlayerScroller");
+		ui.opponent_scroller_ = scene.Child<TweenPosition>(ui.time_attack_scroller_.gameObject, "OpponentScroller");
+		ui.player_desc_ = scene.Child<OpponentDescriptor>(ui.player_scroller_.gameObject, "Player");
+		ui.vs_bg_ = scene.Child<TweenAlpha>(ui.time_attack_scroller_.gameObject, "VsBackground");
+		ui.vs_icon_ = scene.Child<TweenResize>(ui.time_attack_scroller_.gameObject, "VsIcon");
+		GameObject first_one = scene.Child(ui.time_attack_scroller_.gameObject, "FirstOne");
+		ui.first_one_labels_ = new UILabel[] { scene.Child<UILabel>(first_one, "Title"), scene.Child<UILabel>(first_one, "Text") };
+		foreach (UITweener tween in new UITweener[] { ui.time_attack_scroller_, ui.player_scroller_, ui.opponent_scroller_, ui.vs_bg_, ui.vs_icon_ })
+			tween.enabled = false;
+		ui.time_attack_scroller_.gameObject.SetActive(false);
 		ui.gameObject.SetActive(false);
 		return ui;
 	}
@@ -97,6 +206,8 @@ public static partial class Scenes
 		CountdownUI ui = scene.Child<CountdownUI>(parent, "CountdownUI");
 		ui.ct_label_ = scene.Child<UILabel>(ui.gameObject, "Count");
 		scene.Add<TweenAlpha>(ui.ct_label_.gameObject).enabled = false;
+		ui.gas_bt_ = scene.Child<UIEventTrigger>(ui.gameObject, "GasButton");
+		ui.gas_bt_.gameObject.SetActive(false);
 		return ui;
 	}
 
@@ -104,6 +215,13 @@ public static partial class Scenes
 	static IngameTutorialUI tutorialUI(SceneFile scene, GameObject parent)
 	{
 		IngameTutorialUI ui = scene.Child<IngameTutorialUI>(parent, "TutorialUI");
+		// the pages: the gas, the lane switch, the crash recovery, the corners, the controls
+		ui.tutorials_ = new GameObject[5];
+		for (int i = 0; i < ui.tutorials_.Length; ++i)
+			ui.tutorials_[i] = scene.Child(ui.gameObject, "Tutorial" + i);
+		GameObject gas = scene.Child(ui.tutorials_[0], "GasButton");
+		scene.Add<TweenScale>(gas).enabled = false;
+		ui.gas_elements_ = new UIWidget[] { scene.Child<UISprite>(gas, "Icon") };
 		ui.gameObject.SetActive(false);
 		return ui;
 	}

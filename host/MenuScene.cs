@@ -17,11 +17,14 @@ public static partial class Scenes
 		menu.ui_scaler_ = scene.Add<UIScaler>(root);
 		menu.top_menu_ = topMenu(scene, root);
 		menu.msg_box_ = panel<Messagebox>(scene, root, "MessageBox");
+		menuStates(scene, menu);
 
 		// the states with UI of their own; the others the state machine makes itself
 		DailyChallengeState daily = scene.Add<DailyChallengeState>(scene.Root("DailyChallengeState"));
 		daily.ui_ = dailyChallengeUI(scene, root);
 		daily.topmenu_ = menu.top_menu_;
+		optionsState(scene, root, menu.top_menu_);
+		leaderboardsState(scene, root, menu.top_menu_);
 
 		scene.Load();
 	}
@@ -57,6 +60,11 @@ public static partial class Scenes
 		currency.playerstars_ = scene.Child<UILabel>(stars, "Amount");
 		currency.stars_bg_ = scene.Child<UISprite>(stars, "Background");
 		currency.stars_glow_ = scene.Child<UISprite>(stars, "Glow");
+		// the amounts grow when they change, and their glow fades
+		currency.cash_scale_ = scene.Add<TweenScale>(currency.playercash_.gameObject);
+		currency.stars_scale_ = scene.Add<TweenScale>(currency.playerstars_.gameObject);
+		foreach (UITweener tween in new UITweener[] { currency.cash_scale_, currency.stars_scale_, scene.Add<TweenAlpha>(currency.cash_glow_.gameObject), scene.Add<TweenAlpha>(currency.stars_glow_.gameObject) })
+			tween.enabled = false;
 		top.currency_status_ = currency;
 
 		GameObject buttons = scene.Child(go, "Buttons");
@@ -68,6 +76,7 @@ public static partial class Scenes
 		top.tutorial_unlock_box_ = panel<UnlockBox>(scene, go, "TutorialUnlockBox");
 		top.back_button_ = scene.Child<UIEventTrigger>(go, "BackButton");
 		top.backbutton_name_ = scene.Child<UILabel>(top.back_button_.gameObject, "Name");
+		topMenuBoxes(scene, top, parent);
 
 		return top;
 	}

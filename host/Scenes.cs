@@ -12,7 +12,7 @@ public static partial class Scenes
 	public const string MENU = "Menu";
 	public const string BACK_TO_MENU = "BackToMenu";
 	public const string GAME_SCENE = "GameSceneBase";
-	public const string TRACK_EDITOR = "TrackEditor";
+	public const string TRACK_EDITOR = "EditorSceneBase";
 
 	// The game's resources that its code loads by path (music, the localization table), beside the program.
 	public static readonly string RESOURCES = Path.Combine(AppContext.BaseDirectory, "Resources");
@@ -30,6 +30,7 @@ public static partial class Scenes
 		EngineLoop.RegisterScene(GAME_SCENE, buildGameScene);
 		EngineLoop.RegisterScene(Content.TRACK_SCENE, buildTrack);
 		EngineLoop.RegisterScene(TRACK_EDITOR, buildTrackEditor);
+		EngineLoop.RegisterScene(CUSTOM_TRACK_SCENE, buildCustomTrack);
 	}
 
 	// Steps frames until the game's state machine has entered a state; null if it did not within max_frames.
@@ -83,6 +84,7 @@ public static partial class Scenes
 		{
 			loader.gamescene_ = gamescene;
 			loader.modes_ = content_.game_modes_;
+			loader.builder_ = raceTrackBuilder(scene);
 		}
 		return loader;
 	}

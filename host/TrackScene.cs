@@ -38,6 +38,7 @@ public static partial class Scenes
 		{
 			startPoint(scene, start, 0, 4), startPoint(scene, start, 1, 4), startPoint(scene, start, 0, 2), startPoint(scene, start, 1, 2),
 		};
+		introCams(scene, start);
 
 		cameras(scene);
 
@@ -115,7 +116,10 @@ public static partial class Scenes
 	static void snapPoints(SceneFile scene, TrackSection section, Vector3 front_position, float front_heading)
 	{
 		GameObject snaps = scene.Child(section.gameObject, "SnapPoints");
+		snaps.transform.localPosition = Vector3.zero;
+		snaps.transform.localRotation = Quaternion.identity;
 		Transform back = scene.Child(snaps, "Back").transform;
+		back.localPosition = Vector3.zero;
 		back.localRotation = Quaternion.Euler(0f, 180f, 0f);
 		Transform front = scene.Child(snaps, "Front").transform;
 		front.localPosition = front_position;
@@ -134,6 +138,17 @@ public static partial class Scenes
 		point.transform.position = Vector3.Lerp(cps[control_point].transform.position, cps[control_point + 1].transform.position, 0.5f);
 		point.transform.rotation = section.transform.rotation * Quaternion.Euler(0f, -90f, 0f);
 		return point;
+	}
+
+	// the cameras of the vehicles' intro at the start, for a race of two cars and of four (off until the intro)
+	static void introCams(SceneFile scene, TrackSection start)
+	{
+		foreach (string name in new string[] { "intro_cam_final", "4intro_cam_final" })
+		{
+			Camera cam = scene.Child<Camera>(start.gameObject, name);
+			cam.transform.localPosition = new Vector3(3f, 2f, 2f);
+			cam.gameObject.SetActive(false);
+		}
 	}
 
 	// the race camera, the camera at the finish and the one of the intro

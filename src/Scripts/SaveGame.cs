@@ -900,7 +900,7 @@ public class SaveGame
 					loadV17(reader);
 				} if (version_ > SaveGame.v1_7_VERSION){
 					loadV18(reader);
-				} if (version_ > SaveGame.v1_9_VERSION){
+				} if (version_ > SaveGame.v1_8_VERSION){
 					loadV19(reader);
 				}
 

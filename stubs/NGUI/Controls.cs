@@ -1,4 +1,5 @@
 // Stand-in for NGUI: controls (UIScrollView, UICenterOnChild, UIToggle, UISlider, UIInput); they keep their values.
+using System.Collections.Generic;
 using UnityEngine;
 
 public class UIScrollView : MonoBehaviour
@@ -29,10 +30,20 @@ public class UISlider : MonoBehaviour
 {
 	float value_;
 
+	// As NGUI's: called when the value changes, as the player drags the slider or the game sets it.
+	public List<EventDelegate> onChange = new List<EventDelegate>();
+
 	public float value
 	{
 		get { return value_; }
-		set { value_ = Mathf.Clamp01(value); }
+		set
+		{
+			float v = Mathf.Clamp01(value);
+			if (v == value_)
+				return;
+			value_ = v;
+			EventDelegate.Execute(onChange);
+		}
 	}
 }
 

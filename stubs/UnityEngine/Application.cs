@@ -25,7 +25,8 @@ namespace UnityEngine
 		public static RuntimePlatform platform { get { return RuntimePlatform.Android; } }
 		public static bool isEditor { get { return false; } }
 		public static SystemLanguage systemLanguage { get { return SystemLanguage.English; } }
-		public static NetworkReachability internetReachability { get { return NetworkReachability.NotReachable; } }
+		// Offline unless a host or test sets it (the stand-in's own setter), e.g. to reach the Parse stand-in.
+		public static NetworkReachability internetReachability { get; set; } = NetworkReachability.NotReachable;
 		public static int targetFrameRate { get; set; } = -1;
 		public static int levelCount { get { return EngineLoop.sceneCount; } }
 		public static int loadedLevel { get; internal set; }

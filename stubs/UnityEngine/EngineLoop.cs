@@ -128,12 +128,14 @@ namespace UnityEngine
 			}
 		}
 
-		// Destroys every object and starts time anew (between tests); the scene table stays.
+		// Destroys every object and starts time anew (between tests); the scene table stays. What a script makes
+		// while it is destroyed (an OnDestroy that makes a manager anew) is destroyed too.
 		public static void Reset()
 		{
-			foreach (GameObject go in GameObject.all_.ToArray())
-				if (go.transform.parent == null)
-					go.DestroyNow();
+			for (int pass = 0; pass < 10 && GameObject.all_.Count > 0; ++pass)
+				foreach (GameObject go in GameObject.all_.ToArray())
+					if (go.transform.parent == null)
+						go.DestroyNow();
 			pending_destroy_.Clear();
 			pending_loads_.Clear();
 			exceptions_.Clear();

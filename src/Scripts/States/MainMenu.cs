@@ -104,6 +104,11 @@ public class MainMenu : GameState
         SingletonManager.GameStateManager.changeState("Garage");
     }
 
+    public void OnTrackEditorSelected()
+    {
+        Application.LoadLevel("EditorSceneBase");
+    }
+
     public void OnChallengeModeSelected()
     {
         CommunityManager com_man = SingletonManager.CommunityManager;

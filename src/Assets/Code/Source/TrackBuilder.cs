@@ -210,6 +210,8 @@ public class TrackBuilder : MonoBehaviour
 		}
 
 		build_track_.snapAllChildren();
+		// in track order, as a track's scene holds them for the race
+		build_track_.setTrackSections(build_track_.GetComponentsInChildren<TrackSection>());
 	}
 
 	private string getTrackPath(string trackname)
