@@ -1,6 +1,7 @@
-// The start of the game: the menu's states of the options (the music and sound volume, the reset of the save)
-// and of the leaderboards, with their UI, as they stand in the menu scene. Sliders and buttons send their
-// messages to their state, as the scene wires them.
+// The start of the game: the menu's states of the options (the music and sound volume, the reset of the
+// save), the leaderboards and the challenges, with their UI, as they stand in the menu scene. Sliders and
+// buttons send their messages to their state, as the scene wires them.
+using System.Collections.Generic;
 using UnityEngine;
 
 public static partial class Scenes
@@ -22,7 +23,9 @@ public static partial class Scenes
 		ui.soundfx_slider_ = scene.Child<UISlider>(ui.states_[0], "SoundSlider");
 		ui.soundfx_slider_.onChange.Add(new EventDelegate(options, "OnSoundFXVolumeChange"));
 		ui.os_buttons_ = uiObjects(scene, ui.states_[0], "PlatformButtons", 2);
-		ui.fb_labels_ = new UILabel[] { scene.Child<UILabel>(ui.os_buttons_[0], "FacebookLabel"), scene.Child<UILabel>(ui.os_buttons_[1], "FacebookLabel") };
+		ui.fb_labels_ = new UILabel[2];
+		for (int i = 0; i < ui.fb_labels_.Length; ++i)
+			ui.fb_labels_[i] = scene.Child<UILabel>(ui.os_buttons_[i], "FacebookLabel");
 		ui.gc_label_ = scene.Child<UILabel>(ui.os_buttons_[1], "GooglePlayLabel");
 		ui.community_buttons_ = new GameObject[]
 		{
@@ -84,5 +87,76 @@ public static partial class Scenes
 		line.highlight_ = scene.Child(line.gameObject, "Highlight");
 		line.gameObject.SetActive(false);
 		return line;
+	}
+
+	// the challenges against other players: a card for each challenge and one to create a new challenge, the
+	// ways to find an opponent (friends of Facebook or of the game service, or someone at random), the friends
+	// to choose from and the tracks of the chosen vehicle. The cards, friends and tracks are named after what
+	// they show, and the state reads that name when one is chosen.
+	static void challengeModeState(SceneFile scene, GameObject parent, SharedTopMenu top)
+	{
+		ChallengeMode challenges = scene.Add<ChallengeMode>(scene.Root("ChallengeMode"));
+		challenges.top_menu_ = top;
+		GameObject state = challenges.gameObject;
+
+		ChallengeModeUI ui = scene.Child<ChallengeModeUI>(parent, "ChallengeModeUI");
+		GameObject go = ui.gameObject;
+		ui.states_ = new GameObject[] { scene.Child(go, "Challenges"), scene.Child(go, "Tracks") };
+
+		GameObject list = ui.states_[0];
+		ui.scroll_view_ = scene.Child<UIScrollView>(list, "ScrollView");
+		ui.create_challenge_card_ = menuButton(scene, ui.scroll_view_.gameObject, "CreateChallengeCard", state, "OnCreateChallenge");
+		ui.create_rewards_ = framedLabels(scene, ui.create_challenge_card_, "Reward", 2);     // the first and the next ones
+		ui.challenges_ = new List<ChallengeCardDescriptor> { challengeCard(scene, ui.scroll_view_.gameObject) };
+		ui.empty_slots_ = uiObjects(scene, ui.scroll_view_.gameObject, "EmptySlot", 2);
+
+		ui.create_challenge_selector_ = panel<AlphaTweenedPanel>(scene, go, "CreateChallenge");
+		GameObject create = ui.create_challenge_selector_.gameObject;
+		ui.create_challenge_objs_ = uiObjects(scene, create, "Option", 4);
+		ui.fb_button_ = scene.Child<UILabel>(menuButton(scene, create, "FacebookButton", state, "OnCreateChallengeFacebook"), "Label");
+		GameObject game_service = menuButton(scene, create, "GameServiceButton", state, "OnCreateChallengeGameService");
+		ui.gameservice_buttons_ = new UILabel[] { scene.Child<UILabel>(game_service, "Label") };
+		menuButton(scene, create, "RandomButton", state, "OnCreateChallengeRandom");
+
+		ui.friend_selector_ = panel<AlphaTweenedPanel>(scene, go, "Friends");
+		GameObject friends = ui.friend_selector_.gameObject;
+		ui.select_friends_objs_ = new GameObject[]
+		{
+			scene.Child(friends, "FacebookIcon"),
+			menuButton(scene, friends, "PreviousButton", state, "OnPreviousFriends"),
+			menuButton(scene, friends, "NextButton", state, "OnNextFriends"),
+		};
+		menuButton(scene, friends, "InviteButton", state, "OnInviteFriends");
+		FriendEntryDescriptor friend = scene.Child<FriendEntryDescriptor>(friends, "Friend");
+		menuButton(scene, friend.gameObject, state, "OnFriendSelected");
+		friend.name_ = scene.Child<UILabel>(friend.gameObject, "Name");
+		friend.pic_ = scene.Child<UITexture>(friend.gameObject, "Picture");
+		friend.default_pic_ = scene.Child(friend.gameObject, "DefaultPicture");
+		ui.friends_ = new List<FriendEntryDescriptor> { friend };
+
+		TrackDescriptor track = scene.Child<TrackDescriptor>(ui.states_[1], "Track");
+		menuButton(scene, track.gameObject, state, "OnTrackSelected");
+		track.name_label_ = scene.Child<UILabel>(track.gameObject, "Name");
+		track.track_icon_ = scene.Child<UITexture>(track.gameObject, "Picture");
+		ui.tracks_ = new TrackDescriptor[] { track };
+
+		go.SetActive(false);
+		challenges.ui_ = ui;
+	}
+
+	// a challenge: the opponent, the wins and losses, and whether to answer, challenge again or remove it
+	static ChallengeCardDescriptor challengeCard(SceneFile scene, GameObject parent)
+	{
+		ChallengeCardDescriptor card = scene.Child<ChallengeCardDescriptor>(parent, "Challenge");
+		GameObject go = card.gameObject;
+		card.name_ = scene.Child<UILabel>(go, "Name");
+		card.wins_ = scene.Child<UILabel>(go, "Wins");
+		card.losses_ = scene.Child<UILabel>(go, "Losses");
+		card.reward_ = new UILabel[] { scene.Child<UILabel>(go, "Reward") };
+		card.pic_ = scene.Child<UITexture>(go, "Picture");
+		card.default_pic_ = scene.Child(go, "DefaultPicture");
+		card.states_ = uiObjects(scene, go, "State", 3);
+		go.SetActive(false);
+		return card;
 	}
 }

@@ -1,6 +1,7 @@
 // The start of the game: the game's data, as Unity loads it from the asset files that the scenes point at.
-// A small set: the track and its section types, a few vehicles with their upgrades, one series group of
-// events on the track, the tutorial race, objectives, a daily challenge and the game's settings.
+// A small set: the track and its section types, a few vehicles with their upgrades, two series groups of
+// events on the track (the cups, the special races), the tutorial race, the game modes, objectives, a daily
+// challenge and the game's settings.
 using UnityEngine;
 
 public class Content
@@ -55,7 +56,9 @@ public class Content
 			physic_desc_ = SceneFile.Asset(new VehiclePhysicDesc
 			{
 				name = "KartPhysics",
-				// the forces push the light guide of the slot (velocity change a step): a kart's worth of them
+				// the motor, the brake and the slowing in a corner push the guide in the slot by a change of its
+				// velocity each step: a kart's worth of it (top speed 40 m/s in a second, braking without
+				// stopping dead in a corner)
 				motor_power_ = 10f,
 				break_force_ = 60f,
 				cornering_deceleration_increase_ = 20f,
@@ -69,7 +72,7 @@ public class Content
 			vehicle_effect_params_ = SceneFile.Asset(new EffectsDesc { name = "KartEffects", enable_shield_effect_ = true, shield_effect_prefab_ = shieldPrefab(), enable_nitro_effect_ = true, track_guide_prefab_ = trackGuidePrefab() }),
 			audio_desc_ = SceneFile.Asset(new AudioDesc { name = "KartAudio", vehicle_engine_path_ = KART_ENGINE_SOUND }),
 		};
-		Resources.Add(KART_ENGINE_SOUND, SceneFile.Asset(new VehicleEngineSoundContainer { name = "KartEngine" }));
+		Resources.Add(KART_ENGINE_SOUND, kartEngine());
 		vehicles_ = new VehicleDescription[]
 		{
 			vehicle(kart, 0, "Street Racer", "STREET", 300, 1, 0),
@@ -117,14 +120,18 @@ public class Content
 				},
 			},
 		});
-		// the special races, a series of its own each (so that its first event is open): a time trial, a drift
-		// and a crash event
-		EventSeries time_trial = specialSeries(1, "TIME_TRIAL_1", ai_config, raceEvent(21, -1, GameModeTypes.TIME_TRIAL));
+		// the special races, a group of their own with a series for each mode (so that its first event is open):
+		// a time trial (and a longer one once it is done), a drift and a crash event
+		EventConfig long_time_trial = raceEvent(25, -1, GameModeTypes.TIME_TRIAL);
+		long_time_trial.override_criteria_ = 3;     // laps
+		EventSeries time_trial = specialSeries(1, "TIME_TRIAL_1", ai_config, raceEvent(21, -1, GameModeTypes.TIME_TRIAL), long_time_trial);
 		EventSeries drift = specialSeries(2, "DRIFT_1", ai_config, raceEvent(22, -1, GameModeTypes.DRIFT_MODE));
 		EventSeries crash = specialSeries(3, "CRASH_1", ai_config, raceEvent(23, -1, GameModeTypes.CRASH_MODE));
+		EventSeries elimination = specialSeries(4, "ELIMINATION_1", ai_config, raceEvent(24, 124, GameModeTypes.ELIMINATION));
 		series_groups_ = new EventSeriesGroup[]
 		{
-			SceneFile.Asset(new EventSeriesGroup { name = "Street", group_name_ = "STREET", group_picture_ = "STREET", series_list_ = new EventSeries[] { street_cup, time_trial, drift, crash } }),
+			SceneFile.Asset(new EventSeriesGroup { name = "Street", group_name_ = "STREET", group_picture_ = "STREET", series_list_ = new EventSeries[] { street_cup, elimination } }),
+			SceneFile.Asset(new EventSeriesGroup { name = "Special", group_name_ = "SPECIAL", group_picture_ = "SPECIAL", series_list_ = new EventSeries[] { time_trial, drift, crash } }),
 		};
 
 		// the tutorial mini-series: one race
@@ -166,8 +173,8 @@ public class Content
 					name = "DailyRacesWon",
 					type_ = DailyChallengeType.BRONZE_CHALLENGE,
 					id_ = 1,
-					requirement_ = 3,
-					reward_ = 500,
+					requirement_ = 2,
+					reward_ = 5,
 					series_id_ = -1,
 					showup_min_ = 0,
 					showup_max_ = 10,
@@ -176,6 +183,16 @@ public class Content
 				}),
 			},
 			tracks_ = new TrackDescription[] { track_ },
+			// the power-ups before a race, at the index of their type; the XP booster stands in for the
+			// stabilizer once the player's level gives an XP boost
+			booster_ = new Booster[]
+			{
+				booster("TrackGuide", PowerUpTypes.TRACK_GUIDE, 100, 0, 3),
+				booster("Stabilizer", PowerUpTypes.STABILIZER, 150, 0, 3),
+				booster("QuickRecovery", PowerUpTypes.QUICK_RECOVERY, 100, 0, 3),
+				booster("Shield", PowerUpTypes.COLLISION_SHIELD, 0, 5, 3),
+				booster("XPBooster", PowerUpTypes.XP_BOOSTER, 200, 0, 3),
+			},
 		});
 
 		// ---- the settings ----
@@ -189,7 +206,11 @@ public class Content
 				xp_boost_steps_ = new int[] { 5 },
 				xp_boost_values_ = new float[] { 0.5f },
 			}),
-			challengemode_ = SceneFile.Asset(new ChallengeModeConfig { name = "ChallengeModeConfig" }),
+			// the race of a challenge: a lap against the time, and the ghost, of the other player on his track
+			challengemode_ = SceneFile.Asset(new ChallengeModeConfig
+			{
+				name = "ChallengeMode", id_ = 800, lb_id_ = -1, mode_ = GameModeTypes.TIME_CHALLENGE, track_ = track_, cash_factor_ = 1f, xp_factor_ = 1f,
+			}),
 			event_basecash_ = 500,
 			event_basexp_ = 100,
 			premium_per_levelup_ = 5,
@@ -200,11 +221,17 @@ public class Content
 
 		// the game mode of each type of event, at the index of its type
 		game_modes_ = new GameMode[(int)GameModeTypes.NUM_GAME_MODES];
-		game_modes_[(int)GameModeTypes.LADDER_RACE] = SceneFile.Asset(new LadderRaceMode { name = "LadderRace", type_ = GameModeTypes.LADDER_RACE });
+		game_modes_[(int)GameModeTypes.LADDER_RACE] = SceneFile.Asset(new LadderRaceMode { name = "LadderRace", type_ = GameModeTypes.LADDER_RACE, base_laps_ = 3 });
+		game_modes_[(int)GameModeTypes.ELIMINATION] = SceneFile.Asset(new EliminationMode { name = "Elimination", type_ = GameModeTypes.ELIMINATION, base_laps_ = 0, base_elimination_timer_ = 5f });
 		game_modes_[(int)GameModeTypes.TUTORIAL] = SceneFile.Asset(new LadderRaceMode { name = "Tutorial", type_ = GameModeTypes.TUTORIAL, base_laps_ = 2, num_opponents_ = 1 });
 		// the special modes, the player alone on the track: laps against the ghost of the best lap, drifts for
 		// points, crashes for points in a given time
 		game_modes_[(int)GameModeTypes.TIME_TRIAL] = SceneFile.Asset(new TimeTrialMode { name = "TimeTrial", type_ = GameModeTypes.TIME_TRIAL, base_laps_ = 2, num_opponents_ = 0, target_time_ = 30f });
+		// a challenge: laps until one beats the challenger's time (or, for a new one, the mode's)
+		game_modes_[(int)GameModeTypes.TIME_CHALLENGE] = SceneFile.Asset(new TimeTrialMode
+		{
+			name = "TimeChallenge", type_ = GameModeTypes.TIME_CHALLENGE, base_laps_ = 0, num_opponents_ = 0, target_time_ = 30f,
+		});
 		game_modes_[(int)GameModeTypes.DRIFT_MODE] = SceneFile.Asset(new DriftMode { name = "Drift", type_ = GameModeTypes.DRIFT_MODE, base_laps_ = 1, num_opponents_ = 0, collectable_prefab_ = collectiblePrefab(CollectibleType.MULTI_2X) });
 		game_modes_[(int)GameModeTypes.CRASH_MODE] = SceneFile.Asset(new CrashMode { name = "Crash", type_ = GameModeTypes.CRASH_MODE, num_opponents_ = 0, event_timme_sec_ = 10f, crash_mode_effects_ = crashEffectsPrefab() });
 
@@ -289,6 +316,29 @@ public class Content
 		return scene.Child<ShieldBooster>(prefabs_, "Shield").gameObject;
 	}
 
+	// the kart's engine: a loop for each range of revs, on and off the gas, its pitch from half at idle to
+	// full at the motor's top revs
+	static VehicleEngineSoundContainer kartEngine()
+	{
+		return SceneFile.Asset(new VehicleEngineSoundContainer
+		{
+			name = "KartEngine",
+			rpm_definition_ = new RPMDefinition
+			{
+				rpm_def_on_idle_ = engineLoop("OnIdle"), rpm_def_on_low_ = engineLoop("OnLow"),
+				rpm_def_on_mid_ = engineLoop("OnMid"), rpm_def_on_high_ = engineLoop("OnHigh"),
+				rpm_def_off_idle_ = engineLoop("OffIdle"), rpm_def_off_low_ = engineLoop("OffLow"),
+				rpm_def_off_mid_ = engineLoop("OffMid"), rpm_def_off_high_ = engineLoop("OffHigh"),
+			},
+		});
+	}
+
+	static RPMDef engineLoop(string name)
+	{
+		AudioClip clip = Resources.Load<AudioClip>(KART_ENGINE_SOUND + name);
+		return SceneFile.Asset(new RPMDef { name = name, audioClip_ = clip, pitch_at_min_ = 0.5f, pitch_reference_ = 16000f, volume_ = 1f });
+	}
+
 	// a vehicle of its own name, price and level, with the kart's parts
 	static VehicleDescription vehicle(VehicleDescription kart, int id, string name, string category, int performance_index, int level_required, int price)
 	{
@@ -335,6 +385,21 @@ public class Content
 		Resources.Add("InAppProducts/" + name, SceneFile.Asset(new InAppProduct { name = name, identifier_ = identifier, product_type_ = type, amount_ = amount, percent_reduced_ = percent_reduced }));
 	}
 
+	static Booster booster(string name, PowerUpTypes type, int price, int premium_price, int loads)
+	{
+		return SceneFile.Asset(new Booster
+		{
+			name = name,
+			name_ = "BOOSTER_" + name.ToUpper() + "_NAME",
+			desc_ = "BOOSTER_" + name.ToUpper() + "_DESC",
+			icon_ = "BOOSTER_" + name.ToUpper(),
+			type_ = type,
+			price_ = price,
+			premiumprice_ = premium_price,
+			loads_per_purchase_ = loads,
+		});
+	}
+
 	static Objective objective(int id, string stat, string description, int[] requirements, int[] rewards)
 	{
 		return SceneFile.Asset(new Objective { name = stat, id_ = id, statname_ = stat, description_ = description, requirements_ = requirements, rewards_ = rewards });
@@ -349,8 +414,8 @@ public class Content
 		};
 	}
 
-	// a series of one event, open to the karts
-	static EventSeries specialSeries(int id, string series_name, AiConfig ai_config, EventConfig race_event)
+	// a series of one group of events, open to the karts
+	static EventSeries specialSeries(int id, string series_name, AiConfig ai_config, params EventConfig[] race_events)
 	{
 		return SceneFile.Asset(new EventSeries
 		{
@@ -363,7 +428,7 @@ public class Content
 			performanceindex_range_ = new int[] { 0, 1000 },
 			event_groups_ = new EventGroupDescription[]
 			{
-				new EventGroupDescription { group_id_ = 0, events_ = new EventConfig[] { race_event }, ai_upgrades_ = new float[] { 0f, 0f, 0f, 0f } },
+				new EventGroupDescription { group_id_ = 0, events_ = race_events, ai_upgrades_ = new float[] { 0f, 0f, 0f, 0f } },
 			},
 		});
 	}

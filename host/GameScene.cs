@@ -1,6 +1,6 @@
 // The start of the game: the game scene, as Unity loads it from its scene file. The race's scene object
-// (held inactive until its track is loaded) with its UI camera and race UI, and the loading screen that
-// loads the track of the selected event into it.
+// (held inactive until its track is loaded) with its UI camera, race UI and the rewards after the race, and the
+// loading screen that loads the track of the selected event into it.
 using UnityEngine;
 
 public static partial class Scenes
@@ -23,6 +23,9 @@ public static partial class Scenes
 		game.intro_ui_ = introUI(scene, root);
 		game.countdown_ui_ = countdownUI(scene, root);
 		game.tutorial_ui_ = tutorialUI(scene, root);
+		game.rewards_ui_ = rewardsUI(scene, root);
+		game.msg_box_ = ingameMessageBox(scene, root);
+		game.pause_ui_ = pauseUI(scene, root);
 		game.fps_label_ = scene.Child<UILabel>(root, "FPS");
 
 		loader(scene, game);
@@ -73,6 +76,11 @@ public static partial class Scenes
 		ui.result_desc_ = scene.Child<UILabel>(ui.result_panel_.gameObject, "Description");
 		ui.result_icon_ = scene.Child<UISprite>(ui.result_panel_.gameObject, "Icon");
 		ui.continue_bt_ = scene.Child<UIEventTrigger>(ui.result_panel_.gameObject, "ContinueButton");
+		// after a new challenge's race: send it, or race it again
+		GameObject challenge_buttons = scene.Child(ui.result_panel_.gameObject, "ChallengeButtons");
+		ui.challenge_continue_bt_ = scene.Child<UIEventTrigger>(challenge_buttons, "SendButton");
+		ui.challenge_restart_bt_ = scene.Child<UIEventTrigger>(challenge_buttons, "RestartButton");
+		challenge_buttons.SetActive(false);
 
 		ui.laps_left_ = panel<AlphaTweenedPanel>(scene, go, "LapsLeft");
 		ui.laps_bg_ = scene.Child<UISprite>(ui.laps_left_.gameObject, "Background");
@@ -188,11 +196,16 @@ public static partial class Scenes
 		ui.time_attack_scroller_ = scene.Child<TweenPosition>(ui.gameObject, "TimeAttack");
 		ui.player_scroller_ = scene.Child<TweenPosition>(ui.time_attack_scroller_.gameObject, "PlayerScroller");
 		ui.opponent_scroller_ = scene.Child<TweenPosition>(ui.time_attack_scroller_.gameObject, "OpponentScroller");
-		ui.player_desc_ = scene.Child<OpponentDescriptor>(ui.player_scroller_.gameObject, "Player");
+		ui.player_desc_ = opponentDescriptor(scene, ui.player_scroller_.gameObject, "Player");
+		GameObject opponents = scene.Child(ui.opponent_scroller_.gameObject, "Opponents");
+		ui.opponents_ = new OpponentDescriptor[] { opponentDescriptor(scene, opponents, "Opponent") };
 		ui.vs_bg_ = scene.Child<TweenAlpha>(ui.time_attack_scroller_.gameObject, "VsBackground");
 		ui.vs_icon_ = scene.Child<TweenResize>(ui.time_attack_scroller_.gameObject, "VsIcon");
 		GameObject first_one = scene.Child(ui.time_attack_scroller_.gameObject, "FirstOne");
 		ui.first_one_labels_ = new UILabel[] { scene.Child<UILabel>(first_one, "Title"), scene.Child<UILabel>(first_one, "Text") };
+		// the intro goes on from the rivals with a button of their own
+		UIEventTrigger time_attack_start = scene.Child<UIEventTrigger>(ui.time_attack_scroller_.gameObject, "ContinueButton");
+		ui.button_msgs_ = new UIEventTrigger[] { ui.button_msgs_[0], ui.button_msgs_[1], time_attack_start };
 		foreach (UITweener tween in new UITweener[] { ui.time_attack_scroller_, ui.player_scroller_, ui.opponent_scroller_, ui.vs_bg_, ui.vs_icon_ })
 			tween.enabled = false;
 		ui.time_attack_scroller_.gameObject.SetActive(false);
@@ -222,6 +235,53 @@ public static partial class Scenes
 		GameObject gas = scene.Child(ui.tutorials_[0], "GasButton");
 		scene.Add<TweenScale>(gas).enabled = false;
 		ui.gas_elements_ = new UIWidget[] { scene.Child<UISprite>(gas, "Icon") };
+		ui.gameObject.SetActive(false);
+		return ui;
+	}
+
+	// a driver of a time attack: name, rank, time, vehicle, performance and picture (the game copies the
+	// first opponent for the others)
+	static OpponentDescriptor opponentDescriptor(SceneFile scene, GameObject parent, string name)
+	{
+		OpponentDescriptor driver = scene.Child<OpponentDescriptor>(parent, name);
+		GameObject go = driver.gameObject;
+		driver.name_ = scene.Child<UILabel>(go, "Name");
+		driver.rank_ = scene.Child<UILabel>(go, "Rank");
+		driver.score_ = scene.Child<UILabel>(go, "Score");
+		driver.vehicle_ = scene.Child<UILabel>(go, "Vehicle");
+		driver.performance_ = scene.Child<UILabel>(go, "Performance");
+		driver.picture_ = scene.Child<UITexture>(go, "Picture");
+		driver.beaten_ = scene.Child(go, "Beaten");
+		return driver;
+	}
+
+	// the result of a challenge: the first reward (premium) or the cash, the standings of the player and his
+	// opponent with their pictures
+	static ChallengeRewardDesc challengeRewards(SceneFile scene, GameObject parent)
+	{
+		ChallengeRewardDesc reward = panel<ChallengeRewardDesc>(scene, parent, "ChallengeReward");
+		GameObject go = reward.gameObject;
+		reward.desc_ = scene.Child<UILabel>(go, "Description");
+		reward.states_ = uiObjects(scene, go, "State", 4);     // the text, the premium, the cash, the standings
+		reward.reward_ = new UILabel[2];
+		for (int i = 0; i < reward.reward_.Length; ++i)
+			reward.reward_[i] = scene.Child<UILabel>(reward.states_[i + 1], "Amount");
+		GameObject player = scene.Child(reward.states_[3], "Player");
+		GameObject opponent = scene.Child(reward.states_[3], "Opponent");
+		reward.playerdesc_ = new UILabel[] { scene.Child<UILabel>(player, "Name"), scene.Child<UILabel>(player, "Wins") };
+		reward.opponentdesc_ = new UILabel[] { scene.Child<UILabel>(opponent, "Name"), scene.Child<UILabel>(opponent, "Wins") };
+		reward.pic_tex_ = new UITexture[] { scene.Child<UITexture>(player, "Picture"), scene.Child<UITexture>(opponent, "Picture") };
+		reward.fb_icon_ = scene.Child(go, "FacebookIcon");
+		return reward;
+	}
+
+	// the menu of the paused race: resume, restart, back to the menu
+	static PauseUI pauseUI(SceneFile scene, GameObject parent)
+	{
+		PauseUI ui = scene.Child<PauseUI>(parent, "PauseUI");
+		ui.resume_bt_ = scene.Child<UIEventTrigger>(ui.gameObject, "ResumeButton");
+		ui.restart_bt_ = scene.Child<UIEventTrigger>(ui.gameObject, "RestartButton");
+		ui.exit_bt_ = scene.Child<UIEventTrigger>(ui.gameObject, "ExitButton");
 		ui.gameObject.SetActive(false);
 		return ui;
 	}

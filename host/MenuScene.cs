@@ -18,6 +18,7 @@ public static partial class Scenes
 		menu.top_menu_ = topMenu(scene, root);
 		menu.msg_box_ = panel<Messagebox>(scene, root, "MessageBox");
 		menuStates(scene, menu);
+		eventStates(scene, menu);
 
 		// the states with UI of their own; the others the state machine makes itself
 		DailyChallengeState daily = scene.Add<DailyChallengeState>(scene.Root("DailyChallengeState"));
@@ -25,6 +26,7 @@ public static partial class Scenes
 		daily.topmenu_ = menu.top_menu_;
 		optionsState(scene, root, menu.top_menu_);
 		leaderboardsState(scene, root, menu.top_menu_);
+		challengeModeState(scene, root, menu.top_menu_);
 
 		scene.Load();
 	}
@@ -51,21 +53,7 @@ public static partial class Scenes
 		battery.charges_ = new UISprite[] { scene.Child<UISprite>(battery.gameObject, "Charge0") };
 		top.battery_status_ = battery;
 
-		CurrencyStatus currency = scene.Child<CurrencyStatus>(scene.Child(go, "Currency"), "Status");
-		GameObject cash = scene.Child(currency.gameObject, "Cash");
-		currency.playercash_ = scene.Child<UILabel>(cash, "Amount");
-		currency.cash_bg_ = scene.Child<UISprite>(cash, "Background");
-		currency.cash_glow_ = scene.Child<UISprite>(cash, "Glow");
-		GameObject stars = scene.Child(currency.gameObject, "Stars");
-		currency.playerstars_ = scene.Child<UILabel>(stars, "Amount");
-		currency.stars_bg_ = scene.Child<UISprite>(stars, "Background");
-		currency.stars_glow_ = scene.Child<UISprite>(stars, "Glow");
-		// the amounts grow when they change, and their glow fades
-		currency.cash_scale_ = scene.Add<TweenScale>(currency.playercash_.gameObject);
-		currency.stars_scale_ = scene.Add<TweenScale>(currency.playerstars_.gameObject);
-		foreach (UITweener tween in new UITweener[] { currency.cash_scale_, currency.stars_scale_, scene.Add<TweenAlpha>(currency.cash_glow_.gameObject), scene.Add<TweenAlpha>(currency.stars_glow_.gameObject) })
-			tween.enabled = false;
-		top.currency_status_ = currency;
+		top.currency_status_ = currencyStatus(scene, scene.Child(go, "Currency"));
 
 		GameObject buttons = scene.Child(go, "Buttons");
 		top.button_transform_ = buttons.transform;
@@ -79,6 +67,26 @@ public static partial class Scenes
 		topMenuBoxes(scene, top, parent);
 
 		return top;
+	}
+
+	// the player's cash and stars
+	static CurrencyStatus currencyStatus(SceneFile scene, GameObject parent)
+	{
+		CurrencyStatus currency = scene.Child<CurrencyStatus>(parent, "Status");
+		GameObject cash = scene.Child(currency.gameObject, "Cash");
+		currency.playercash_ = scene.Child<UILabel>(cash, "Amount");
+		currency.cash_bg_ = scene.Child<UISprite>(cash, "Background");
+		currency.cash_glow_ = scene.Child<UISprite>(cash, "Glow");
+		GameObject stars = scene.Child(currency.gameObject, "Stars");
+		currency.playerstars_ = scene.Child<UILabel>(stars, "Amount");
+		currency.stars_bg_ = scene.Child<UISprite>(stars, "Background");
+		currency.stars_glow_ = scene.Child<UISprite>(stars, "Glow");
+		// the amounts grow when they change, and their glow fades
+		currency.cash_scale_ = scene.Add<TweenScale>(currency.playercash_.gameObject);
+		currency.stars_scale_ = scene.Add<TweenScale>(currency.playerstars_.gameObject);
+		foreach (UITweener tween in new UITweener[] { currency.cash_scale_, currency.stars_scale_, scene.Add<TweenAlpha>(currency.cash_glow_.gameObject), scene.Add<TweenAlpha>(currency.stars_glow_.gameObject) })
+			tween.enabled = false;
+		return currency;
 	}
 
 	// the daily challenges: a card to show one, copied for more

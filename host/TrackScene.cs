@@ -1,6 +1,7 @@
 // The start of the game: the track scene, as Unity loads it from its scene file into the game scene. An oval
 // of two lanes (a start straight, a curve, a straight, a curve) laid out as the track editor leaves it, the
-// vehicle manager with its vehicle prefab and the camera manager with the race cameras.
+// vehicle manager with its vehicle prefab, the cameras of the vehicles' intro and the camera manager with the
+// race cameras.
 using UnityEngine;
 
 public static partial class Scenes

@@ -26,8 +26,13 @@ namespace UnityEngine
 			set { root_ = value; }
 		}
 
-		// Makes an object (a prefab, a ScriptableObject, a clip...) loadable under a path, as if it were an asset there.
-		public static void Add(string path, Object asset) { added_.Add(new KeyValuePair<string, Object>(Normalize(path), asset)); }
+		// Makes an object (a prefab, a ScriptableObject, a clip...) loadable under a path, as if it were an asset there;
+		// it takes the place of one added there before.
+		public static void Add(string path, Object asset)
+		{
+			added_.RemoveAll(e => e.Key == Normalize(path));
+			added_.Add(new KeyValuePair<string, Object>(Normalize(path), asset));
+		}
 
 		public static Object Load(string path) { return Load(path, typeof(Object)); }
 		public static T Load<T>(string path) where T : Object { return (T)Load(path, typeof(T)); }

@@ -1,7 +1,9 @@
-// Leaderboards and challenges: the game's community code against the backend (the Parse stand-in, an
-// in-process store). Other players are in the store as their games put them there, through Parse calls.
+// Leaderboards: the game uploads the player's race results to its backend (the Parse stand-in, an in-process
+// store) and shows the ranking of the players in its leaderboards menu. The other players are in the store as
+// their games put them there, through Parse calls.
 using System;
 using System.IO;
+using System.Linq;
 using Parse;
 using UnityEngine;
 using Xunit;
@@ -9,16 +11,13 @@ using Xunit;
 [Collection("Engine")]
 public class LeaderboardTests : IDisposable
 {
-	const string PLAYER = "GP_1001";
-
 	readonly string data_path_ = Path.Combine(Path.GetTempPath(), "leaderboard-tests-" + Guid.NewGuid().ToString("N"));
 
 	public LeaderboardTests()
 	{
 		EngineLoop.Reset();
-		ParseObject.ResetStoreForTest();
+		OnlineSteps.Online();
 		Application.persistentDataPath = data_path_;
-		Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
 		Resources.root = Scenes.RESOURCES;
 		Scenes.Register();
 	}
@@ -26,61 +25,154 @@ public class LeaderboardTests : IDisposable
 	public void Dispose()
 	{
 		EngineLoop.Reset();
-		ParseObject.ResetStoreForTest();
-		Application.internetReachability = NetworkReachability.NotReachable;
+		OnlineSteps.Offline();
 		if (Directory.Exists(data_path_))
 			Directory.Delete(data_path_, true);
 	}
 
-	// a player of the game: his user, as the cloud code signs him up (his community id, no password of his
-	// own), with the name he shows; the sign-up logs him in
-	static ParseUser signUp(string community_id, string display_name)
+	// from the main menu into the leaderboards, until the ranking has come
+	static LeaderboardUI openLeaderboards()
 	{
-		ParseUser user = new ParseUser { Username = community_id, Password = "NoPassSet" };
-		user["displayName"] = display_name;
-		Assert.True(user.SignUpAsync().IsCompletedSuccessfully);
-		return user;
+		GameSteps.Press("LeaderboardButton");
+		Assert.True(GameSteps.RunUntilIn("Leaderboards"));
+		LeaderboardUI ui = ((Leaderboards)Scenes.ActiveState()).ui_;
+		Assert.True(GameSteps.RunUntil(() => !ui.msg_.gameObject.activeSelf || ui.msg_.text != "LB_COMP_LOADING_DATA"));
+		return ui;
 	}
 
-	// the time a player's game uploaded for a cup race
-	static void cupRaceTime(ParseUser user, int lb_id, int time_ms)
+	// the lines shown: rank, name and time
+	static string[] ranking(LeaderboardUI ui)
 	{
-		ParseObject score = new ParseObject("CupRace");
-		score["userID"] = user.Username;
-		score["userPtr"] = user;
-		score["lb_" + lb_id + "_Score"] = time_ms;
-		Assert.True(score.SaveAsync().IsCompletedSuccessfully);
-	}
-
-	// the player has played the tutorial and joined the online service with his community id
-	static void joinedOnline()
-	{
-		SaveGame save = SingletonManager.SaveGame;
-		save.CommunityID = PLAYER;
-		save.AcceptedOnlineService = true;
-		save.Username = "Me";
-		GameSteps.PlayedTheTutorial();
+		return ui.ranking_entries_.Where(l => l.gameObject.activeSelf)
+			.Select(l => l.rank_.text + " " + l.name_.text + " " + l.result_.text).ToArray();
 	}
 
 	[Fact]
 	public void TheLeaderboardShowsTheRankingOfThePlayers()
 	{
-		cupRaceTime(signUp("GP_2001", "Rico"), 101, 61000);
-		cupRaceTime(signUp("GP_2002", "Mara"), 101, 59000);
-		cupRaceTime(signUp("GP_2003", "Jules"), 101, 64000);
-		cupRaceTime(signUp(PLAYER, "Me"), 101, 60000);
-		joinedOnline();
+		OnlineSteps.CupRaceTime(OnlineSteps.SignUp("GP_2001", "Rico"), 101, 61000);
+		OnlineSteps.CupRaceTime(OnlineSteps.SignUp("GP_2002", "Mara"), 101, 59000);
+		OnlineSteps.CupRaceTime(OnlineSteps.SignUp("GP_2003", "Jules"), 101, 64000);
+		// the player's own time; his sign-up left his session on this device: the game logs in at its start
+		OnlineSteps.CupRaceTime(OnlineSteps.SignUp(OnlineSteps.PLAYER, "Me"), 101, 60000);
+		OnlineSteps.JoinedOnline();
+
+		GameSteps.Restart();
+		Assert.True(SingletonManager.CommunityManager.LoggedIn);
+		Assert.True(GameSteps.ToMainMenu());
+		LeaderboardUI ui = openLeaderboards();
+
+		// the first leaderboard: the first cup race's, best time first; the player's own line stands out
+		Assert.Equal(new[] { "1 Mara 0:59.000", "2 Me 1:00.000", "3 Rico 1:01.000", "4 Jules 1:04.000" }, ranking(ui));
+		Assert.Equal(new[] { false, true, false, false }, ui.ranking_entries_.Take(4).Select(l => l.highlight_.activeSelf));
+		Assert.False(ui.msg_.gameObject.activeSelf);
+		Assert.True(ui.buttons_[0].activeSelf);
+		Assert.Empty(EngineLoop.exceptions_);
+	}
+
+	[Fact]
+	public void OfflineThereIsNoRankingAndLoggedOutNoFriendsFilter()
+	{
+		OnlineSteps.CupRaceTime(OnlineSteps.SignUp("GP_2001", "Rico"), 101, 61000);
+		ParseUser.LogOut();
+		GameSteps.PlayedTheTutorial();
+		Application.internetReachability = NetworkReachability.NotReachable;
 
 		GameSteps.Restart();
 		Assert.True(GameSteps.ToMainMenu());
-		GameSteps.Press("LeaderboardButton");
-		Assert.True(GameSteps.RunUntilIn("Leaderboards"));
-		GameSteps.Run(60);
+		LeaderboardUI ui = openLeaderboards();
+		Assert.Empty(ranking(ui));
+		Assert.True(ui.msg_.gameObject.activeSelf);
+		Assert.Equal("LB_NOT_CONNECTED", ui.msg_.text);
 
-		LeaderboardUI ui = ((Leaderboards)Scenes.ActiveState()).ui_;
-		foreach (RankingLine line in ui.ranking_entries_)
-			Console.WriteLine(line.gameObject.activeSelf + " " + line.rank_.text + " " + line.name_.text + " " + line.result_.text + " " + line.highlight_.activeSelf);
-		Console.WriteLine(ui.msg_.text + " " + ui.msg_.gameObject.activeSelf);
-		foreach (var e in EngineLoop.exceptions_) Console.WriteLine(e);
+		// online again, but not logged in: the ranking, without the filter of friends
+		Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
+		GameSteps.Press("BackButton");
+		Assert.True(GameSteps.RunUntilIn("MainMenu"));
+		ui = openLeaderboards();
+		Assert.Equal(new[] { "1 Rico 1:01.000" }, ranking(ui));
+		Assert.False(ui.buttons_[0].activeSelf);
+		Assert.False(SingletonManager.CommunityManager.LoggedIn);
+		Assert.Empty(EngineLoop.exceptions_);
+	}
+
+	// the player's entries of a leaderboard in the store
+	static ParseObject[] entries(string leaderboard)
+	{
+		var query = ParseObject.GetQuery(leaderboard).WhereEqualTo("userID", OnlineSteps.PLAYER).FindAsync();
+		GameSteps.Run(1);
+		return query.Result.ToArray();
+	}
+
+	// from the main menu: the first cup race, raced on the gas until its rewards; the upload has time to end
+	static void raceTheFirstCupRace()
+	{
+		Assert.True(GameSteps.ToMainMenu());
+		RaceSteps.SelectEvent("STREET_1", 1);
+		RaceSteps.StartIntro();
+		RaceSteps.RaceOnTheGas();
+		GameSteps.Run(30 * 5);
+	}
+
+	[Fact]
+	public void ARaceTimeIsUploadedToTheLeaderboard()
+	{
+		ParseUser me = OnlineSteps.SignUp(OnlineSteps.PLAYER, "Me");
+		RaceSteps.PlayedTheTutorial();
+		OnlineSteps.JoinedOnline();
+		GameSteps.Restart();
+
+		raceTheFirstCupRace();
+
+		// the cup race's time in milliseconds, in the player's entry of the cup races; the save keeps its id
+		Player main = SingletonManager.PlayerManager.getMainPlayer();
+		ParseObject entry = Assert.Single(entries("CupRace"));
+		Assert.Equal((int)(main.ResultTime * 1000f), entry.Get<int>("lb_101_Score"));
+		Assert.Same(me, entry["userPtr"]);
+		Assert.Equal(entry.ObjectId, SingletonManager.SaveGame.GetRaceResult(1).upload_id_);
+		Assert.Empty(EngineLoop.exceptions_);
+	}
+
+	[Fact]
+	public void ALoggedOutPlayersRaceIsNotUploaded()
+	{
+		OnlineSteps.SignUp(OnlineSteps.PLAYER, "Me");
+		ParseUser.LogOut();
+		RaceSteps.PlayedTheTutorial();
+		OnlineSteps.JoinedOnline();
+		GameSteps.Restart();
+
+		raceTheFirstCupRace();
+
+		Assert.False(SingletonManager.CommunityManager.LoggedIn);
+		Assert.True(SingletonManager.SaveGame.GetRaceResult(1).best_rank_ > 0);
+		Assert.Empty(entries("CupRace"));
+		Assert.Equal(string.Empty, SingletonManager.SaveGame.GetRaceResult(1).upload_id_);
+		Assert.Empty(EngineLoop.exceptions_);
+	}
+
+	[Fact]
+	public void AnEntryLostOnTheServerIsRetriedAsANewOne()
+	{
+		OnlineSteps.SignUp(OnlineSteps.PLAYER, "Me");
+		RaceSteps.PlayedTheTutorial();
+		OnlineSteps.JoinedOnline();
+
+		// the save has an older, slower time of the race and the id of its entry, which the server lost
+		RaceResult old = new RaceResult();
+		old.SetResult(1, 4, 60f, 120f);
+		SingletonManager.SaveGame.SetRaceResult(old, false);
+		SingletonManager.SaveGame.SetRaceResultUploadID(1, "LOST", string.Empty);
+		ComponentSingleton<ManagedSaveData>.Instance.Save();
+		GameSteps.Restart();
+
+		raceTheFirstCupRace();
+
+		// the entry was not found; the upload was tried again and made a new entry
+		Player main = SingletonManager.PlayerManager.getMainPlayer();
+		ParseObject entry = Assert.Single(entries("CupRace"));
+		Assert.Equal((int)(main.ResultTime * 1000f), entry.Get<int>("lb_101_Score"));
+		Assert.Equal(entry.ObjectId, SingletonManager.SaveGame.GetRaceResult(1).upload_id_);
+		Assert.Empty(EngineLoop.exceptions_);
 	}
 }

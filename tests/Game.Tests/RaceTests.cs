@@ -1,18 +1,25 @@
+// The races: the tutorial race of a new save, and the career's races that the player selects in the menu (a cup
+// race, an elimination), each run from the program's start with the player's thumb on the gas (a touch in the
+// gas area that the human controller registers) and the AI driving the other karts around the oval, until the
+// result is in the rewards and the save. Then the rules the races rest on: the start boost of a gas press at
+// the end of the countdown, the rank by the finish and its reward, the elimination of the last one.
 using System;
 using System.IO;
 using UnityEngine;
 using Xunit;
-using Xunit.Abstractions;
 
 [Collection("Engine")]
 public class RaceTests : IDisposable
 {
-	readonly string data_path_ = Path.Combine(Path.GetTempPath(), "race-tests-" + Guid.NewGuid().ToString("N"));
-	readonly ITestOutputHelper out_;
+	const int RACE_FRAMES = 30 * 60;
+	const int STREET_RACE = 1;          // the first event of the street cup, a cup race
+	const int STREET_RACE_2 = 2;
+	const int ELIMINATION_RACE = 24;
 
-	public RaceTests(ITestOutputHelper o)
+	readonly string data_path_ = Path.Combine(Path.GetTempPath(), "race-tests-" + Guid.NewGuid().ToString("N"));
+
+	public RaceTests()
 	{
-		out_ = o;
 		EngineLoop.Reset();
 		Application.persistentDataPath = data_path_;
 		Resources.root = Scenes.RESOURCES;
@@ -26,96 +33,282 @@ public class RaceTests : IDisposable
 			Directory.Delete(data_path_, true);
 	}
 
-	string last_;
-	float dt_ = 1f / 30f;
-	int frame_;
-
-	bool Until(Func<bool> cond, int max)
+	// The player has raced the tutorial (its level and XP) and starts the game again: the menu gives the
+	// karts of the level, and the player goes on to the main menu.
+	static void startPastTheTutorial()
 	{
-		for (int f = 0; f < max; ++f)
+		SingletonManager.SaveGame.current_xp_ = 100;
+		SingletonManager.SaveGame.current_playerlvl_ = 1;
+		GameSteps.PlayedTheTutorial();
+		GameSteps.Restart();
+		Assert.True(GameSteps.ToMainMenu());
+	}
+
+	// From the main menu: the street group, a cup, an event's card (named after its track and id), the garage's
+	// kart and the power-ups' start; the game loads the race.
+	static void selectEvent(string cup, int event_id)
+	{
+		GameSteps.Press(SingletonManager.MenuScene.SeriesGroups[0].GroupName);
+		Assert.True(GameSteps.RunUntilIn("CupSelection"));
+		UICamera.Notify(GameObject.Find(cup).transform.Find("State0/StartButton").gameObject, "OnClick", null);
+		Assert.True(GameSteps.RunUntilIn("LevelSelection"));
+		UICamera.Notify(eventCard(event_id), "OnClick", null);
+		Assert.True(GameSteps.RunUntilIn("Garage"));
+		GameSteps.Press("ContinueButton");
+		Assert.True(GameSteps.RunUntilIn("PowerUpSelection"));
+		GameSteps.Press("StartButton");
+		Assert.True(GameSteps.RunUntil(() => GameSteps.StateIs("RaceStart")));
+	}
+
+	static GameObject eventCard(int event_id)
+	{
+		return GameObject.Find(Content.TRACK_SCENE + "_" + event_id);
+	}
+
+	// The race's title, then the drivers on the grid: the start button goes on from each; the countdown follows.
+	static void startIntro(IntroUI intro)
+	{
+		Assert.True(GameSteps.RunUntil(() => intro.opener_.Active));
+		UICamera.Notify(intro.button_msgs_[0].gameObject, "OnClick", null);
+		Assert.True(GameSteps.RunUntil(() => !intro.opener_.Active));
+		Assert.True(GameSteps.RunUntil(() => intro.opener_.Active));
+		UICamera.Notify(intro.button_msgs_[0].gameObject, "OnClick", null);
+	}
+
+	// The player's thumb goes down in the gas area (bottom right) and stays there.
+	static void holdGas()
+	{
+		Vector2 gas = new Vector2(Screen.width - 80, 80);
+		Input.SetTouches(new Touch { fingerId = 1, position = gas, phase = TouchPhase.Began, tapCount = 1 });
+		GameSteps.Run(1);
+		Input.SetTouches(new Touch { fingerId = 1, position = gas, phase = TouchPhase.Stationary, tapCount = 1 });
+	}
+
+	// A boost start: the player's thumb goes on the countdown's gas button in its last 0.4 s (the countdown
+	// shows 1 from its 3rd second on) and stays on the gas as the race starts.
+	static void boostStart(CountdownUI countdown)
+	{
+		Assert.True(GameSteps.RunUntil(() => countdown.ct_label_.text == "1"));
+		GameSteps.Run(20);
+		UICamera.Notify(countdown.gas_bt_.gameObject, "OnPress", true);
+		holdGas();
+		Assert.True(GameSteps.RunUntil(() => GameSteps.StateIs("RacePlaying")));
+	}
+
+	// With the thumb on the gas, a tap of the other thumb in the lane switch area (bottom left).
+	static void switchLane()
+	{
+		Touch gas = Input.GetTouch(0);
+		Vector2 lane_switch = new Vector2(80, 80);
+		Input.SetTouches(gas, new Touch { fingerId = 2, position = lane_switch, phase = TouchPhase.Began, tapCount = 1 });
+		GameSteps.Run(1);
+		Input.SetTouches(gas, new Touch { fingerId = 2, position = lane_switch, phase = TouchPhase.Ended, tapCount = 1 });
+		GameSteps.Run(1);
+		Input.SetTouches(gas);
+	}
+
+	// A race's start: the player holds the gas once the race runs.
+	static void raceOnTheGas()
+	{
+		Assert.True(GameSteps.RunUntil(() => GameSteps.StateIs("RacePlaying")));
+		holdGas();
+		Assert.True(GameSteps.RunUntil(() => GameSteps.StateIs("Rewards"), RACE_FRAMES));
+	}
+
+	// The player presses on through the rewards (rank, daily challenges, XP) until the game leaves the race.
+	static void continueThroughTheRewards()
+	{
+		RewardsUI ui = SingletonManager.GameScene.rewards_ui_;
+		int[] continue_buttons = { 0, 1, 3, 5 };
+		for (int i = 0; i < 10 && GameSteps.StateIs("Rewards"); ++i)
 		{
-			if (cond())
-				return true;
-			string line = "frame " + frame_ + " t=" + Time.time + "\n";
-			if (SingletonManager.IsCreated() && SingletonManager.PlayerManager != null)
-				foreach (Player p in SingletonManager.PlayerManager.getPlayers())
-					line += "  " + p.name + " " + Dump(p.vehicle_) + " lap " + p.CurrentLap + "\n";
-			File.AppendAllText("/tmp/race_probe.log", line);
-			EngineLoop.Step(dt_);
-			++frame_;
-			GameState s = Scenes.ActiveState();
-			string n = s == null ? "null" : s.name;
-			if (SingletonManager.IsCreated() && SingletonManager.GameStateManager != null)
-				n += " / " + string.Join(",", StateNames());
-			if (n != last_) { out_.WriteLine(frame_ + ": " + n + " t=" + Time.time); last_ = n; }
-			if (EngineLoop.exceptions_.Count > 0) { foreach (var e in EngineLoop.exceptions_) out_.WriteLine(e.ToString()); return false; }
+			GameSteps.Run(30 * 3);
+			foreach (int b in continue_buttons)
+			{
+				if (ui.buttons_[b].gameObject.activeInHierarchy)
+				{
+					UICamera.Notify(ui.buttons_[b].gameObject, "OnClick", null);
+					break;
+				}
+			}
 		}
-		return cond();
+		Assert.False(GameSteps.StateIs("Rewards"));
 	}
 
-	static string Items(RegisteredSlotVehicle r)
+	// the rank of the main player by the finish: one after those that finished before it
+	static int rankByFinish()
 	{
-		if (r == null) return " noreg";
-		string s = " items";
-		foreach (var i in r.current_lane_items_) s += " " + i.track_section_.GetSectionIndex() + "/" + i.current_lane_index_ + "/" + i.section_cp_index_;
-		return s + " lf " + r.last_factor_;
+		Player main = SingletonManager.PlayerManager.getMainPlayer();
+		int rank = 1;
+		foreach (Player player in SingletonManager.PlayerManager.getPlayers())
+			if (player != main && player.Finished && player.ResultTime < main.ResultTime)
+				++rank;
+		return rank;
 	}
 
-	static string Dump(SlotVehicle v)
+	// the cash of a rank: the event's base cash, less for each place after the first
+	static int cashForRank(int rank)
 	{
-		if (!v) return "none";
-		Rigidbody g = v.guided_rigid_body_, b = v.rigidbody;
-		return "guide " + g.position + " v " + g.velocity + " kin " + g.isKinematic + " grav " + g.useGravity + " fwd " + g.transform.forward
-			+ " | body " + b.position + " v " + b.velocity + " kin " + b.isKinematic + " grav " + b.useGravity + " | spd " + v.current_speed_ + " go " + v.go_factor_ + " st " + v.current_state_ + " motor " + v.getMotorForce() + " active " + v.gameObject.activeInHierarchy + Items(v.reg_vehicle_) + " ang " + (v.my_hinge_joint_ ? v.my_hinge_joint_.angle : 0) + " bodyfwd " + v.transform.forward;
-	}
-
-	System.Collections.Generic.IEnumerable<string> StateNames()
-	{
-		yield break;
+		float[] factors = { 1f, 0.8f, 0.6f, 0.4f };
+		return Mathf.FloorToInt(SingletonManager.GameScene.gameconfig_.event_basecash_ * factors[Mathf.Min(rank, 4) - 1]);
 	}
 
 	[Fact]
-	public void Probe()
+	public void TheTutorialRaceRunsFromTheStartToItsRewardAndTheSave()
 	{
-		if (Environment.GetEnvironmentVariable("RACE_PROBE") == null)
-			return;
 		Scenes.BuildFirstScene();
-		Assert.True(Until(() => Scenes.ActiveState() != null && Scenes.ActiveState().name == "RaceStart", 30 * 60));
+		Assert.True(GameSteps.RunUntil(() => GameSteps.StateIs("RaceStart")));
 		GameSceneBase scene = SingletonManager.GameScene;
-		bool ok = Until(() => scene.intro_ui_.gameObject.activeInHierarchy && scene.intro_ui_.tutorial_opener_.gameObject.activeInHierarchy, 30 * 30);
-		out_.WriteLine("opener shown " + ok);
+		Assert.Equal(GameModeTypes.TUTORIAL, scene.gamemode_.type_);
+
+		// the tutorial's title; its start button runs the intro and the countdown
+		Assert.True(GameSteps.RunUntil(() => scene.intro_ui_.tutorial_opener_.Active));
 		UICamera.Notify(scene.intro_ui_.button_msgs_[1].gameObject, "OnClick", null);
-		ok = Until(() => Scenes.ActiveState().name == "RacePlaying", 30 * 30);
-		out_.WriteLine("playing " + ok);
-		Input.SetTouches(new Touch { fingerId = 1, position = new Vector2(1200, 100), phase = TouchPhase.Began, tapCount = 1 });
-		Until(() => false, 1);
-		Input.SetTouches(new Touch { fingerId = 1, position = new Vector2(1200, 100), phase = TouchPhase.Stationary, tapCount = 1 });
-		out_.WriteLine("after press: status " + scene.TutorialStatus + " paused " + scene.is_paused_ + " ts " + Time.timeScale);
-		foreach (TrackSection sec in scene.track_.track_sections_)
-		{
-			var cps = sec.track_section_lanes_[0].lane_control_points_;
-			out_.WriteLine("section " + sec.GetSectionIndex() + " pos " + sec.transform.position + " rot " + sec.transform.rotation.eulerAngles + " cp0 " + cps[0].getPos() + " cp1 " + cps[1].getPos() + " last " + cps[cps.Length - 1].getPos() + " dist " + sec.section_distance_in_race_ + " amf " + cps[1].angular_movement_factor_);
-		}
-		dt_ = 0.02f;
-		global::Probe.out_ = out_;
-		global::Probe.v_ = SingletonManager.PlayerManager.getMainPlayer().vehicle_;
+		Assert.True(GameSteps.RunUntil(() => GameSteps.StateIs("RacePlaying")));
 
-		for (int k = 0; k < 40; ++k)
-		{
-			ok = Until(() => Scenes.ActiveState().name != "RacePlaying", 25);
-			foreach (Player p in SingletonManager.PlayerManager.getPlayers())
-				out_.WriteLine("  t=" + Time.time.ToString("F2") + " " + p.name + " q" + p.Quadrant + " " + Dump(p.vehicle_) + " lap " + p.CurrentLap + " dist " + p.CurrentRaceDistance);
-			if (ok) break;
-		}
-		out_.WriteLine("left playing " + ok + " " + scene.TutorialStatus + " paused " + scene.is_paused_);
-		foreach (var e in EngineLoop.exceptions_) out_.WriteLine(e.ToString());
+		// the race waits on the gas explained until the player presses the gas
+		GameSteps.Run(10);
+		Assert.True(scene.is_paused_);
+		Assert.Equal(IngameTutorialStatus.GAS_EXPLAINED, scene.TutorialStatus);
+		holdGas();
+		Assert.False(scene.is_paused_);
+		Assert.True(GameSteps.RunUntil(() => GameSteps.StateIs("Rewards"), RACE_FRAMES));
+
+		// both karts made the tutorial's laps; the player's rank is its place at the finish
+		Player main = SingletonManager.PlayerManager.getMainPlayer();
+		Assert.All(SingletonManager.PlayerManager.getPlayers(), player => Assert.True(player.Finished && player.CurrentLap > scene.gamemode_.Laps));
+		LastResult result = SingletonManager.GameInfo.last_result_;
+		int rank = rankByFinish();
+		Assert.Equal(rank, result.rank_);
+		Assert.Equal(cashForRank(rank), result.cash_won_);
+		Assert.Equal(100, result.GetTotalXPWon());      // the tutorial's XP: up to the next level
+		Assert.Equal(result.cash_won_, SingletonManager.SaveGame.current_cash_);
+		Assert.True(main.BestLapTime > 0f && main.BestLapTime < main.ResultTime);
+
+		// through the rewards back to the menu, which opens the career
+		continueThroughTheRewards();
+		Assert.True(GameSteps.RunUntil(() => SingletonManager.MenuScene != null && SingletonManager.MenuScene.top_menu_.tutorial_unlock_box_.Active));
+		Assert.Empty(EngineLoop.exceptions_);
+
+		// the save keeps the reward and the result
+		GameSteps.Restart();
+		SaveGame save = SingletonManager.SaveGame;
+		Assert.Equal(result.cash_won_, save.current_cash_);
+		Assert.Equal(100, save.current_xp_);
+		Assert.True(save.wasTutorialScreenShown(TutorialScreens.CAREER_START_SCREEN));
+		Assert.Equal(rank, save.GetRaceResult(0).best_rank_);
+		Assert.Empty(EngineLoop.exceptions_);
 	}
-}
 
-public class Probe : MonoBehaviour
-{
-	public static ITestOutputHelper out_;
-	public static SlotVehicle v_;
-	void FixedUpdate() { out_.WriteLine("   fixed z " + v_.guided_rigid_body_.position.z + " v " + v_.guided_rigid_body_.velocity.z + " err " + v_.getTrackError()); }
-	void Update() { out_.WriteLine("   update z " + v_.guided_rigid_body_.position.z + " v " + v_.guided_rigid_body_.velocity.z + " err " + v_.getTrackError()); }
+	[Fact]
+	public void ACupRaceFromTheMenuEndsWithItsResultAndOpensTheNextEvent()
+	{
+		startPastTheTutorial();
+		selectEvent("STREET_1", STREET_RACE);
+		GameSceneBase scene = SingletonManager.GameScene;
+		Assert.Equal(GameModeTypes.LADDER_RACE, scene.gamemode_.type_);
+		Assert.Equal(4, SingletonManager.PlayerManager.getPlayers().Length);
+
+		startIntro(scene.intro_ui_);
+		raceOnTheGas();
+
+		LastResult result = SingletonManager.GameInfo.last_result_;
+		Player main = SingletonManager.PlayerManager.getMainPlayer();
+		Assert.True(main.Finished && main.CurrentLap > scene.gamemode_.Laps);
+		Assert.Equal(rankByFinish(), result.rank_);
+		Assert.Equal(cashForRank(result.rank_), result.cash_won_);
+		Assert.Equal(Utils.ConvertTimeString(main.ResultTime, Utils.TimeType.MIN_SEC_MS_3DIGITS), result.score_txt_);
+		Assert.Equal(result.cash_won_, SingletonManager.SaveGame.current_cash_);
+
+		continueThroughTheRewards();
+		Assert.True(GameSteps.RunUntilIn("LevelSelection"));
+		SaveGame save = SingletonManager.SaveGame;
+		Assert.Equal(100 + result.GetTotalXPWon(), save.current_xp_);
+		Assert.Equal(result.rank_, save.GetRaceResult(STREET_RACE).best_rank_);
+		Assert.Equal(main.ResultTime, save.GetRaceResult(STREET_RACE).best_overall_);
+		// the cup's next event is open now
+		Assert.True(eventCard(STREET_RACE_2).GetComponent<TrackDescriptor>().states_[1].activeSelf);
+		Assert.Empty(EngineLoop.exceptions_);
+	}
+
+	[Fact]
+	public void AnEliminationFromTheMenuEliminatesTheLastUntilThePlayerIsOut()
+	{
+		startPastTheTutorial();
+		selectEvent("ELIMINATION_1", ELIMINATION_RACE);
+		GameSceneBase scene = SingletonManager.GameScene;
+		Assert.Equal(GameModeTypes.ELIMINATION, scene.gamemode_.type_);
+
+		startIntro(scene.intro_ui_);
+		raceOnTheGas();
+
+		// the last of each round left the track; the player, out of the race too, ranks after those still in
+		Player main = SingletonManager.PlayerManager.getMainPlayer();
+		Player[] players = SingletonManager.PlayerManager.getPlayers();
+		Array.Sort(players);
+		Player first_out = players[players.Length - 1];
+		Assert.NotSame(main, first_out);
+		Assert.True(first_out.Finished);
+		Assert.False(first_out.vehicle_.transform.parent.gameObject.activeSelf);
+		LastResult result = SingletonManager.GameInfo.last_result_;
+		Assert.Equal(Array.IndexOf(players, main) + 1, result.rank_);
+		Assert.True(result.rank_ > 1);
+		Assert.Equal(main.CurrentRaceProgress, result.score_);     // the distance the player made
+
+		continueThroughTheRewards();
+		Assert.True(GameSteps.RunUntilIn("LevelSelection"));
+		Assert.Equal(result.rank_, SingletonManager.SaveGame.GetRaceResult(ELIMINATION_RACE).best_rank_);
+		Assert.Empty(EngineLoop.exceptions_);
+	}
+
+	[Fact]
+	public void ABoostStartWinsTheCupRaceWithTheFullReward()
+	{
+		startPastTheTutorial();
+		selectEvent("STREET_1", STREET_RACE);
+		GameSceneBase scene = SingletonManager.GameScene;
+		startIntro(scene.intro_ui_);
+		boostStart(scene.countdown_ui_);
+
+		// the nitro of the boost start pushes the player's kart ahead of the field
+		Player main = SingletonManager.PlayerManager.getMainPlayer();
+		GameSteps.Run(1);
+		Assert.True(main.vehicle_.getNitroBoosterRemainingTime() > 0f);
+		Assert.True(GameSteps.RunUntil(() => GameSteps.StateIs("Rewards"), RACE_FRAMES));
+
+		LastResult result = SingletonManager.GameInfo.last_result_;
+		Assert.Equal(1, rankByFinish());
+		Assert.Equal(1, result.rank_);
+		Assert.True(result.won_);
+		Assert.Equal(cashForRank(1), result.cash_won_);
+		Assert.Equal(1, SingletonManager.SaveGame.PlayerStats.GetValue("CupRacesWon"));
+		Assert.Equal(1, SingletonManager.SaveGame.SessionStats.GetValue("EventsWon"));
+		Assert.Empty(EngineLoop.exceptions_);
+	}
+
+	[Fact]
+	public void AnEliminationWonByTheLastOneInEndsWithTheLastRival()
+	{
+		startPastTheTutorial();
+		selectEvent("ELIMINATION_1", ELIMINATION_RACE);
+		GameSceneBase scene = SingletonManager.GameScene;
+		startIntro(scene.intro_ui_);
+		boostStart(scene.countdown_ui_);
+		// ahead after the boost, the player takes the inner lane, the shorter way round
+		GameSteps.Run(30);
+		switchLane();
+		Assert.True(GameSteps.RunUntil(() => GameSteps.StateIs("Rewards"), RACE_FRAMES));
+
+		// the rivals went out one by one, their karts off the track but the last one's, which ended the race
+		Player main = SingletonManager.PlayerManager.getMainPlayer();
+		Player[] players = SingletonManager.PlayerManager.getPlayers();
+		Assert.Equal(players.Length - 2, Array.FindAll(players, player => !player.vehicle_.transform.parent.gameObject.activeSelf).Length);
+		Assert.True(main.vehicle_.transform.parent.gameObject.activeSelf);
+		LastResult result = SingletonManager.GameInfo.last_result_;
+		Assert.Equal(1, result.rank_);
+		Assert.Equal(cashForRank(1), result.cash_won_);
+		Assert.Equal(1, SingletonManager.SaveGame.PlayerStats.GetValue("EliminationRacesWon"));
+		Assert.Equal(1, SingletonManager.SaveGame.PlayerStats.GetValue("LaneSwitch"));
+		Assert.Empty(EngineLoop.exceptions_);
+	}
 }

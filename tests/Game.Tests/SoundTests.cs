@@ -52,7 +52,8 @@ public class SoundTests : IDisposable
 
 		AudioSource source = music();
 		Assert.True(source.isPlaying);
-		Assert.Contains(source.clip.name, Directory.GetFiles(Path.Combine(Scenes.RESOURCES, "music", "Epidemic")).Select(Path.GetFileNameWithoutExtension));
+		string[] menu_music = Directory.GetFiles(Path.Combine(Scenes.RESOURCES, "music", "Epidemic"));
+		Assert.Contains(source.clip.name, menu_music.Select(Path.GetFileNameWithoutExtension));
 		Assert.Equal(0.6f, source.volume, 3);
 		Assert.Empty(EngineLoop.exceptions_);
 	}
@@ -82,6 +83,74 @@ public class SoundTests : IDisposable
 		GameSteps.Run(1);
 		Assert.Equal(0.3f, music().volume, 3);
 		Assert.Equal(0.5f, AudioListener.volume, 3);
+		Assert.Empty(EngineLoop.exceptions_);
+	}
+
+	[Fact]
+	public void TheEffectsPauseWithTheRaceAndTheMusicGoesOn()
+	{
+		RaceSteps.PlayedTheTutorial();
+		GameSteps.Restart();
+		Assert.True(GameSteps.ToMainMenu());
+		RaceSteps.SelectEvent("STREET_1", 1);
+		RaceSteps.StartIntro();
+		RaceSteps.HoldGas();
+		GameSteps.Run(30);
+		Assert.False(AudioListener.pause);
+
+		// the back key pauses the race: the listener and the effects pause, an effect asked for is not played
+		Input.SetKey(KeyCode.Escape, true);
+		GameSteps.Run(1);
+		Input.SetKey(KeyCode.Escape, false);
+		Assert.True(GameSteps.RunUntilIn("Pause"));
+		Assert.True(AudioListener.pause);
+		Assert.True(SingletonManager.SoundTools.getSFXPaused());
+		SingletonManager.SoundTools.playSoundOneShot("premium_drop");
+		Assert.Empty(effects("premium_drop"));
+		GameSteps.Run(10);
+		Assert.True(music().isPlaying && music().ignoreListenerPause);
+
+		// resumed, the effects play again
+		UICamera.Notify(SingletonManager.GameScene.pause_ui_.resume_bt_.gameObject, "OnClick", null);
+		Assert.True(GameSteps.RunUntilIn("RacePlaying"));
+		Assert.False(AudioListener.pause);
+		SingletonManager.SoundTools.playSoundOneShot("premium_drop");
+		Assert.Single(effects("premium_drop"), s => s.isPlaying);
+		Assert.Empty(EngineLoop.exceptions_);
+	}
+
+	// the loop of the player's engine for its idle revs, on or off the gas
+	static AudioSource engineLoop(string name)
+	{
+		SlotVehicle kart = SingletonManager.PlayerManager.getMainPlayer().vehicle_;
+		return kart.transform.parent.GetComponentsInChildren<AudioSource>(true).Single(s => s.clip != null && s.clip.name == name);
+	}
+
+	[Fact]
+	public void TheEngineSoundFollowsTheGasAndTheRevs()
+	{
+		RaceSteps.PlayedTheTutorial();
+		GameSteps.Restart();
+		Assert.True(GameSteps.ToMainMenu());
+		RaceSteps.SelectEvent("STREET_1", 1);
+		RaceSteps.StartIntro();
+		AudioSource on_gas = engineLoop("KartOnIdle");
+		AudioSource off_gas = engineLoop("KartOffIdle");
+
+		// off the gas, the engine idles down: its off loop, at the lowest pitch
+		Assert.True(GameSteps.RunUntil(() => !on_gas.isPlaying, 30 * 3));
+		GameSteps.Run(15);
+		Assert.True(off_gas.isPlaying && off_gas.volume > 0f);
+		Assert.False(on_gas.isPlaying);
+		float idle_pitch = on_gas.pitch;
+
+		// on the gas, the on loop; its pitch rises with the revs as the kart speeds up
+		RaceSteps.HoldGas();
+		GameSteps.Run(15);
+		Assert.True(on_gas.isPlaying && on_gas.volume > off_gas.volume);
+		float pitch = on_gas.pitch;
+		GameSteps.Run(30);
+		Assert.True(idle_pitch < pitch && pitch < on_gas.pitch);
 		Assert.Empty(EngineLoop.exceptions_);
 	}
 }

@@ -92,7 +92,6 @@ public class StoreTests : IDisposable
 		Store store = openStore("Cash");
 
 		buy("CashPack1");
-		GameSteps.Run(30);
 		Assert.True(store.IsPremiumStore);
 		Assert.Equal(1000, SingletonManager.SaveGame.current_cash_);
 		Assert.Equal(20, SingletonManager.SaveGame.current_premium_);
@@ -110,6 +109,7 @@ public class StoreTests : IDisposable
 	{
 		// the welcome package, offered once the player reaches level 3, is bought through Google billing
 		Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
+		// (once a promotion runs: its dates come from the server's config file)
 		File.WriteAllLines(Path.Combine(Application.persistentDataPath, "PromotionData.cfg"), new[] { "StartDate=01/01/2020 00:00:00", "EndDate=01/01/2030 00:00:00", "PromotedVehicle=-1", "PromotionXPBonus=0", "PromotionPriceReduction=0", "UseUTC=1" });
 		SaveGame save = SingletonManager.SaveGame;
 		save.current_xp_ = 1500;

@@ -1,11 +1,13 @@
 // Stand-in for the Parse SDK: the game's backend server is not rebuilt; objects are kept in a plain
-// in-process store (per class name), queries run over that store and every task is complete at once.
+// in-process store (per class name) and queries run over that store. The work of a call is done at once; its
+// task completes on the next frame, as the SDK's tasks complete on their own threads, never within the call.
 // Cloud code and Facebook sign-in are not there: they answer faulted tasks.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
+using PluginStandIns;
 
 namespace Parse
 {
@@ -100,6 +102,11 @@ namespace Parse
 
 		public Task<ParseObject> FetchIfNeededAsync()
 		{
+			return Answer.Later(fetchNow());
+		}
+
+		Task<ParseObject> fetchNow()
+		{
 			if (ObjectId == null)
 				return Task.FromException<ParseObject>(new InvalidOperationException("Cannot fetch an object that has not been saved."));
 			ParseObject saved = Find(ClassName, ObjectId);
@@ -114,6 +121,11 @@ namespace Parse
 
 		public Task SaveAsync()
 		{
+			return Answer.Later(saveNow());
+		}
+
+		internal Task saveNow()
+		{
 			try
 			{
 				Save(this, new HashSet<ParseObject>());
@@ -126,6 +138,11 @@ namespace Parse
 		}
 
 		public static Task SaveAllAsync<T>(IEnumerable<T> objects) where T : ParseObject
+		{
+			return Answer.Later(saveAllNow(objects));
+		}
+
+		static Task saveAllNow<T>(IEnumerable<T> objects) where T : ParseObject
 		{
 			try
 			{
@@ -220,17 +237,27 @@ namespace Parse
 
 		public Task SignUpAsync()
 		{
+			return Answer.Later(signUpNow());
+		}
+
+		Task signUpNow()
+		{
 			if (string.IsNullOrEmpty(Username) || string.IsNullOrEmpty(password_))
 				return Task.FromException(new InvalidOperationException("Cannot sign up a user without a username and a password."));
 			if (findUser(Username) != null)
 				return Task.FromException(new InvalidOperationException("Username " + Username + " already taken."));
-			Task save = SaveAsync();
+			Task save = saveNow();
 			if (!save.IsFaulted)
 				current_user_ = this;
 			return save;
 		}
 
 		public static Task<ParseUser> LogInAsync(string username, string password)
+		{
+			return Answer.Later(logInNow(username, password));
+		}
+
+		static Task<ParseUser> logInNow(string username, string password)
 		{
 			ParseUser user = findUser(username);
 			if (user == null || user.password_ != password)
@@ -373,20 +400,20 @@ namespace Parse
 		public Task<IEnumerable<T>> FindAsync()
 		{
 			IEnumerable<T> page = matches().Skip(skip_).Take(limit_).ToList();
-			return Task.FromResult(page);
+			return Answer.Later(Task.FromResult(page));
 		}
 
 		public Task<int> CountAsync()
 		{
-			return Task.FromResult(matches().Count);
+			return Answer.Later(Task.FromResult(matches().Count));
 		}
 
 		public Task<T> GetAsync(string objectId)
 		{
 			T found = ParseObject.Find(class_name_, objectId) as T;
 			if (found == null)
-				return Task.FromException<T>(new InvalidOperationException("Object not found: " + class_name_ + " " + objectId));
-			return Task.FromResult(found);
+				return Answer.Later(Task.FromException<T>(new InvalidOperationException("Object not found: " + class_name_ + " " + objectId)));
+			return Answer.Later(Task.FromResult(found));
 		}
 
 		static bool IsNumber(object value)
@@ -424,7 +451,7 @@ namespace Parse
 	{
 		public static Task<T> CallFunctionAsync<T>(string name, IDictionary<string, object> parameters)
 		{
-			return Task.FromException<T>(new InvalidOperationException("No cloud code here: " + name));
+			return Answer.Later(Task.FromException<T>(new InvalidOperationException("No cloud code here: " + name)));
 		}
 	}
 
@@ -432,7 +459,37 @@ namespace Parse
 	{
 		public static Task<ParseUser> LogInAsync(string userId, string accessToken, DateTime expiration)
 		{
-			return Task.FromException<ParseUser>(new InvalidOperationException("No Facebook here."));
+			return Answer.Later(Task.FromException<ParseUser>(new InvalidOperationException("No Facebook here.")));
+		}
+	}
+
+	// A task that completes on the next frame as the finished one did.
+	static class Answer
+	{
+		public static Task<T> Later<T>(Task<T> done)
+		{
+			var later = new TaskCompletionSource<T>();
+			PluginCallbacks.Post(() =>
+			{
+				if (done.IsFaulted)
+					later.SetException(done.Exception.InnerExceptions);
+				else
+					later.SetResult(done.Result);
+			});
+			return later.Task;
+		}
+
+		public static Task Later(Task done)
+		{
+			var later = new TaskCompletionSource<bool>();
+			PluginCallbacks.Post(() =>
+			{
+				if (done.IsFaulted)
+					later.SetException(done.Exception.InnerExceptions);
+				else
+					later.SetResult(true);
+			});
+			return later.Task;
 		}
 	}
 }

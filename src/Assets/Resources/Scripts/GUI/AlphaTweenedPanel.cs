@@ -144,6 +144,7 @@ public class AlphaTweenedPanel : MonoBehaviour
 	{
 		active_ = false;
 		callback_ = null;
+		if (tween_ != null) tween_.enabled = false;
 		NGUITools.SetActive(gameObject, false);	
 	}
 }

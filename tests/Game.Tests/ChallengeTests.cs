@@ -1,0 +1,187 @@
+// Challenges: a player challenges another player to beat his lap on a track; the other player answers the
+// challenge with a race against the ghost of that lap. Each logs in to the game's backend (the Parse
+// stand-in, an in-process store) through the game's own login; a failed sign-up is tried again, then shown.
+using System;
+using System.IO;
+using Parse;
+using UnityEngine;
+using Xunit;
+
+[Collection("Engine")]
+public class ChallengeTests : IDisposable
+{
+	const string RICO = "GP_2001";
+
+	readonly string data_path_ = Path.Combine(Path.GetTempPath(), "challenge-tests-" + Guid.NewGuid().ToString("N"));
+
+	public ChallengeTests()
+	{
+		EngineLoop.Reset();
+		OnlineSteps.Online();
+		Application.persistentDataPath = data_path_;
+		Resources.root = Scenes.RESOURCES;
+		Scenes.Register();
+	}
+
+	public void Dispose()
+	{
+		EngineLoop.Reset();
+		OnlineSteps.Offline();
+		foreach (string path in new[] { data_path_, data_path_ + "-rico" })
+			if (Directory.Exists(path))
+				Directory.Delete(path, true);
+	}
+
+	// the challenges button of the main menu: a player who is not logged in is logged in first
+	static ChallengeMode openChallenges()
+	{
+		if (!SingletonManager.CommunityManager.LoggedIn)
+		{
+			GameSteps.Press("ChallengeButton");
+			Assert.True(GameSteps.RunUntil(() => SingletonManager.CommunityManager.LoggedIn && GameObject.Find("ChallengeButton") != null));
+		}
+		GameSteps.Press("ChallengeButton");
+		Assert.True(GameSteps.RunUntilIn("ChallengeMode"));
+		return (ChallengeMode)Scenes.ActiveState();
+	}
+
+	// the race's title, then the driver against the opponent's time, each with its button; the countdown
+	static void startChallengeIntro()
+	{
+		IntroUI intro = SingletonManager.GameScene.intro_ui_;
+		Assert.True(GameSteps.RunUntil(() => intro.opener_.Active));
+		UICamera.Notify(intro.button_msgs_[0].gameObject, "OnClick", null);
+		Assert.True(GameSteps.RunUntil(() => intro.time_attack_scroller_.gameObject.activeInHierarchy));
+		GameSteps.Run(60);
+		UICamera.Notify(intro.button_msgs_[2].gameObject, "OnClick", null);
+		Assert.True(GameSteps.RunUntil(() => GameSteps.StateIs("RacePlaying")));
+	}
+
+	// the player's challenges in the store
+	static ParseObject[] challenges()
+	{
+		var query = ParseObject.GetQuery("Challenges").FindAsync();
+		GameSteps.Run(1);
+		return System.Linq.Enumerable.ToArray(query.Result);
+	}
+
+	[Fact]
+	public void AChallengeIsSentToAnotherPlayerWhoAnswersIt()
+	{
+		OnlineSteps.SignUp(RICO, "Rico");
+		OnlineSteps.SignUp(OnlineSteps.PLAYER, "Me");
+		ParseUser.LogOut();
+		RaceSteps.PlayedTheTutorial();
+		OnlineSteps.JoinedOnline();
+		GameSteps.Restart();
+		Assert.True(GameSteps.ToMainMenu());
+
+		// a new challenge to someone at random (Rico), with the first kart on its track
+		openChallenges();
+		GameSteps.Run(10);
+		GameSteps.Press("CreateChallengeCard");
+		Assert.True(GameSteps.RunUntil(() => GameObject.Find("RandomButton") != null));
+		GameSteps.Press("RandomButton");
+		Assert.True(GameSteps.RunUntilIn("Garage"));
+		GameSteps.Press("ContinueButton");
+		Assert.True(GameSteps.RunUntilIn("ChallengeMode"));
+		GameSteps.Press(Content.TRACK_SCENE + "_1");
+		Assert.True(GameSteps.RunUntilIn("PowerUpSelection"));
+		GameSteps.Press("StartButton");
+		Assert.True(GameSteps.RunUntil(() => GameSteps.StateIs("RaceStart")));
+		Assert.Equal(GameModeTypes.TIME_CHALLENGE, SingletonManager.GameScene.gamemode_.type_);
+
+		// the warm-up lap, then the timed lap with the thumb off the gas for a while; the challenge is sent
+		startChallengeIntro();
+		RaceSteps.HoldGas();
+		Player me = SingletonManager.PlayerManager.getMainPlayer();
+		Assert.True(GameSteps.RunUntil(() => me.CurrentLap == 2));
+		GameSteps.Run(10);
+		Input.SetTouches();
+		GameSteps.Run(20);
+		RaceSteps.HoldGas();
+		IngameUI hud = SingletonManager.GameScene.ingame_ui_;
+		Assert.True(GameSteps.RunUntil(() => hud.challenge_continue_bt_.gameObject.activeInHierarchy));
+		float my_time = me.BestLapTime;
+		UICamera.Notify(hud.challenge_continue_bt_.gameObject, "OnClick", null);
+		Assert.True(GameSteps.RunUntil(() => GameSteps.StateIs("Rewards")));
+		GameSteps.Run(30);
+
+		ParseObject challenge = Assert.Single(challenges());
+		Assert.Equal(OnlineSteps.PLAYER, challenge.Get<string>("challenger"));
+		Assert.Equal(RICO, challenge.Get<string>("challengee"));
+		Assert.Equal(1, challenge.Get<int>("track"));
+		Assert.True(challenge.Get<bool>("active"));
+		Assert.NotEmpty(challenge.Get<ParseObject>("Ghost").Get<byte[]>("Data"));
+		Assert.True(SingletonManager.SaveGame.has_created_challenge_);
+		Assert.Empty(EngineLoop.exceptions_);
+
+		// Rico's game, logged in on his device: the challenge is on his list
+		EngineLoop.Reset();
+		Application.persistentDataPath = data_path_ + "-rico";
+		OnlineSteps.Done(ParseUser.LogInAsync(RICO, "NoPassSet"));
+		SingletonManager.SaveGame.CommunityID = RICO;
+		SingletonManager.SaveGame.AcceptedOnlineService = true;
+		RaceSteps.PlayedTheTutorial();
+		GameSteps.Restart();
+		Assert.True(GameSteps.ToMainMenu());
+		ChallengeMode state = openChallenges();
+		ChallengeCardDescriptor card = state.ui_.challenges_[0];
+		Assert.True(GameSteps.RunUntil(() => card.gameObject.activeInHierarchy));
+		Assert.Equal("Challenge_" + challenge.ObjectId, card.name);
+		Assert.Equal("Me", card.name_.text);
+		Assert.True(card.states_[1].activeSelf);
+
+		// he answers it: his race against my ghost and my time, on the gas all the way, beats it
+		state.OnChallengeAccepted(card.gameObject);
+		Assert.True(GameSteps.RunUntilIn("Garage"));
+		GameSteps.Press("ContinueButton");
+		Assert.True(GameSteps.RunUntilIn("PowerUpSelection"));
+		GameSteps.Press("StartButton");
+		Assert.True(GameSteps.RunUntil(() => GameSteps.StateIs("RaceStart")));
+		Assert.Equal(my_time, SingletonManager.GameScene.ghost_.targetscore_);
+		startChallengeIntro();
+		RaceSteps.HoldGas();
+		hud = SingletonManager.GameScene.ingame_ui_;
+		Assert.True(GameSteps.RunUntil(() => hud.continue_bt_.gameObject.activeInHierarchy));
+		Assert.True(SingletonManager.PlayerManager.getMainPlayer().BestLapTime < my_time);
+		UICamera.Notify(hud.continue_bt_.gameObject, "OnClick", null);
+		Assert.True(GameSteps.RunUntil(() => GameSteps.StateIs("Rewards")));
+		GameSteps.Run(30);
+
+		// the challenge is over: a loss for me, its creator
+		challenge = Assert.Single(challenges());
+		Assert.False(challenge.Get<bool>("active"));
+		Assert.Equal(0, challenge.Get<int>("wins"));
+		Assert.Equal(1, challenge.Get<int>("losses"));
+		Assert.Empty(EngineLoop.exceptions_);
+	}
+
+	[Fact]
+	public void AFailedSignUpIsRetriedThenShownInTheLoginWindow()
+	{
+		// a player who has not joined the online service yet, logged in to Facebook on his device
+		GameSteps.PlayedTheTutorial();
+		GameSteps.Restart();
+		Assert.True(GameSteps.ToMainMenu());
+		SingletonManager.CommunityManager.Facebook.LogInForTest("4711");
+
+		GameSteps.Press("ChallengeButton");
+		Messagebox login = SingletonManager.MenuScene.top_menu_.login_box_;
+		Assert.True(GameSteps.RunUntil(() => login.gameObject.activeSelf && login.states_[0].activeSelf));
+
+		// with Facebook: the sign-up on the backend fails (its cloud code answers an error) and is tried again
+		UICamera.Notify(login.button_msg_[2].gameObject, "OnClick", null);
+		GameSteps.Run(4);
+		Assert.True(login.states_[1].activeSelf);
+		Assert.True(GameSteps.RunUntil(() => login.states_[2].activeSelf));
+		Assert.False(SingletonManager.CommunityManager.LoggedIn);
+
+		// closed, the main menu is back
+		UICamera.Notify(login.button_msg_[3].gameObject, "OnClick", null);
+		Assert.True(GameSteps.RunUntil(() => !login.gameObject.activeSelf && GameObject.Find("ChallengeButton") != null));
+		Assert.Equal("MainMenu", Scenes.ActiveState().name);
+		Assert.Equal("FB_4711", SingletonManager.SaveGame.CommunityID);
+		Assert.Empty(EngineLoop.exceptions_);
+	}
+}

@@ -1,0 +1,67 @@
+// Steps of a player that tests of several jobs take to race (the same as the race tests' own): from the main
+// menu to an event of a cup and its start, the intro, the race with the thumb on the gas until the rewards.
+using UnityEngine;
+using Xunit;
+
+public static class RaceSteps
+{
+	const int RACE_FRAMES = 30 * 60;
+
+	// The player has raced the tutorial (its level and XP): the menu gives the karts of the level.
+	public static void PlayedTheTutorial()
+	{
+		SingletonManager.SaveGame.current_xp_ = 100;
+		SingletonManager.SaveGame.current_playerlvl_ = 1;
+		GameSteps.PlayedTheTutorial();
+	}
+
+	// From the main menu: the street group, a cup, an event's card (named after its track and id), the garage's
+	// kart and the power-ups' start; the game loads the race.
+	public static void SelectEvent(string cup, int event_id)
+	{
+		SelectEvent(SingletonManager.MenuScene.SeriesGroups[0].GroupName, cup, event_id);
+	}
+
+	// The same from another group of the main menu.
+	public static void SelectEvent(string group, string cup, int event_id)
+	{
+		GameSteps.Press(group);
+		Assert.True(GameSteps.RunUntilIn("CupSelection"));
+		UICamera.Notify(GameObject.Find(cup).transform.Find("State0/StartButton").gameObject, "OnClick", null);
+		Assert.True(GameSteps.RunUntilIn("LevelSelection"));
+		UICamera.Notify(GameObject.Find(Content.TRACK_SCENE + "_" + event_id), "OnClick", null);
+		Assert.True(GameSteps.RunUntilIn("Garage"));
+		GameSteps.Press("ContinueButton");
+		Assert.True(GameSteps.RunUntilIn("PowerUpSelection"));
+		GameSteps.Press("StartButton");
+		Assert.True(GameSteps.RunUntil(() => GameSteps.StateIs("RaceStart")));
+	}
+
+	// The race's title, then the drivers on the grid: the start button goes on from each; the countdown follows.
+	public static void StartIntro()
+	{
+		IntroUI intro = SingletonManager.GameScene.intro_ui_;
+		Assert.True(GameSteps.RunUntil(() => intro.opener_.Active));
+		UICamera.Notify(intro.button_msgs_[0].gameObject, "OnClick", null);
+		Assert.True(GameSteps.RunUntil(() => !intro.opener_.Active));
+		Assert.True(GameSteps.RunUntil(() => intro.opener_.Active));
+		UICamera.Notify(intro.button_msgs_[0].gameObject, "OnClick", null);
+		Assert.True(GameSteps.RunUntil(() => GameSteps.StateIs("RacePlaying")));
+	}
+
+	// The player's thumb goes down in the gas area (bottom right) and stays there.
+	public static void HoldGas()
+	{
+		Vector2 gas = new Vector2(Screen.width - 80, 80);
+		Input.SetTouches(new Touch { fingerId = 1, position = gas, phase = TouchPhase.Began, tapCount = 1 });
+		GameSteps.Run(1);
+		Input.SetTouches(new Touch { fingerId = 1, position = gas, phase = TouchPhase.Stationary, tapCount = 1 });
+	}
+
+	// The race runs with the player on the gas until its end, the rewards.
+	public static void RaceOnTheGas()
+	{
+		HoldGas();
+		Assert.True(GameSteps.RunUntil(() => GameSteps.StateIs("Rewards"), RACE_FRAMES));
+	}
+}

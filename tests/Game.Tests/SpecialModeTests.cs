@@ -1,0 +1,291 @@
+// The special races and the daily challenge, each run from the program's start with a save past the tutorial:
+// the player picks the event in the menu and races it with the thumb on the gas (a touch in the gas area that
+// the game's human controller registers) until the mode's own rules give the result. The time trial against the
+// ghost of the best lap, to its rewards; the drift and the crash event, to their points (the game restarts them
+// on continue, they give no rewards); the day's challenge that the menu shows first, counted by the rewards.
+// Then the rules they rest on: a lap slower than the ghost's loses the time trial; the crash event's clock and
+// points while the car is off the slot; a lost race does not count for the daily challenge, the race that
+// meets it pays its reward.
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+[Collection("Engine")]
+public class SpecialModeTests : IDisposable
+{
+	const int TIME_TRIAL = 21;
+	const int DRIFT = 22;
+	const int CRASH = 23;
+	const int STREET_RACE = 1;          // the first cup race of the street cup
+	const string SPECIAL = "SPECIAL";   // the group of the special races' cups
+	const string STREET = "STREET";
+
+	readonly string data_path_ = Path.Combine(Path.GetTempPath(), "special-mode-tests-" + Guid.NewGuid().ToString("N"));
+
+	public SpecialModeTests()
+	{
+		EngineLoop.Reset();
+		Application.persistentDataPath = data_path_;
+		Resources.root = Scenes.RESOURCES;
+		Scenes.Register();
+	}
+
+	public void Dispose()
+	{
+		EngineLoop.Reset();
+		if (Directory.Exists(data_path_))
+			Directory.Delete(data_path_, true);
+	}
+
+	// The player has raced the tutorial and seen the main menu's introduction (that leads to the first group's
+	// cups), and starts the game again: the day's challenge, then the main menu.
+	static void startPastTheTutorial()
+	{
+		playedTheTutorial();
+		Assert.Equal("DailyChallengeState", GameSteps.Restart().name);
+		Assert.True(GameSteps.ToMainMenu());
+	}
+
+	static void playedTheTutorial()
+	{
+		SingletonManager.SaveGame.setTutorialScreenShown(TutorialScreens.MAIN_MENU_INTRODUCTION);
+		RaceSteps.PlayedTheTutorial();
+	}
+
+	// The event of a group's cup from the main menu, its intro, and the race running with the thumb on the gas.
+	static GameMode raceOnTheGas(string group, string cup, int event_id)
+	{
+		RaceSteps.SelectEvent(group, cup, event_id);
+		RaceSteps.StartIntro();
+		RaceSteps.HoldGas();
+		return SingletonManager.GameScene.gamemode_;
+	}
+
+	// From the rewards' rank (and the daily challenges) on until the game leaves the race for the menu.
+	static void continueThroughTheRewards()
+	{
+		RewardsUI ui = SingletonManager.GameScene.rewards_ui_;
+		int[] continue_buttons = { 0, 1, 3, 5 };
+		for (int i = 0; i < 10 && GameSteps.StateIs("Rewards"); ++i)
+		{
+			GameSteps.Run(30 * 3);
+			foreach (int b in continue_buttons)
+			{
+				if (ui.buttons_[b].gameObject.activeInHierarchy)
+				{
+					UICamera.Notify(ui.buttons_[b].gameObject, "OnClick", null);
+					break;
+				}
+			}
+		}
+		Assert.True(GameSteps.RunUntilIn("LevelSelection"));
+	}
+
+	// From the event selection the menu opens after a race, back to the cups and to the main menu.
+	static void backToTheMainMenu()
+	{
+		GameSteps.Press("BackButton");
+		Assert.True(GameSteps.RunUntilIn("CupSelection"));
+		GameSteps.Press("BackButton");
+		Assert.True(GameSteps.RunUntilIn("MainMenu"));
+	}
+
+	static ObjectiveStatus dailyStatus()
+	{
+		SaveGame save = SingletonManager.SaveGame;
+		return save.CurrentDailys.Count > 0 ? save.CurrentDailys[0] : null;
+	}
+
+	[Fact]
+	public void ATimeTrialFromTheMenuIsWonByALapFasterThanTheGhostAndEndsInTheRewards()
+	{
+		startPastTheTutorial();
+		GameMode mode = raceOnTheGas(SPECIAL, "TIME_TRIAL_1", TIME_TRIAL);
+		Assert.Equal(GameModeTypes.TIME_TRIAL, mode.type_);
+		Assert.True(GameSteps.RunUntil(() => GameSteps.StateIs("Rewards")));
+
+		// the flying second lap beat the ghost of the first (the time to beat once it was driven)
+		Player player = SingletonManager.PlayerManager.getMainPlayer();
+		Assert.True(player.GetLapTime(1) < player.GetLapTime(0));
+		Assert.Equal(player.GetLapTime(1), player.BestLapTime);
+		IngameUI ui = SingletonManager.GameScene.ingame_ui_;
+		Assert.Equal(Localization.Get("LB_IG_WON"), ui.result_header_.text);
+		Assert.Equal(Localization.Get("LB_IG_WON_DESC"), ui.result_desc_.text);
+
+		// alone on the track the player is first: the event's result and its cash
+		RaceResult result = SingletonManager.SaveGame.GetRaceResult(TIME_TRIAL);
+		Assert.Equal(1, result.best_rank_);
+		Assert.Equal(player.BestLapTime, result.best_lap_);
+		Assert.Equal(SingletonManager.GameScene.gameconfig_.event_basecash_, SingletonManager.GameInfo.last_result_.cash_won_);
+		Assert.Empty(EngineLoop.exceptions_);
+	}
+
+	[Fact]
+	public void ATimeTrialLapSlowerThanTheGhostLosesIt()
+	{
+		startPastTheTutorial();
+		raceOnTheGas(SPECIAL, "TIME_TRIAL_1", TIME_TRIAL);
+		Player player = SingletonManager.PlayerManager.getMainPlayer();
+		Assert.True(GameSteps.RunUntil(() => player.CurrentLap == 2));
+
+		// the first lap is the ghost's now, its time the one to beat
+		TimeTrialUI mode_ui = (TimeTrialUI)SingletonManager.GameScene.ingame_ui_.current_mode_ui_;
+		string ghost_time = Utils.ConvertTimeString(player.GetLapTime(0), Utils.TimeType.MIN_SEC_MS_3DIGITS);
+		Assert.Equal(ghost_time, mode_ui.opponent_time_.text);
+
+		// off the gas for two seconds: the ghost, driving that lap again, goes ahead of the player
+		Input.SetTouches();
+		GameSteps.Run(30 * 2);
+		Assert.Equal(2, player.CurrentRank);
+		RaceSteps.HoldGas();
+		Assert.True(GameSteps.RunUntil(() => SingletonManager.GameScene.gamemode_.HasEnded()));
+		Assert.True(player.GetLapTime(1) > player.GetLapTime(0));
+		Assert.Equal(player.GetLapTime(0), player.BestLapTime);
+		IngameUI ui = SingletonManager.GameScene.ingame_ui_;
+		Assert.Equal(Localization.Get("LB_IG_LOST"), ui.result_header_.text);
+		Assert.Equal(Localization.Get("LB_IG_LOST_DESC"), ui.result_desc_.text);
+		Assert.Equal(ghost_time, mode_ui.opponent_time_.text);
+		Assert.Empty(EngineLoop.exceptions_);
+	}
+
+	[Fact]
+	public void ADriftEventFromTheMenuEndsWithItsPointsAndStartsAgainOnContinue()
+	{
+		startPastTheTutorial();
+		GameMode mode = raceOnTheGas(SPECIAL, "DRIFT_1", DRIFT);
+		Assert.Equal(GameModeTypes.DRIFT_MODE, mode.type_);
+
+		// its lap done, the drift's points: a kart on the stand-in's rigid hinge never swings out, it makes none
+		Player player = SingletonManager.PlayerManager.getMainPlayer();
+		Assert.True(GameSteps.RunUntil(() => mode.HasEnded()));
+		Assert.Equal(mode.Laps + 1, player.CurrentLap);
+		IngameUI ui = SingletonManager.GameScene.ingame_ui_;
+		Assert.Equal("points0", ui.result_desc_.text);
+		Assert.Equal("Pts: 0", ((DriftModeUI)ui.current_mode_ui_).lbl_drift_points_.text);
+
+		// no rewards for a drift: the continue button starts the event again
+		GameSteps.Run(30 * 6);
+		Assert.True(GameSteps.StateIs("RacePlaying"));
+		UICamera.Notify(ui.continue_bt_.gameObject, "OnClick", null);
+		Assert.True(GameSteps.StateIs("RaceStart"));
+		Assert.True(SingletonManager.SaveGame.GetRaceResult(DRIFT).best_rank_ < 1);
+		Assert.Empty(EngineLoop.exceptions_);
+	}
+
+	[Fact]
+	public void ACrashEventFromTheMenuEndsAfterItsTimeOnTheSlot()
+	{
+		startPastTheTutorial();
+		GameMode mode = raceOnTheGas(SPECIAL, "CRASH_1", CRASH);
+		Assert.Equal(GameModeTypes.CRASH_MODE, mode.type_);
+
+		float start = Time.time;
+		Assert.True(GameSteps.RunUntil(() => mode.HasEnded()));
+		Assert.InRange(Time.time - start, 9.5f, 10.5f);     // the event's ten seconds
+		DriftModeUI mode_ui = (DriftModeUI)SingletonManager.GameScene.ingame_ui_.current_mode_ui_;
+		Assert.Equal("0:00", mode_ui.countdown_.text);
+		Assert.Equal("points0", SingletonManager.GameScene.ingame_ui_.result_desc_.text);
+		Assert.True(GameSteps.StateIs("RacePlaying"));
+		Assert.Empty(EngineLoop.exceptions_);
+	}
+
+	[Fact]
+	public void ACrashStopsTheCrashEventsClockAndItsPointsWaitForTheCarBackOnTheSlot()
+	{
+		startPastTheTutorial();
+		GameMode mode = raceOnTheGas(SPECIAL, "CRASH_1", CRASH);
+		GameSteps.Run(30 * 2);
+
+		// the bail button of the crash event throws the car off the slot
+		IngameUI ui = SingletonManager.GameScene.ingame_ui_;
+		UICamera.Notify(ui.shield_button_.gameObject, "OnClick", null);
+		GameSteps.Run(1);
+		SlotVehicle car = SingletonManager.PlayerManager.getMainPlayer().vehicle_;
+		Assert.Equal(CarState.DETACHED, car.current_state_);
+		DriftModeUI mode_ui = (DriftModeUI)ui.current_mode_ui_;
+		string clock = mode_ui.countdown_.text;
+
+		// longer than the event's time: the clock stands, the crash's points grow, none is counted yet (the car
+		// comes back only once it lies still on the ground, which the stand-in has none of)
+		GameSteps.Run(30 * 12);
+		Assert.False(mode.HasEnded());
+		Assert.Equal(clock, mode_ui.countdown_.text);
+		Assert.Equal("Pts: 0", mode_ui.lbl_drift_points_.text);
+		Assert.StartsWith("+ ", mode_ui.lbl_adding_points_.text);
+		Assert.True(int.Parse(mode_ui.lbl_adding_points_.text.Substring(2)) > 0);
+		Assert.Empty(EngineLoop.exceptions_);
+	}
+
+	[Fact]
+	public void TheDailyChallengeOfTheMenuCountsARaceWonAfterIt()
+	{
+		// the menu opens with the day's challenge, which goes with the player into the races
+		playedTheTutorial();
+		Assert.Equal("DailyChallengeState", GameSteps.Restart().name);
+		Challenge daily = SingletonManager.MenuScene.GetDailyChallengeByID(dailyStatus().id_);
+		Assert.Equal(0, dailyStatus().status_);
+		Assert.True(GameSteps.ToMainMenu());
+		Assert.Same(daily, Assert.Single(SingletonManager.GameInfo.SelectedChallenges));
+
+		raceOnTheGas(SPECIAL, "TIME_TRIAL_1", TIME_TRIAL);
+		Assert.True(GameSteps.RunUntil(() => GameSteps.StateIs("Rewards")));
+		// on from the rank's reward (its first press ends its counting): the challenge's card, one of its two
+		// races won
+		RewardsUI ui = SingletonManager.GameScene.rewards_ui_;
+		for (int i = 0; i < 3 && !ui.daily_challenge_reward_.gameObject.activeInHierarchy; ++i)
+		{
+			GameSteps.Run(30 * 3);
+			UICamera.Notify(ui.buttons_[0].gameObject, "OnClick", null);
+			GameSteps.Run(1);
+		}
+		Assert.True(ui.daily_challenge_reward_.gameObject.activeInHierarchy);
+		Assert.Equal(1, dailyStatus().status_);
+		Assert.True(dailyStatus().status_ < daily.requirement_);
+		continueThroughTheRewards();
+		Assert.Equal(1, dailyStatus().status_);
+		Assert.Empty(EngineLoop.exceptions_);
+	}
+
+	[Fact]
+	public void ALostRaceLeavesTheDailyChallengeAndTheRaceThatMeetsItPaysItsReward()
+	{
+		startPastTheTutorial();
+		SaveGame save = SingletonManager.SaveGame;
+		Challenge daily = SingletonManager.MenuScene.GetDailyChallengeByID(dailyStatus().id_);
+
+		// a cup race lost to the AI
+		raceOnTheGas(STREET, "STREET_1", STREET_RACE);
+		Assert.True(GameSteps.RunUntil(() => GameSteps.StateIs("Rewards")));
+		Assert.True(SingletonManager.GameInfo.last_result_.rank_ > 1);
+		continueThroughTheRewards();
+		Assert.Equal(0, dailyStatus().status_);
+
+		// two won time trials meet the challenge: it pays its stars and leaves the day's challenges
+		backToTheMainMenu();
+		raceOnTheGas(SPECIAL, "TIME_TRIAL_1", TIME_TRIAL);
+		Assert.True(GameSteps.RunUntil(() => GameSteps.StateIs("Rewards")));
+		continueThroughTheRewards();
+		Assert.Equal(1, dailyStatus().status_);
+
+		int premium = save.current_premium_;
+		int level = save.current_playerlvl_;
+		// the same event again, from the event selection the menu opens after the race
+		GameSteps.Press(Content.TRACK_SCENE + "_" + TIME_TRIAL);
+		Assert.True(GameSteps.RunUntilIn("Garage"));
+		GameSteps.Press("ContinueButton");
+		Assert.True(GameSteps.RunUntilIn("PowerUpSelection"));
+		GameSteps.Press("StartButton");
+		Assert.True(GameSteps.RunUntil(() => GameSteps.StateIs("RaceStart")));
+		RaceSteps.StartIntro();
+		RaceSteps.HoldGas();
+		Assert.True(GameSteps.RunUntil(() => GameSteps.StateIs("Rewards")));
+		continueThroughTheRewards();
+		Assert.Null(dailyStatus());
+		// the stars: the challenge's, with those of the race (its drops, a level reached)
+		int race_premium = SingletonManager.GameInfo.last_result_.premium_collected_ + (save.current_playerlvl_ - level) * SingletonManager.GameConfig.premium_per_levelup_;
+		Assert.True(daily.GetPremiumReward() > 0);
+		Assert.Equal(premium + race_premium + daily.GetPremiumReward(), save.current_premium_);
+		Assert.Empty(EngineLoop.exceptions_);
+	}
+}
