@@ -414,8 +414,8 @@ public class Content
 		};
 	}
 
-	// a series of one group of events, open to the karts
-	static EventSeries specialSeries(int id, string series_name, AiConfig ai_config, params EventConfig[] race_events)
+	// a series of one group of events, open to the karts, and the friends' race that every series has
+	EventSeries specialSeries(int id, string series_name, AiConfig ai_config, params EventConfig[] race_events)
 	{
 		return SceneFile.Asset(new EventSeries
 		{
@@ -429,6 +429,7 @@ public class Content
 			event_groups_ = new EventGroupDescription[]
 			{
 				new EventGroupDescription { group_id_ = 0, events_ = race_events, ai_upgrades_ = new float[] { 0f, 0f, 0f, 0f } },
+				new EventGroupDescription { group_id_ = 1, events_ = new EventConfig[] { raceEvent(30 + id, 130 + id, GameModeTypes.TIME_ATTACK_FRIENDS) }, ai_upgrades_ = new float[] { 0.1f, 0.1f, 0.1f, 0.1f } },
 			},
 		});
 	}

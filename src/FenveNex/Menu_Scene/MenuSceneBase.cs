@@ -1722,11 +1722,6 @@ public class MenuSceneBase : MonoBehaviour
                 }
 
                 var friendEvents = series_group_[c].series_list_[e].GetFriendEvents();
-                if (friendEvents == null)
-                {
-                    continue;
-                }
-
 				for (var i = 0; i < friendEvents.Length; i++)
                 {
 					lb_ids.Add(friendEvents[i].lb_id_);
