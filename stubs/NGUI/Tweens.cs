@@ -34,7 +34,6 @@ public abstract class UITweener : MonoBehaviour
 	bool play_started_;
 	float delay_left_;
 
-	public float tweenFactor { get { return factor_; } }
 
 	void Update()
 	{
@@ -112,11 +111,6 @@ public abstract class UITweener : MonoBehaviour
 	public void PlayForward()
 	{
 		Play(true);
-	}
-
-	public void PlayReverse()
-	{
-		Play(false);
 	}
 
 	// Back to the start of the current direction, applied at once; the delay is waited again.

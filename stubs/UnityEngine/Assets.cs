@@ -141,23 +141,12 @@ namespace UnityEngine
 			pixels_ = new Color[width * height];
 		}
 
-		public Color GetPixel(int x, int y)
-		{
-			if (width == 0 || height == 0)
-				return new Color(0f, 0f, 0f, 0f);
-			x = Math.Clamp(x, 0, width - 1);
-			y = Math.Clamp(y, 0, height - 1);
-			return pixels_[y * width + x];
-		}
-
 		public void SetPixel(int x, int y, Color color)
 		{
 			if (x >= 0 && y >= 0 && x < width && y < height)
 				pixels_[y * width + x] = color;
 		}
 
-		public Color[] GetPixels() { return (Color[])pixels_.Clone(); }
-		public void SetPixels(Color[] colors) { Array.Copy(colors, pixels_, Math.Min(colors.Length, pixels_.Length)); }
 		public void Apply() { }
 		public void Apply(bool updateMipmaps) { }
 

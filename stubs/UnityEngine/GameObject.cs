@@ -226,7 +226,6 @@ namespace UnityEngine
 		}
 
 		public static GameObject FindGameObjectWithTag(string tag) { return FindGameObjectsWithTag(tag).FirstOrDefault(); }
-		public static GameObject FindWithTag(string tag) { return FindGameObjectWithTag(tag); }
 		public static GameObject[] FindGameObjectsWithTag(string tag) { return all_.Where(go => go.activeInHierarchy && go.tag == tag).ToArray(); }
 
 		internal GameObject CloneHierarchy(Dictionary<Object, Object> map)

@@ -80,11 +80,6 @@ namespace UnityEngine
 		public Vector3 origin { get { return origin_; } set { origin_ = value; } }
 		public Vector3 direction { get { return direction_; } set { direction_ = value.normalized; } }
 
-		public Vector3 GetPoint(float distance)
-		{
-			return origin_ + direction_ * distance;
-		}
-
 		public override string ToString()
 		{
 			return "Origin: " + origin_ + ", Dir: " + direction_;

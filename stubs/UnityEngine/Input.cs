@@ -41,14 +41,9 @@ namespace UnityEngine
 		public static bool GetKeyUp(KeyCode key) { return Up("key " + key); }
 		public static bool GetMouseButton(int button) { return Held("mouse " + button); }
 		public static bool GetMouseButtonDown(int button) { return Down("mouse " + button); }
-		public static bool GetMouseButtonUp(int button) { return Up("mouse " + button); }
 
 		// Buttons of Unity's default input settings: "Jump" is the space key.
-		public static bool GetButton(string buttonName) { return Held("button " + buttonName) || (buttonName == "Jump" && GetKey(KeyCode.Space)); }
 		public static bool GetButtonDown(string buttonName) { return Down("button " + buttonName) || (buttonName == "Jump" && GetKeyDown(KeyCode.Space)); }
-		public static bool GetButtonUp(string buttonName) { return Up("button " + buttonName) || (buttonName == "Jump" && GetKeyUp(KeyCode.Space)); }
-
-		public static float GetAxis(string axisName) { return 0f; }
 
 		// The stand-in's own: for a host or a test to press and release.
 		public static void SetKey(KeyCode key, bool held) { Set("key " + key, held); }

@@ -17,7 +17,6 @@ namespace UnityEngine
 		public virtual string name { get { return name_; } set { name_ = value; } }
 		public HideFlags hideFlags { get; set; }
 
-		public int GetInstanceID() { return instance_id_; }
 
 		internal static bool IsNull(Object o) { return ReferenceEquals(o, null) || o.destroyed_; }
 
@@ -247,7 +246,6 @@ namespace UnityEngine
 			}
 		}
 
-		public bool isActiveAndEnabled { get { return enabled_ && game_object_.activeInHierarchy; } }
 
 		internal virtual void BecameEnabled() { }
 		internal virtual void BecameDisabled() { }

@@ -41,7 +41,6 @@ namespace UnityEngine
 	{
 		public static int width { get; set; } = 1280;
 		public static int height { get; set; } = 720;
-		public static float dpi { get; set; } = 160f;
 	}
 
 	// Describes a plain handheld device (the stand-in reports Android).
@@ -155,14 +154,6 @@ namespace UnityEngine
 		public static string GetString(string key, string defaultValue) { return Prefs.strings.TryGetValue(key, out string v) ? v : defaultValue; }
 
 		public static bool HasKey(string key) { return Prefs.ints.ContainsKey(key) || Prefs.floats.ContainsKey(key) || Prefs.strings.ContainsKey(key); }
-		public static void DeleteKey(string key) { Remove(key); Save(); }
-
-		public static void DeleteAll()
-		{
-			store_ = new Store();
-			file_ = Path.Combine(Application.persistentDataPath, "playerprefs.json");
-			Save();
-		}
 
 		public static void Save()
 		{
@@ -181,7 +172,6 @@ namespace UnityEngine
 	public static class GL
 	{
 		public const int LINES = 1;
-		public const int TRIANGLES = 4;
 		public const int QUADS = 7;
 
 		public static void Begin(int mode) { }

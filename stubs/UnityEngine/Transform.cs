@@ -78,14 +78,6 @@ namespace UnityEngine
 
 		public Transform FindChild(string name) { return Find(name); }
 
-		public bool IsChildOf(Transform parent)
-		{
-			for (Transform t = this; t != null; t = t.parent_)
-				if (t == parent)
-					return true;
-			return false;
-		}
-
 		public Vector3 lossyScale
 		{
 			get
@@ -129,8 +121,6 @@ namespace UnityEngine
 			return new Vector3(Div(p.x, s.x), Div(p.y, s.y), Div(p.z, s.z));
 		}
 
-		public Vector3 TransformDirection(Vector3 direction) { return rotation * direction; }
-		public Vector3 InverseTransformDirection(Vector3 direction) { return Quaternion.Inverse(rotation) * direction; }
 
 		public void Rotate(Vector3 eulerAngles) { local_rotation_ = local_rotation_ * Quaternion.Euler(eulerAngles); }
 		public void Rotate(float x, float y, float z) { Rotate(new Vector3(x, y, z)); }
@@ -153,7 +143,5 @@ namespace UnityEngine
 			if (direction.sqrMagnitude > 0f)
 				rotation = Quaternion.LookRotation(direction, worldUp);
 		}
-
-		public void Translate(Vector3 translation) { position = position + rotation * translation; }
 	}
 }

@@ -1,35 +1,27 @@
 // Challenges: a player challenges another player to beat his lap on a track; the other player answers the
 // challenge with a race against the ghost of that lap. Each logs in to the game's backend (the Parse
 // stand-in, an in-process store) through the game's own login; a failed sign-up is tried again, then shown.
-using System;
 using System.IO;
 using Parse;
 using UnityEngine;
 using Xunit;
 
 [Collection("Engine")]
-public class ChallengeTests : IDisposable
+public class ChallengeTests : EngineTests
 {
 	const string RICO = "GP_2001";
 
-	readonly string data_path_ = Path.Combine(Path.GetTempPath(), "challenge-tests-" + Guid.NewGuid().ToString("N"));
-
 	public ChallengeTests()
 	{
-		EngineLoop.Reset();
 		OnlineSteps.Online();
-		Application.persistentDataPath = data_path_;
-		Resources.root = Scenes.RESOURCES;
-		Scenes.Register();
 	}
 
-	public void Dispose()
+	public override void Dispose()
 	{
-		EngineLoop.Reset();
+		base.Dispose();
 		OnlineSteps.Offline();
-		foreach (string path in new[] { data_path_, data_path_ + "-rico" })
-			if (Directory.Exists(path))
-				Directory.Delete(path, true);
+		if (Directory.Exists(data_path_ + "-rico"))
+			Directory.Delete(data_path_ + "-rico", true);
 	}
 
 	// the challenges button of the main menu: a player who is not logged in is logged in first
@@ -134,11 +126,7 @@ public class ChallengeTests : IDisposable
 
 		// he answers it: his race against my ghost and my time, on the gas all the way, beats it
 		state.OnChallengeAccepted(card.gameObject);
-		Assert.True(GameSteps.RunUntilIn("Garage"));
-		GameSteps.Press("ContinueButton");
-		Assert.True(GameSteps.RunUntilIn("PowerUpSelection"));
-		GameSteps.Press("StartButton");
-		Assert.True(GameSteps.RunUntil(() => GameSteps.StateIs("RaceStart")));
+		RaceSteps.StartFromTheGarage();
 		Assert.Equal(my_time, SingletonManager.GameScene.ghost_.targetscore_);
 		startChallengeIntro();
 		RaceSteps.HoldGas();

@@ -1,33 +1,14 @@
 // The garage: from the main menu the player opens the garage, unlocks a vehicle of a higher level with premium
 // and buys an upgrade with cash; the save game keeps both. Without the money the garage refuses and opens the
 // store instead, and a vehicle's level, once reached, gives it to the player for free.
-using System;
-using System.IO;
 using UnityEngine;
 using Xunit;
 
 [Collection("Engine")]
-public class GarageTests : IDisposable
+public class GarageTests : EngineTests
 {
 	const int KART_500 = 7;             // the third vehicle of the street group: level 5, 2000 premium less 10 a level
 	const int KART_500_CARD = 2;
-
-	readonly string data_path_ = Path.Combine(Path.GetTempPath(), "garage-tests-" + Guid.NewGuid().ToString("N"));
-
-	public GarageTests()
-	{
-		EngineLoop.Reset();
-		Application.persistentDataPath = data_path_;
-		Resources.root = Scenes.RESOURCES;
-		Scenes.Register();
-	}
-
-	public void Dispose()
-	{
-		EngineLoop.Reset();
-		if (Directory.Exists(data_path_))
-			Directory.Delete(data_path_, true);
-	}
 
 	// the game started with a save past the tutorial at the player's level, money and premium, on to the garage
 	static Garage toGarage(int xp, int level, int cash, int premium)

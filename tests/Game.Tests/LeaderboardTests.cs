@@ -1,33 +1,23 @@
 // Leaderboards: the game uploads the player's race results to its backend (the Parse stand-in, an in-process
 // store) and shows the ranking of the players in its leaderboards menu. The other players are in the store as
 // their games put them there, through Parse calls.
-using System;
-using System.IO;
 using System.Linq;
 using Parse;
 using UnityEngine;
 using Xunit;
 
 [Collection("Engine")]
-public class LeaderboardTests : IDisposable
+public class LeaderboardTests : EngineTests
 {
-	readonly string data_path_ = Path.Combine(Path.GetTempPath(), "leaderboard-tests-" + Guid.NewGuid().ToString("N"));
-
 	public LeaderboardTests()
 	{
-		EngineLoop.Reset();
 		OnlineSteps.Online();
-		Application.persistentDataPath = data_path_;
-		Resources.root = Scenes.RESOURCES;
-		Scenes.Register();
 	}
 
-	public void Dispose()
+	public override void Dispose()
 	{
-		EngineLoop.Reset();
+		base.Dispose();
 		OnlineSteps.Offline();
-		if (Directory.Exists(data_path_))
-			Directory.Delete(data_path_, true);
 	}
 
 	// from the main menu into the leaderboards, until the ranking has come

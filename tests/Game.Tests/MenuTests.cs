@@ -1,31 +1,12 @@
 // The menus: from the start with a save past the tutorial, the player goes from the main menu to the garage,
 // the options, the store and the cups through the menus' own buttons, and back each time; the state machine
 // opens each menu's state with its UI and closes it again.
-using System;
-using System.IO;
 using UnityEngine;
 using Xunit;
 
 [Collection("Engine")]
-public class MenuTests : IDisposable
+public class MenuTests : EngineTests
 {
-	readonly string data_path_ = Path.Combine(Path.GetTempPath(), "menu-tests-" + Guid.NewGuid().ToString("N"));
-
-	public MenuTests()
-	{
-		EngineLoop.Reset();
-		Application.persistentDataPath = data_path_;
-		Resources.root = Scenes.RESOURCES;
-		Scenes.Register();
-	}
-
-	public void Dispose()
-	{
-		EngineLoop.Reset();
-		if (Directory.Exists(data_path_))
-			Directory.Delete(data_path_, true);
-	}
-
 	// a menu's button and the state it opens; back (the top menu's back button) returns to the main menu
 	static void openAndGoBack(MainMenuUI main_ui, string button, string state, GameObject state_ui)
 	{

@@ -1,11 +1,11 @@
-// Steps of a player that tests of several jobs take to race (the same as the race tests' own): from the main
-// menu to an event of a cup and its start, the intro, the race with the thumb on the gas until the rewards.
+// Steps of a player that tests of several jobs take to race: from the main menu to an event of a cup and its
+// start, the intro, the race with the thumb on the gas until the rewards, and on through them.
 using UnityEngine;
 using Xunit;
 
 public static class RaceSteps
 {
-	const int RACE_FRAMES = 30 * 60;
+	public const int RACE_FRAMES = 30 * 60;
 
 	// The player has raced the tutorial (its level and XP): the menu gives the karts of the level.
 	public static void PlayedTheTutorial()
@@ -30,6 +30,12 @@ public static class RaceSteps
 		UICamera.Notify(GameObject.Find(cup).transform.Find("State0/StartButton").gameObject, "OnClick", null);
 		Assert.True(GameSteps.RunUntilIn("LevelSelection"));
 		UICamera.Notify(GameObject.Find(Content.TRACK_SCENE + "_" + event_id), "OnClick", null);
+		StartFromTheGarage();
+	}
+
+	// From the garage that an event opens: its kart and the power-ups' start; the game loads the race.
+	public static void StartFromTheGarage()
+	{
 		Assert.True(GameSteps.RunUntilIn("Garage"));
 		GameSteps.Press("ContinueButton");
 		Assert.True(GameSteps.RunUntilIn("PowerUpSelection"));
@@ -37,8 +43,15 @@ public static class RaceSteps
 		Assert.True(GameSteps.RunUntil(() => GameSteps.StateIs("RaceStart")));
 	}
 
-	// The race's title, then the drivers on the grid: the start button goes on from each; the countdown follows.
+	// The intro and the countdown that follows it, until the race runs.
 	public static void StartIntro()
+	{
+		StartCountdown();
+		Assert.True(GameSteps.RunUntil(() => GameSteps.StateIs("RacePlaying")));
+	}
+
+	// The race's title, then the drivers on the grid: the start button goes on from each to the countdown.
+	public static void StartCountdown()
 	{
 		IntroUI intro = SingletonManager.GameScene.intro_ui_;
 		Assert.True(GameSteps.RunUntil(() => intro.opener_.Active));
@@ -46,7 +59,6 @@ public static class RaceSteps
 		Assert.True(GameSteps.RunUntil(() => !intro.opener_.Active));
 		Assert.True(GameSteps.RunUntil(() => intro.opener_.Active));
 		UICamera.Notify(intro.button_msgs_[0].gameObject, "OnClick", null);
-		Assert.True(GameSteps.RunUntil(() => GameSteps.StateIs("RacePlaying")));
 	}
 
 	// The player's thumb goes down in the gas area (bottom right) and stays there.
@@ -63,5 +75,24 @@ public static class RaceSteps
 	{
 		HoldGas();
 		Assert.True(GameSteps.RunUntil(() => GameSteps.StateIs("Rewards"), RACE_FRAMES));
+	}
+
+	// The player presses on through the rewards (rank, daily challenges, XP) until the game leaves the race.
+	public static void ContinueThroughTheRewards()
+	{
+		RewardsUI ui = SingletonManager.GameScene.rewards_ui_;
+		int[] continue_buttons = { 0, 1, 3, 5 };
+		for (int i = 0; i < 10 && GameSteps.StateIs("Rewards"); ++i)
+		{
+			GameSteps.Run(30 * 3);
+			foreach (int b in continue_buttons)
+			{
+				if (ui.buttons_[b].gameObject.activeInHierarchy)
+				{
+					UICamera.Notify(ui.buttons_[b].gameObject, "OnClick", null);
+					break;
+				}
+			}
+		}
 	}
 }

@@ -4,84 +4,29 @@
 // result is in the rewards and the save. Then the rules the races rest on: the start boost of a gas press at
 // the end of the countdown, the rank by the finish and its reward, the elimination of the last one.
 using System;
-using System.IO;
 using UnityEngine;
 using Xunit;
 
 [Collection("Engine")]
-public class RaceTests : IDisposable
+public class RaceTests : EngineTests
 {
-	const int RACE_FRAMES = 30 * 60;
 	const int STREET_RACE = 1;          // the first event of the street cup, a cup race
 	const int STREET_RACE_2 = 2;
 	const int ELIMINATION_RACE = 24;
-
-	readonly string data_path_ = Path.Combine(Path.GetTempPath(), "race-tests-" + Guid.NewGuid().ToString("N"));
-
-	public RaceTests()
-	{
-		EngineLoop.Reset();
-		Application.persistentDataPath = data_path_;
-		Resources.root = Scenes.RESOURCES;
-		Scenes.Register();
-	}
-
-	public void Dispose()
-	{
-		EngineLoop.Reset();
-		if (Directory.Exists(data_path_))
-			Directory.Delete(data_path_, true);
-	}
 
 	// The player has raced the tutorial (its level and XP) and starts the game again: the menu gives the
 	// karts of the level, and the player goes on to the main menu.
 	static void startPastTheTutorial()
 	{
-		SingletonManager.SaveGame.current_xp_ = 100;
-		SingletonManager.SaveGame.current_playerlvl_ = 1;
-		GameSteps.PlayedTheTutorial();
+		RaceSteps.PlayedTheTutorial();
 		GameSteps.Restart();
 		Assert.True(GameSteps.ToMainMenu());
 	}
 
-	// From the main menu: the street group, a cup, an event's card (named after its track and id), the garage's
-	// kart and the power-ups' start; the game loads the race.
-	static void selectEvent(string cup, int event_id)
-	{
-		GameSteps.Press(SingletonManager.MenuScene.SeriesGroups[0].GroupName);
-		Assert.True(GameSteps.RunUntilIn("CupSelection"));
-		UICamera.Notify(GameObject.Find(cup).transform.Find("State0/StartButton").gameObject, "OnClick", null);
-		Assert.True(GameSteps.RunUntilIn("LevelSelection"));
-		UICamera.Notify(eventCard(event_id), "OnClick", null);
-		Assert.True(GameSteps.RunUntilIn("Garage"));
-		GameSteps.Press("ContinueButton");
-		Assert.True(GameSteps.RunUntilIn("PowerUpSelection"));
-		GameSteps.Press("StartButton");
-		Assert.True(GameSteps.RunUntil(() => GameSteps.StateIs("RaceStart")));
-	}
-
+	// an event's card, named after its track and id
 	static GameObject eventCard(int event_id)
 	{
 		return GameObject.Find(Content.TRACK_SCENE + "_" + event_id);
-	}
-
-	// The race's title, then the drivers on the grid: the start button goes on from each; the countdown follows.
-	static void startIntro(IntroUI intro)
-	{
-		Assert.True(GameSteps.RunUntil(() => intro.opener_.Active));
-		UICamera.Notify(intro.button_msgs_[0].gameObject, "OnClick", null);
-		Assert.True(GameSteps.RunUntil(() => !intro.opener_.Active));
-		Assert.True(GameSteps.RunUntil(() => intro.opener_.Active));
-		UICamera.Notify(intro.button_msgs_[0].gameObject, "OnClick", null);
-	}
-
-	// The player's thumb goes down in the gas area (bottom right) and stays there.
-	static void holdGas()
-	{
-		Vector2 gas = new Vector2(Screen.width - 80, 80);
-		Input.SetTouches(new Touch { fingerId = 1, position = gas, phase = TouchPhase.Began, tapCount = 1 });
-		GameSteps.Run(1);
-		Input.SetTouches(new Touch { fingerId = 1, position = gas, phase = TouchPhase.Stationary, tapCount = 1 });
 	}
 
 	// A boost start: the player's thumb goes on the countdown's gas button in its last 0.4 s (the countdown
@@ -91,7 +36,7 @@ public class RaceTests : IDisposable
 		Assert.True(GameSteps.RunUntil(() => countdown.ct_label_.text == "1"));
 		GameSteps.Run(20);
 		UICamera.Notify(countdown.gas_bt_.gameObject, "OnPress", true);
-		holdGas();
+		RaceSteps.HoldGas();
 		Assert.True(GameSteps.RunUntil(() => GameSteps.StateIs("RacePlaying")));
 	}
 
@@ -105,34 +50,6 @@ public class RaceTests : IDisposable
 		Input.SetTouches(gas, new Touch { fingerId = 2, position = lane_switch, phase = TouchPhase.Ended, tapCount = 1 });
 		GameSteps.Run(1);
 		Input.SetTouches(gas);
-	}
-
-	// A race's start: the player holds the gas once the race runs.
-	static void raceOnTheGas()
-	{
-		Assert.True(GameSteps.RunUntil(() => GameSteps.StateIs("RacePlaying")));
-		holdGas();
-		Assert.True(GameSteps.RunUntil(() => GameSteps.StateIs("Rewards"), RACE_FRAMES));
-	}
-
-	// The player presses on through the rewards (rank, daily challenges, XP) until the game leaves the race.
-	static void continueThroughTheRewards()
-	{
-		RewardsUI ui = SingletonManager.GameScene.rewards_ui_;
-		int[] continue_buttons = { 0, 1, 3, 5 };
-		for (int i = 0; i < 10 && GameSteps.StateIs("Rewards"); ++i)
-		{
-			GameSteps.Run(30 * 3);
-			foreach (int b in continue_buttons)
-			{
-				if (ui.buttons_[b].gameObject.activeInHierarchy)
-				{
-					UICamera.Notify(ui.buttons_[b].gameObject, "OnClick", null);
-					break;
-				}
-			}
-		}
-		Assert.False(GameSteps.StateIs("Rewards"));
 	}
 
 	// the rank of the main player by the finish: one after those that finished before it
@@ -170,9 +87,9 @@ public class RaceTests : IDisposable
 		GameSteps.Run(10);
 		Assert.True(scene.is_paused_);
 		Assert.Equal(IngameTutorialStatus.GAS_EXPLAINED, scene.TutorialStatus);
-		holdGas();
+		RaceSteps.HoldGas();
 		Assert.False(scene.is_paused_);
-		Assert.True(GameSteps.RunUntil(() => GameSteps.StateIs("Rewards"), RACE_FRAMES));
+		Assert.True(GameSteps.RunUntil(() => GameSteps.StateIs("Rewards"), RaceSteps.RACE_FRAMES));
 
 		// both karts made the tutorial's laps; the player's rank is its place at the finish
 		Player main = SingletonManager.PlayerManager.getMainPlayer();
@@ -186,7 +103,8 @@ public class RaceTests : IDisposable
 		Assert.True(main.BestLapTime > 0f && main.BestLapTime < main.ResultTime);
 
 		// through the rewards back to the menu, which opens the career
-		continueThroughTheRewards();
+		RaceSteps.ContinueThroughTheRewards();
+		Assert.False(GameSteps.StateIs("Rewards"));
 		Assert.True(GameSteps.RunUntil(() => SingletonManager.MenuScene != null && SingletonManager.MenuScene.top_menu_.tutorial_unlock_box_.Active));
 		Assert.Empty(EngineLoop.exceptions_);
 
@@ -204,13 +122,13 @@ public class RaceTests : IDisposable
 	public void ACupRaceFromTheMenuEndsWithItsResultAndOpensTheNextEvent()
 	{
 		startPastTheTutorial();
-		selectEvent("STREET_1", STREET_RACE);
+		RaceSteps.SelectEvent("STREET_1", STREET_RACE);
 		GameSceneBase scene = SingletonManager.GameScene;
 		Assert.Equal(GameModeTypes.LADDER_RACE, scene.gamemode_.type_);
 		Assert.Equal(4, SingletonManager.PlayerManager.getPlayers().Length);
 
-		startIntro(scene.intro_ui_);
-		raceOnTheGas();
+		RaceSteps.StartIntro();
+		RaceSteps.RaceOnTheGas();
 
 		LastResult result = SingletonManager.GameInfo.last_result_;
 		Player main = SingletonManager.PlayerManager.getMainPlayer();
@@ -220,7 +138,8 @@ public class RaceTests : IDisposable
 		Assert.Equal(Utils.ConvertTimeString(main.ResultTime, Utils.TimeType.MIN_SEC_MS_3DIGITS), result.score_txt_);
 		Assert.Equal(result.cash_won_, SingletonManager.SaveGame.current_cash_);
 
-		continueThroughTheRewards();
+		RaceSteps.ContinueThroughTheRewards();
+		Assert.False(GameSteps.StateIs("Rewards"));
 		Assert.True(GameSteps.RunUntilIn("LevelSelection"));
 		SaveGame save = SingletonManager.SaveGame;
 		Assert.Equal(100 + result.GetTotalXPWon(), save.current_xp_);
@@ -235,12 +154,12 @@ public class RaceTests : IDisposable
 	public void AnEliminationFromTheMenuEliminatesTheLastUntilThePlayerIsOut()
 	{
 		startPastTheTutorial();
-		selectEvent("ELIMINATION_1", ELIMINATION_RACE);
+		RaceSteps.SelectEvent("ELIMINATION_1", ELIMINATION_RACE);
 		GameSceneBase scene = SingletonManager.GameScene;
 		Assert.Equal(GameModeTypes.ELIMINATION, scene.gamemode_.type_);
 
-		startIntro(scene.intro_ui_);
-		raceOnTheGas();
+		RaceSteps.StartIntro();
+		RaceSteps.RaceOnTheGas();
 
 		// the last of each round left the track; the player, out of the race too, ranks after those still in
 		Player main = SingletonManager.PlayerManager.getMainPlayer();
@@ -255,7 +174,8 @@ public class RaceTests : IDisposable
 		Assert.True(result.rank_ > 1);
 		Assert.Equal(main.CurrentRaceProgress, result.score_);     // the distance the player made
 
-		continueThroughTheRewards();
+		RaceSteps.ContinueThroughTheRewards();
+		Assert.False(GameSteps.StateIs("Rewards"));
 		Assert.True(GameSteps.RunUntilIn("LevelSelection"));
 		Assert.Equal(result.rank_, SingletonManager.SaveGame.GetRaceResult(ELIMINATION_RACE).best_rank_);
 		Assert.Empty(EngineLoop.exceptions_);
@@ -265,16 +185,16 @@ public class RaceTests : IDisposable
 	public void ABoostStartWinsTheCupRaceWithTheFullReward()
 	{
 		startPastTheTutorial();
-		selectEvent("STREET_1", STREET_RACE);
+		RaceSteps.SelectEvent("STREET_1", STREET_RACE);
 		GameSceneBase scene = SingletonManager.GameScene;
-		startIntro(scene.intro_ui_);
+		RaceSteps.StartCountdown();
 		boostStart(scene.countdown_ui_);
 
 		// the nitro of the boost start pushes the player's kart ahead of the field
 		Player main = SingletonManager.PlayerManager.getMainPlayer();
 		GameSteps.Run(1);
 		Assert.True(main.vehicle_.getNitroBoosterRemainingTime() > 0f);
-		Assert.True(GameSteps.RunUntil(() => GameSteps.StateIs("Rewards"), RACE_FRAMES));
+		Assert.True(GameSteps.RunUntil(() => GameSteps.StateIs("Rewards"), RaceSteps.RACE_FRAMES));
 
 		LastResult result = SingletonManager.GameInfo.last_result_;
 		Assert.Equal(1, rankByFinish());
@@ -290,14 +210,14 @@ public class RaceTests : IDisposable
 	public void AnEliminationWonByTheLastOneInEndsWithTheLastRival()
 	{
 		startPastTheTutorial();
-		selectEvent("ELIMINATION_1", ELIMINATION_RACE);
+		RaceSteps.SelectEvent("ELIMINATION_1", ELIMINATION_RACE);
 		GameSceneBase scene = SingletonManager.GameScene;
-		startIntro(scene.intro_ui_);
+		RaceSteps.StartCountdown();
 		boostStart(scene.countdown_ui_);
 		// ahead after the boost, the player takes the inner lane, the shorter way round
 		GameSteps.Run(30);
 		switchLane();
-		Assert.True(GameSteps.RunUntil(() => GameSteps.StateIs("Rewards"), RACE_FRAMES));
+		Assert.True(GameSteps.RunUntil(() => GameSteps.StateIs("Rewards"), RaceSteps.RACE_FRAMES));
 
 		// the rivals went out one by one, their karts off the track but the last one's, which ended the race
 		Player main = SingletonManager.PlayerManager.getMainPlayer();

@@ -7,25 +7,8 @@ using UnityEngine;
 using Xunit;
 
 [Collection("Engine")]
-public class SaveGameTests : IDisposable
+public class SaveGameTests : EngineTests
 {
-	readonly string data_path_ = Path.Combine(Path.GetTempPath(), "save-tests-" + Guid.NewGuid().ToString("N"));
-
-	public SaveGameTests()
-	{
-		EngineLoop.Reset();
-		Application.persistentDataPath = data_path_;
-		Resources.root = Scenes.RESOURCES;
-		Scenes.Register();
-	}
-
-	public void Dispose()
-	{
-		EngineLoop.Reset();
-		if (Directory.Exists(data_path_))
-			Directory.Delete(data_path_, true);
-	}
-
 	string SaveFile { get { return Path.Combine(data_path_, "savegame.dat"); } }
 
 	// the game as the player left it: past the tutorial, with some cash

@@ -1,32 +1,19 @@
 // Sound: the game plays its music and effects through its own sound managers (the JukeboxPlayer, SoundTools
 // and the AudioMixer) on the engine's AudioSources; the volumes the player sets in the options are applied,
 // and the effects pause with the race while the music goes on.
-using System;
 using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
 
 [Collection("Engine")]
-public class SoundTests : IDisposable
+public class SoundTests : EngineTests
 {
-	readonly string data_path_ = Path.Combine(Path.GetTempPath(), "sound-tests-" + Guid.NewGuid().ToString("N"));
-
-	public SoundTests()
+	public override void Dispose()
 	{
-		EngineLoop.Reset();
-		Application.persistentDataPath = data_path_;
-		Resources.root = Scenes.RESOURCES;
-		Scenes.Register();
-	}
-
-	public void Dispose()
-	{
-		EngineLoop.Reset();
+		base.Dispose();
 		AudioListener.volume = 1f;
 		AudioListener.pause = false;
-		if (Directory.Exists(data_path_))
-			Directory.Delete(data_path_, true);
 	}
 
 	// the source the jukebox plays its music on

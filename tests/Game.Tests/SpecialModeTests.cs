@@ -6,13 +6,11 @@
 // Then the rules they rest on: a lap slower than the ghost's loses the time trial; the crash event's clock and
 // points while the car is off the slot; a lost race does not count for the daily challenge, the race that
 // meets it pays its reward.
-using System;
-using System.IO;
 using UnityEngine;
 using Xunit;
 
 [Collection("Engine")]
-public class SpecialModeTests : IDisposable
+public class SpecialModeTests : EngineTests
 {
 	const int TIME_TRIAL = 21;
 	const int DRIFT = 22;
@@ -20,23 +18,6 @@ public class SpecialModeTests : IDisposable
 	const int STREET_RACE = 1;          // the first cup race of the street cup
 	const string SPECIAL = "SPECIAL";   // the group of the special races' cups
 	const string STREET = "STREET";
-
-	readonly string data_path_ = Path.Combine(Path.GetTempPath(), "special-mode-tests-" + Guid.NewGuid().ToString("N"));
-
-	public SpecialModeTests()
-	{
-		EngineLoop.Reset();
-		Application.persistentDataPath = data_path_;
-		Resources.root = Scenes.RESOURCES;
-		Scenes.Register();
-	}
-
-	public void Dispose()
-	{
-		EngineLoop.Reset();
-		if (Directory.Exists(data_path_))
-			Directory.Delete(data_path_, true);
-	}
 
 	// The player has raced the tutorial and seen the main menu's introduction (that leads to the first group's
 	// cups), and starts the game again: the day's challenge, then the main menu.
@@ -65,20 +46,7 @@ public class SpecialModeTests : IDisposable
 	// From the rewards' rank (and the daily challenges) on until the game leaves the race for the menu.
 	static void continueThroughTheRewards()
 	{
-		RewardsUI ui = SingletonManager.GameScene.rewards_ui_;
-		int[] continue_buttons = { 0, 1, 3, 5 };
-		for (int i = 0; i < 10 && GameSteps.StateIs("Rewards"); ++i)
-		{
-			GameSteps.Run(30 * 3);
-			foreach (int b in continue_buttons)
-			{
-				if (ui.buttons_[b].gameObject.activeInHierarchy)
-				{
-					UICamera.Notify(ui.buttons_[b].gameObject, "OnClick", null);
-					break;
-				}
-			}
-		}
+		RaceSteps.ContinueThroughTheRewards();
 		Assert.True(GameSteps.RunUntilIn("LevelSelection"));
 	}
 
@@ -272,11 +240,7 @@ public class SpecialModeTests : IDisposable
 		int level = save.current_playerlvl_;
 		// the same event again, from the event selection the menu opens after the race
 		GameSteps.Press(Content.TRACK_SCENE + "_" + TIME_TRIAL);
-		Assert.True(GameSteps.RunUntilIn("Garage"));
-		GameSteps.Press("ContinueButton");
-		Assert.True(GameSteps.RunUntilIn("PowerUpSelection"));
-		GameSteps.Press("StartButton");
-		Assert.True(GameSteps.RunUntil(() => GameSteps.StateIs("RaceStart")));
+		RaceSteps.StartFromTheGarage();
 		RaceSteps.StartIntro();
 		RaceSteps.HoldGas();
 		Assert.True(GameSteps.RunUntil(() => GameSteps.StateIs("Rewards")));

@@ -1,41 +1,18 @@
 // The start: the game is started from its first scene the way the host starts it (the host's scene
 // builders, frames stepped) and reaches the first state of its state machine, for a new save and for a save
 // past the tutorial.
-using System;
-using System.IO;
 using UnityEngine;
 using Xunit;
 
 [Collection("Engine")]
-public class StartTests : IDisposable
+public class StartTests : EngineTests
 {
-	const int MAX_FRAMES = 30 * 60;
-
-	readonly string data_path_ = Path.Combine(Path.GetTempPath(), "start-tests-" + Guid.NewGuid().ToString("N"));
-
-	// Each test starts the game anew: the engine's objects are gone, so the game's SingletonManager finds its
-	// managers destroyed and makes them again, as it does on a restart.
-	public StartTests()
-	{
-		EngineLoop.Reset();
-		Application.persistentDataPath = data_path_;
-		Resources.root = Scenes.RESOURCES;
-		Scenes.Register();
-	}
-
-	public void Dispose()
-	{
-		EngineLoop.Reset();
-		if (Directory.Exists(data_path_))
-			Directory.Delete(data_path_, true);
-	}
-
 	[Fact]
 	public void ANewSaveStartsWithTheTutorialRace()
 	{
 		Scenes.BuildFirstScene();
 
-		GameState state = Scenes.RunToFirstState(MAX_FRAMES);
+		GameState state = Scenes.RunToFirstState(GameSteps.MAX_FRAMES);
 
 		Assert.NotNull(state);
 		Assert.Equal("RaceStart", state.name);
@@ -48,14 +25,9 @@ public class StartTests : IDisposable
 	public void ASavePastTheTutorialStartsInTheMenu()
 	{
 		// the player has seen the career start screen; the game keeps that in its save
-		SingletonManager.SaveGame.setTutorialScreenShown(TutorialScreens.CAREER_START_SCREEN);
-		ComponentSingleton<ManagedSaveData>.Instance.Save();
-		EngineLoop.Reset();
-		Scenes.Register();
+		GameSteps.PlayedTheTutorial();
 
-		Scenes.BuildFirstScene();
-
-		GameState state = Scenes.RunToFirstState(MAX_FRAMES);
+		GameState state = GameSteps.Restart();
 
 		Assert.NotNull(state);
 		Assert.Equal("DailyChallengeState", state.name);

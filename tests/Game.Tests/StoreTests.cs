@@ -8,26 +8,18 @@ using UnityEngine;
 using Xunit;
 
 [Collection("Engine")]
-public class StoreTests : IDisposable
+public class StoreTests : EngineTests
 {
-	readonly string data_path_ = Path.Combine(Path.GetTempPath(), "store-tests-" + Guid.NewGuid().ToString("N"));
-
 	public StoreTests()
 	{
-		EngineLoop.Reset();
 		GoogleIAB.ResetForTest();
-		Application.persistentDataPath = data_path_;
-		Resources.root = Scenes.RESOURCES;
-		Scenes.Register();
 	}
 
-	public void Dispose()
+	public override void Dispose()
 	{
-		EngineLoop.Reset();
+		base.Dispose();
 		GoogleIAB.ResetForTest();
 		Application.internetReachability = NetworkReachability.NotReachable;
-		if (Directory.Exists(data_path_))
-			Directory.Delete(data_path_, true);
 	}
 
 	// the game started with a save past the tutorial, with the player's cash and premium, on to the main menu

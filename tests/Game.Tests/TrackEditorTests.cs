@@ -2,33 +2,15 @@
 // in the editor, saves it and finds it in the browser; then the rules the job rests on: a track that is not
 // closed is not saved, leaving a closed track unsaved warns, auto-complete is offered only where it can close
 // the track, a track slot is bought, and a saved track is read back for the race as it was built.
-using System;
 using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
 
 [Collection("Engine")]
-public class TrackEditorTests : IDisposable
+public class TrackEditorTests : EngineTests
 {
 	const int SLOT_PRICE = 5000;
-
-	readonly string data_path_ = Path.Combine(Path.GetTempPath(), "track-editor-tests-" + Guid.NewGuid().ToString("N"));
-
-	public TrackEditorTests()
-	{
-		EngineLoop.Reset();
-		Application.persistentDataPath = data_path_;
-		Resources.root = Scenes.RESOURCES;
-		Scenes.Register();
-	}
-
-	public void Dispose()
-	{
-		EngineLoop.Reset();
-		if (Directory.Exists(data_path_))
-			Directory.Delete(data_path_, true);
-	}
 
 	[Fact]
 	public void APlayerBuildsATrackAndFindsItInTheBrowser()
