@@ -116,5 +116,6 @@ public class StoreUI : PositionTweenedPanel
 			Destroy(premium_entries_[i].gameObject);
 			premium_entries_[i] = null;
 		}
+		Array.Resize( ref premium_entries_, 1 );
 	}
 }

@@ -138,19 +138,19 @@ public class TelemetryUtils
 
 		string powerups = string.Empty;
 
-		if (savedata.getNumPowerUps((int)PowerUpTypes.TRACK_GUIDE) > 0)
+		if (savedata.getNumPowerUps((int)GearType.SPEED_GUIDE) > 0)
 		{
 			powerups += "SPEED GUIDE";
 		}
-		if (savedata.getNumPowerUps((int)PowerUpTypes.STABILIZER) > 0)
+		if (savedata.getNumPowerUps((int)GearType.XP_BOOST) > 0)
 		{
 			powerups += Is_boost_active ? (powerups == string.Empty ? "XP BONUS" : "_XP BONUS") : (powerups == string.Empty ? "BRAKE ASSIST" : "_BRAKE ASSIST");
 		}
-		if (savedata.getNumPowerUps((int)PowerUpTypes.QUICK_RECOVERY) > 0)
+		if (savedata.getNumPowerUps((int)GearType.QUICK_RECOVERY) > 0)
 		{
 			powerups += powerups == string.Empty ? "QUICK RECOVERY" : "_QUICK RECOVERY";
 		}
-		if (savedata.getNumPowerUps((int)PowerUpTypes.COLLISION_SHIELD) > 0)
+		if (savedata.getNumPowerUps((int)GearType.RAMMBOCK) > 0)
 		{
 			powerups += powerups == string.Empty ? "RAMMBOCK" : "_RAMMBOCK";
 		}

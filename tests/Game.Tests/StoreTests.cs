@@ -146,4 +146,19 @@ public class StoreTests : EngineTests
 		Assert.Equal(120, SingletonManager.SaveGame.current_premium_);
 		Assert.Empty(EngineLoop.exceptions_);
 	}
+
+	[Fact]
+	public void ThePremiumStoreOfflineIsLeftAfterTheCashStore()
+	{
+		// the cash store lists two entries; back, the premium store offline says so, and its OK leaves it
+		toMainMenu(1000, 500);
+		Assert.Equal(2, openStore("Cash").ui_.premium_entries_.Length);
+		GameSteps.Press("BackButton");
+		Assert.True(GameSteps.RunUntil(() => GameSteps.StateIs("MainMenu")));
+
+		openStore("Stars");
+		GameSteps.Press("Button2");
+		Assert.True(GameSteps.RunUntil(() => GameSteps.StateIs("MainMenu")));
+		Assert.Empty(EngineLoop.exceptions_);
+	}
 }

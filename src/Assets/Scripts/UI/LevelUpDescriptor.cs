@@ -21,10 +21,11 @@ public class LevelUpDescriptor : AlphaTweenedPanel
         }
     }
 
-    public void Init(int new_lvl, int num_premium)
+    // the new level and the premium that the levels gained pay
+    public void Init(int new_lvl, int lvl_diff)
     {
         level_.text = new_lvl.ToString();
-        premium_.text = "+" + Utils.GetFormattedNumber(num_premium);
+        premium_.text = "+" + Utils.GetFormattedNumber(lvl_diff * SingletonManager.GameConfig.premium_per_levelup_);
 
         NGUITools.SetActive(standard_reward_, false);
         NGUITools.SetActive(car_reward_, false);

@@ -27,7 +27,7 @@ public class LevelChangeState : GameState
         }
         else
         {
-            ui_.Init(new_lvl, ms_.gameconfig_.premium_per_levelup_ * lvl_diff_);
+            ui_.Init(new_lvl, lvl_diff_);
             ui_.ShowPanel(onUIShown);
             ms_.InitTopMenu();
             topmenu_.SetMenuStyle(TopMenuStyle.FULL_INFO_WITHOUT_BACK_BUTTON, null);
