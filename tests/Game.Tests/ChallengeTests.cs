@@ -1,6 +1,6 @@
 // Challenges: a player challenges another player to beat his lap on a track; the other player answers the
 // challenge with a race against the ghost of that lap. Each logs in to the game's backend (the Parse
-// stand-in, an in-process store) through the game's own login; a failed sign-up is tried again, then shown.
+// stand-in, an in-process store) through the game's own login; a new player signs up through it.
 using System.IO;
 using Parse;
 using UnityEngine;
@@ -20,8 +20,9 @@ public class ChallengeTests : EngineTests
 	{
 		base.Dispose();
 		OnlineSteps.Offline();
-		if (Directory.Exists(data_path_ + "-rico"))
-			Directory.Delete(data_path_ + "-rico", true);
+		foreach (string other in new[] { data_path_ + "-rico", data_path_ + "-other" })
+			if (Directory.Exists(other))
+				Directory.Delete(other, true);
 	}
 
 	// the challenges button of the main menu: a player who is not logged in is logged in first
@@ -145,31 +146,54 @@ public class ChallengeTests : EngineTests
 		Assert.Empty(EngineLoop.exceptions_);
 	}
 
-	[Fact]
-	public void AFailedSignUpIsRetriedThenShownInTheLoginWindow()
+	// from the main menu's challenges button, the login box: signed up and logged in with Facebook
+	static void signUpWithFacebook(string facebook_id)
 	{
-		// a player who has not joined the online service yet, logged in to Facebook on his device
-		GameSteps.PlayedTheTutorial();
-		GameSteps.Restart();
 		Assert.True(GameSteps.ToMainMenu());
-		SingletonManager.CommunityManager.Facebook.LogInForTest("4711");
-
+		SingletonManager.CommunityManager.Facebook.LogInForTest(facebook_id);
 		GameSteps.Press("ChallengeButton");
 		Messagebox login = SingletonManager.MenuScene.top_menu_.login_box_;
 		Assert.True(GameSteps.RunUntil(() => login.gameObject.activeSelf && login.states_[0].activeSelf));
-
-		// with Facebook: the sign-up on the backend fails (its cloud code answers an error) and is tried again
 		UICamera.Notify(login.button_msg_[2].gameObject, "OnClick", null);
-		GameSteps.Run(4);
-		Assert.True(login.states_[1].activeSelf);
-		Assert.True(GameSteps.RunUntil(() => login.states_[2].activeSelf));
-		Assert.False(SingletonManager.CommunityManager.LoggedIn);
+		Assert.True(GameSteps.RunUntil(() => SingletonManager.CommunityManager.LoggedIn));
+	}
 
-		// closed, the main menu is back
-		UICamera.Notify(login.button_msg_[3].gameObject, "OnClick", null);
-		Assert.True(GameSteps.RunUntil(() => !login.gameObject.activeSelf && GameObject.Find("ChallengeButton") != null));
-		Assert.Equal("MainMenu", Scenes.ActiveState().name);
+	[Fact]
+	public void APlayerSignsUpThroughTheLoginBoxAndKeepsHisAccount()
+	{
+		// a player who has not joined the online service yet signs up with his Facebook id
+		GameSteps.PlayedTheTutorial();
+		GameSteps.Restart();
+		signUpWithFacebook("4711");
 		Assert.Equal("FB_4711", SingletonManager.SaveGame.CommunityID);
+		GameSteps.Run(10);
+		ParseUser user = Assert.Single(users());
+		Assert.Equal("FB_4711", user.Username);
+		Assert.Equal("4711", user.Get<string>("facebookID"));
+
+		// after a restart, the game logs him in to his account without the login box
+		GameSteps.Restart();
+		Assert.True(GameSteps.ToMainMenu());
+		GameSteps.Press("ChallengeButton");
+		Assert.True(GameSteps.RunUntilIn("ChallengeMode"));
+		Assert.Equal(user.ObjectId, ParseUser.CurrentUser.ObjectId);
+
+		// on another device the name is taken: no second account, he is logged in to his own
+		EngineLoop.Reset();
+		ParseUser.LogOut();
+		Application.persistentDataPath = data_path_ + "-other";
+		GameSteps.PlayedTheTutorial();
+		GameSteps.Restart();
+		signUpWithFacebook("4711");
+		Assert.Equal(user.ObjectId, Assert.Single(users()).ObjectId);
+		Assert.Equal(user.ObjectId, ParseUser.CurrentUser.ObjectId);
 		Assert.Empty(EngineLoop.exceptions_);
+	}
+
+	static ParseUser[] users()
+	{
+		var query = ParseUser.Query.FindAsync();
+		GameSteps.Run(1);
+		return System.Linq.Enumerable.ToArray(query.Result);
 	}
 }

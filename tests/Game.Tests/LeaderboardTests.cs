@@ -118,7 +118,7 @@ public class LeaderboardTests : EngineTests
 		Player main = SingletonManager.PlayerManager.getMainPlayer();
 		ParseObject entry = Assert.Single(entries("CupRace"));
 		Assert.Equal((int)(main.ResultTime * 1000f), entry.Get<int>("lb_101_Score"));
-		Assert.Same(me, entry["userPtr"]);
+		Assert.Equal(me.ObjectId, entry.Get<ParseObject>("userPtr").ObjectId);
 		Assert.Equal(entry.ObjectId, SingletonManager.SaveGame.GetRaceResult(1).upload_id_);
 		Assert.Empty(EngineLoop.exceptions_);
 	}

@@ -1,7 +1,9 @@
 // Stand-in for the Parse SDK: the game's backend server is not rebuilt; objects are kept in a plain
-// in-process store (per class name) and queries run over that store. The work of a call is done at once; its
+// in-process store (per class name) and queries run over that store. The store keeps what was saved, apart from
+// the objects the game holds and edits; what it hands out are copies. The work of a call is done at once; its
 // task completes on the next frame, as the SDK's tasks complete on their own threads, never within the call.
-// Cloud code and Facebook sign-in are not there: they answer faulted tasks.
+// Of the cloud code, the functions the game calls answer from the store; Facebook sign-in is not there: it
+// answers a faulted task.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -13,7 +15,7 @@ namespace Parse
 {
 	public class ParseObject
 	{
-		// the store: class name -> saved objects, in the order they were first saved
+		// the store: class name -> what was saved of each object, in the order they were first saved
 		internal static readonly Dictionary<string, List<ParseObject>> store_ = new Dictionary<string, List<ParseObject>>();
 		static int next_id_;
 
@@ -94,9 +96,39 @@ namespace Parse
 		{
 			ParseObject saved = Find(className, objectId);
 			if (saved != null)
-				return saved;
-			ParseObject obj = className == ParseUser.UserClassName ? new ParseUser() : new ParseObject(className);
+				return saved.Copy();
+			ParseObject obj = Create(className);
 			obj.ObjectId = objectId;
+			return obj;
+		}
+
+		static ParseObject Create(string className)
+		{
+			return className == ParseUser.UserClassName ? new ParseUser() : new ParseObject(className);
+		}
+
+		// A copy of what was saved, as the client gets it; the objects it points to are copies too.
+		internal ParseObject Copy()
+		{
+			return copy(new Dictionary<ParseObject, ParseObject>());
+		}
+
+		ParseObject copy(Dictionary<ParseObject, ParseObject> copies)
+		{
+			ParseObject obj;
+			if (copies.TryGetValue(this, out obj))
+				return obj;
+			copies[this] = obj = Create(ClassName);
+			obj.ObjectId = ObjectId;
+			obj.CreatedAt = CreatedAt;
+			obj.UpdatedAt = UpdatedAt;
+			foreach (KeyValuePair<string, object> pair in data_)
+			{
+				ParseObject pointer = pair.Value as ParseObject;
+				obj.data_[pair.Key] = pointer != null ? pointer.copy(copies) : pair.Value;
+			}
+			if (obj is ParseUser)
+				((ParseUser)obj).password_ = ((ParseUser)this).password_;
 			return obj;
 		}
 
@@ -112,10 +144,9 @@ namespace Parse
 			ParseObject saved = Find(ClassName, ObjectId);
 			if (saved == null)
 				return Task.FromException<ParseObject>(new InvalidOperationException("Object not found: " + ClassName + " " + ObjectId));
-			if (saved != this)
-				foreach (KeyValuePair<string, object> pair in saved.data_)
-					if (!data_.ContainsKey(pair.Key))
-						data_[pair.Key] = pair.Value;
+			foreach (KeyValuePair<string, object> pair in saved.Copy().data_)
+				if (!data_.ContainsKey(pair.Key))
+					data_[pair.Key] = pair.Value;
 			return Task.FromResult(this);
 		}
 
@@ -171,28 +202,36 @@ namespace Parse
 			}
 
 			DateTime now = DateTime.UtcNow;
+			ParseObject saved;
 			if (obj.ObjectId == null)
 			{
 				obj.ObjectId = (++next_id_).ToString("D10");
 				obj.CreatedAt = now;
+				saved = Create(obj.ClassName);
+				saved.ObjectId = obj.ObjectId;
+				saved.CreatedAt = now;
 				List<ParseObject> list;
 				if (!store_.TryGetValue(obj.ClassName, out list))
 					store_[obj.ClassName] = list = new List<ParseObject>();
-				list.Add(obj);
+				list.Add(saved);
 			}
 			else
 			{
-				ParseObject saved = Find(obj.ClassName, obj.ObjectId);
+				saved = Find(obj.ClassName, obj.ObjectId);
 				if (saved == null)
 					throw new InvalidOperationException("Object not found for update: " + obj.ClassName + " " + obj.ObjectId);
-				if (saved != obj)
-				{
-					foreach (KeyValuePair<string, object> pair in obj.data_)
-						saved.data_[pair.Key] = pair.Value;
-					obj.CreatedAt = saved.CreatedAt;
-					saved.UpdatedAt = now;
-				}
+				obj.CreatedAt = saved.CreatedAt;
 			}
+			// the store keeps the fields as they are now; a pointer to what it has saved of that object
+			foreach (KeyValuePair<string, object> pair in obj.data_)
+			{
+				ParseObject pointer = pair.Value as ParseObject;
+				saved.data_[pair.Key] = pointer != null ? Find(pointer.ClassName, pointer.ObjectId) ?? pointer : pair.Value;
+			}
+			ParseUser user = obj as ParseUser;
+			if (user != null && user.password_ != null)
+				((ParseUser)saved).password_ = user.password_;
+			saved.UpdatedAt = now;
 			obj.UpdatedAt = now;
 		}
 
@@ -217,7 +256,7 @@ namespace Parse
 	{
 		internal const string UserClassName = "_User";
 		internal static ParseUser current_user_;
-		string password_;
+		internal string password_;
 
 		public ParseUser() : base(UserClassName)
 		{
@@ -262,8 +301,8 @@ namespace Parse
 			ParseUser user = findUser(username);
 			if (user == null || user.password_ != password)
 				return Task.FromException<ParseUser>(new InvalidOperationException("Invalid login credentials."));
-			current_user_ = user;
-			return Task.FromResult(user);
+			current_user_ = (ParseUser)user.Copy();
+			return Task.FromResult(current_user_);
 		}
 
 		public static void LogOut()
@@ -271,7 +310,7 @@ namespace Parse
 			current_user_ = null;
 		}
 
-		static ParseUser findUser(string username)
+		internal static ParseUser findUser(string username)
 		{
 			List<ParseObject> list;
 			if (!store_.TryGetValue(UserClassName, out list))
@@ -380,7 +419,7 @@ namespace Parse
 			List<ParseObject> list;
 			if (!ParseObject.store_.TryGetValue(class_name_, out list))
 				return new List<T>();
-			List<T> found = list.Where(o => filters_.All(f => f(o))).OfType<T>().ToList();
+			List<T> found = list.Where(o => filters_.All(f => f(o))).Select(o => o.Copy()).OfType<T>().ToList();
 			if (order_.Count > 0)
 			{
 				// stable sort; objects without the key come first, as on the server
@@ -410,10 +449,10 @@ namespace Parse
 
 		public Task<T> GetAsync(string objectId)
 		{
-			T found = ParseObject.Find(class_name_, objectId) as T;
-			if (found == null)
+			ParseObject saved = ParseObject.Find(class_name_, objectId);
+			if (!(saved is T))
 				return Answer.Later(Task.FromException<T>(new InvalidOperationException("Object not found: " + class_name_ + " " + objectId)));
-			return Answer.Later(Task.FromResult(found));
+			return Answer.Later(Task.FromResult((T)saved.Copy()));
 		}
 
 		static bool IsNumber(object value)
@@ -447,11 +486,60 @@ namespace Parse
 		}
 	}
 
+	// The game's cloud functions, as its server code answers them: "success", or the error's "code" and "message".
 	public static class ParseCloud
 	{
 		public static Task<T> CallFunctionAsync<T>(string name, IDictionary<string, object> parameters)
 		{
-			return Answer.Later(Task.FromException<T>(new InvalidOperationException("No cloud code here: " + name)));
+			IDictionary<string, object> result;
+			switch (name)
+			{
+				case "signUpUser": result = signUpUser((string)parameters["username"]); break;
+				case "saveUser": result = saveUser(parameters); break;
+				case "sendMessageToPlayer": result = sendMessageToPlayer(parameters); break;
+				default: return Answer.Later(Task.FromException<T>(new InvalidOperationException("No cloud function " + name)));
+			}
+			return Answer.Later(Task.FromResult((T)(object)result));
+		}
+
+		// the user with the password that the game logs in with; a taken name is refused with code 202
+		static IDictionary<string, object> signUpUser(string username)
+		{
+			if (ParseUser.findUser(username) != null)
+				return error(202, "Username " + username + " already taken.");
+			new ParseUser { Username = username, Password = "NoPassSet" }.saveNow();
+			return success();
+		}
+
+		// the fields on the logged-in user
+		static IDictionary<string, object> saveUser(IDictionary<string, object> fields)
+		{
+			ParseObject user = ParseUser.CurrentUser == null ? null : ParseObject.Find(ParseUser.UserClassName, ParseUser.CurrentUser.ObjectId);
+			if (user == null)
+				return error(209, "No user logged in.");
+			foreach (KeyValuePair<string, object> pair in fields)
+				user[pair.Key] = pair.Value;
+			return success();
+		}
+
+		// kept as the push to the target player that the server sends
+		static IDictionary<string, object> sendMessageToPlayer(IDictionary<string, object> message)
+		{
+			ParseObject push = new ParseObject("_Push");
+			foreach (KeyValuePair<string, object> pair in message)
+				push[pair.Key] = pair.Value;
+			push.saveNow();
+			return success();
+		}
+
+		static IDictionary<string, object> success()
+		{
+			return new Dictionary<string, object> { { "success", true } };
+		}
+
+		static IDictionary<string, object> error(long code, string message)
+		{
+			return new Dictionary<string, object> { { "code", code }, { "message", message } };
 		}
 	}
 
