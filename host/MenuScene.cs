@@ -27,6 +27,7 @@ public static partial class Scenes
 		optionsState(scene, root, menu.top_menu_);
 		leaderboardsState(scene, root, menu.top_menu_);
 		challengeModeState(scene, root, menu.top_menu_);
+		cloudSyncState(scene, menu.top_menu_);
 
 		scene.Load();
 	}

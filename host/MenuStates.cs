@@ -36,6 +36,13 @@ public static partial class Scenes
 		menu.ui_camera_ = scene.Child<UICamera>(root, "UICamera");
 	}
 
+	// the question whether to take a save from the cloud: the top menu's message box, its buttons set by the question
+	static void cloudSyncState(SceneFile scene, SharedTopMenu top)
+	{
+		CloudSyncState cloud_sync = scene.Add<CloudSyncState>(scene.Root("CloudSyncState"));
+		cloud_sync.msg_box_ = top.message_box_;
+	}
+
 	// the top menu's message boxes and tutorial, and its store buttons on the player's cash and stars
 	static void topMenuBoxes(SceneFile scene, SharedTopMenu top, GameObject menu)
 	{

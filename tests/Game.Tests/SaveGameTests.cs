@@ -1,6 +1,7 @@
 // The save game: what the player earns and changes is saved in Application.persistentDataPath and comes back
 // when the game is started again; a save that cannot be read starts a new game, a save of an older version
-// keeps its progress, and the player can reset the save.
+// keeps its progress, and the player can reset the save. Signed in to Play Game Services, the save is kept in
+// the cloud too, and the game on another device offers it.
 using System;
 using System.IO;
 using UnityEngine;
@@ -10,6 +11,14 @@ using Xunit;
 public class SaveGameTests : EngineTests
 {
 	string SaveFile { get { return Path.Combine(data_path_, "savegame.dat"); } }
+
+	public override void Dispose()
+	{
+		base.Dispose();
+		PlayGameServices.ResetForTest();
+		if (Directory.Exists(data_path_ + "-other"))
+			Directory.Delete(data_path_ + "-other", true);
+	}
 
 	// the game as the player left it: past the tutorial, with some cash
 	void writeSave(int cash)
@@ -112,6 +121,35 @@ public class SaveGameTests : EngineTests
 		Assert.Equal(5000, save.current_cash_);
 		Assert.True(save.has_created_challenge_);
 		Assert.True(save.xmas_package_presented_);
+		Assert.Empty(EngineLoop.exceptions_);
+	}
+
+	[Fact]
+	public void ACloudSaveOfAnotherDeviceIsOfferedByTheGameAndTaken()
+	{
+		// signed in to Play Game Services, the game keeps the player's save in the cloud too
+		PlayGameServices.SignInForTest("1001", "Racer");
+		writeSave(5000);
+		GameSteps.Restart();
+		Assert.True(GameSteps.ToMainMenu());
+
+		// his other device, with a save of its own: the cloud's is offered; he takes it, and is asked if he is sure
+		EngineLoop.Reset();
+		Application.persistentDataPath = data_path_ + "-other";
+		PlayGameServices.SignInForTest("1001", "Racer");
+		writeSave(100);
+		Assert.Equal("CloudSyncState", GameSteps.Restart().name);
+		Messagebox box = SingletonManager.MenuScene.top_menu_.message_box_;
+		Assert.True(GameSteps.RunUntil(() => box.Active && box.header_[0].text == "LB_CLOUDSAVE_DETECTED"));
+		UICamera.Notify(box.button_msg_[1].gameObject, "OnClick", null);
+		Assert.True(GameSteps.RunUntil(() => box.Active && box.msgs_[0].text == "LB_OVERWRITE_LOCALSAVE"));
+		UICamera.Notify(box.button_msg_[1].gameObject, "OnClick", null);
+		Assert.True(GameSteps.RunUntilIn("MainMenu"));
+		Assert.Equal(5000, SingletonManager.SaveGame.current_cash_);
+
+		// it is the save on this device now, and not offered again
+		Assert.Equal("DailyChallengeState", GameSteps.Restart().name);
+		Assert.Equal(5000, SingletonManager.SaveGame.current_cash_);
 		Assert.Empty(EngineLoop.exceptions_);
 	}
 }

@@ -2,10 +2,12 @@ using UnityEngine;
 using System;
 using System.IO;
 
-// Keeps the player's SaveGame: loads it from the device, saves it there and resets it.
-// A save from the cloud waits here until the player takes it or keeps his own.
+// Keeps the player's SaveGame: loads it from the device, saves it there (and in the cloud of Play Game Services,
+// when signed in) and resets it. A save from the cloud waits here until the player takes it or keeps his own.
 public class ManagedSaveData : ComponentSingleton<ManagedSaveData>
 {
+    private const int CLOUD_SAVE_KEY = 0;
+
     private SaveGame save_data_;
     private SaveGame cloud_save_;
 
@@ -45,10 +47,16 @@ public class ManagedSaveData : ComponentSingleton<ManagedSaveData>
         if (save_data_ == null)
             return;
 
-        using (BinaryWriter writer = new BinaryWriter(File.Open(savePath, FileMode.Create)))
+        MemoryStream stream = new MemoryStream();
+        using (BinaryWriter writer = new BinaryWriter(stream))
         {
             save_data_.Save(writer);
         }
+        byte[] data = stream.ToArray();
+        File.WriteAllBytes(savePath, data);
+
+        if (SupportsCloudSave())
+            PlayGameServices.setCloudDataForKey(CLOUD_SAVE_KEY, data);
     }
 
     public void ResetSaveData()
@@ -59,15 +67,46 @@ public class ManagedSaveData : ComponentSingleton<ManagedSaveData>
 
     // ---- cloud save ----
 
-    // the cloud save would be the app state of Play Game Services, which this platform's plug-in does not offer
+    // the cloud save is the player's cloud data at Play Game Services
     public bool SupportsCloudSave()
     {
-        return false;
+        return PlayGameServices.isSignedIn();
     }
 
     public void LoadTempSaveFromCloud()
     {
-        StaticDbg.__LOG("LoadTempSaveFromCloud: no cloud save on this platform");
+        if (!SupportsCloudSave())
+            return;
+
+        GPGManager.reloadDataForKeySucceededEvent += cloudDataLoaded;
+        GPGManager.reloadDataForKeyFailedEvent += cloudDataFailed;
+        PlayGameServices.loadCloudDataForKey(CLOUD_SAVE_KEY);
+    }
+
+    // a cloud save that is not the one on the device waits for the player's decision
+    private void cloudDataLoaded(string key)
+    {
+        cloudDataFailed(string.Empty);
+
+        byte[] data = PlayGameServices.getCloudDataForKey(CLOUD_SAVE_KEY);
+        if (data == null)
+            return;
+
+        SaveGame cloud_save = new SaveGame();
+        using (BinaryReader reader = new BinaryReader(new MemoryStream(data)))
+        {
+            if (!cloud_save.Load(reader))
+                return;
+        }
+
+        if (!save_data_.compareWithSave(cloud_save))
+            cloud_save_ = cloud_save;
+    }
+
+    private void cloudDataFailed(string error)
+    {
+        GPGManager.reloadDataForKeySucceededEvent -= cloudDataLoaded;
+        GPGManager.reloadDataForKeyFailedEvent -= cloudDataFailed;
     }
 
     public bool HasPendingCloudSave()

@@ -1,5 +1,7 @@
-// Stand-in for the Prime31 Play Game Services plug-in: the player is never signed in. Sign-in attempts
-// answer authenticationFailedEvent, score and achievement calls their failed events (next frame).
+// Stand-in for the Prime31 Play Game Services plug-in: the player is not signed in. Sign-in attempts answer
+// authenticationFailedEvent, unless a test's own call (SignInForTest) has put the player's account on the device:
+// then they sign him in, and the cloud data that the game saves is kept in memory for his account and handed
+// back. Score and achievement calls answer their failed events (all answers next frame).
 using System;
 using System.Collections.Generic;
 using PluginStandIns;
@@ -51,6 +53,9 @@ public static class GPGManager
 	public static event Action<string> revealAchievementSucceededEvent;
 
 	internal static void RaiseAuthenticationFailed(string error) { if (authenticationFailedEvent != null) authenticationFailedEvent(error); }
+	internal static void RaiseAuthenticationSucceeded(string id) { if (authenticationSucceededEvent != null) authenticationSucceededEvent(id); }
+	internal static void RaiseReloadDataForKeyFailed(string error) { if (reloadDataForKeyFailedEvent != null) reloadDataForKeyFailedEvent(error); }
+	internal static void RaiseReloadDataForKeySucceeded(string key) { if (reloadDataForKeySucceededEvent != null) reloadDataForKeySucceededEvent(key); }
 	internal static void RaiseLoadScoresFailed(string id, string error) { if (loadScoresFailedEvent != null) loadScoresFailedEvent(id, error); }
 	internal static void RaiseSubmitScoreFailed(string id, string error) { if (submitScoreFailedEvent != null) submitScoreFailedEvent(id, error); }
 	internal static void RaiseUnlockAchievementFailed(string id, string error) { if (unlockAchievementFailedEvent != null) unlockAchievementFailedEvent(id, error); }
@@ -60,32 +65,71 @@ public static class PlayGameServices
 {
 	const string NotSignedIn = "Not signed in (no Play Game Services here).";
 
+	static GPGPlayerInfo account_;
+	static bool signed_in_;
+	// player id and key -> the cloud data saved for them
+	static readonly Dictionary<string, byte[]> cloud_data_ = new Dictionary<string, byte[]>();
+
 	public static void init(string clientId, bool requestAppStateScope, bool fetchMetadataAfterAuthentication, bool pauseUnityWhileShowingFullScreenViews)
 	{
 	}
 
 	public static void authenticate()
 	{
-		PluginCallbacks.Post(() => GPGManager.RaiseAuthenticationFailed(NotSignedIn));
+		PluginCallbacks.Post(signIn);
 	}
 
 	public static void attemptSilentAuthentication()
 	{
-		PluginCallbacks.Post(() => GPGManager.RaiseAuthenticationFailed(NotSignedIn));
+		PluginCallbacks.Post(signIn);
+	}
+
+	static void signIn()
+	{
+		signed_in_ = account_ != null;
+		if (signed_in_)
+			GPGManager.RaiseAuthenticationSucceeded(account_.playerId);
+		else
+			GPGManager.RaiseAuthenticationFailed(NotSignedIn);
 	}
 
 	public static void signOut()
 	{
+		signed_in_ = false;
 	}
 
 	public static bool isSignedIn()
 	{
-		return false;
+		return signed_in_;
 	}
 
 	public static GPGPlayerInfo getLocalPlayerInfo()
 	{
-		return null;
+		return signed_in_ ? account_ : null;
+	}
+
+	public static void loadCloudDataForKey(int key)
+	{
+		PluginCallbacks.Post(() =>
+		{
+			if (signed_in_)
+				GPGManager.RaiseReloadDataForKeySucceeded(key.ToString());
+			else
+				GPGManager.RaiseReloadDataForKeyFailed(NotSignedIn);
+		});
+	}
+
+	// the data saved for the key; null if there is none
+	public static byte[] getCloudDataForKey(int key)
+	{
+		byte[] data;
+		return signed_in_ && cloud_data_.TryGetValue(account_.playerId + "/" + key, out data) ? data : null;
+	}
+
+	public static void setCloudDataForKey(int key, byte[] data)
+	{
+		if (signed_in_)
+			cloud_data_[account_.playerId + "/" + key] = data;
 	}
 
 	public static void loadScoresForLeaderboard(string leaderboardId, GPGLeaderboardTimeScope timeScope, bool isSocial, bool personalWindow)
@@ -110,5 +154,20 @@ public static class PlayGameServices
 	public static void unlockAchievement(string achievementId, bool showsCompletionNotification)
 	{
 		PluginCallbacks.Post(() => GPGManager.RaiseUnlockAchievementFailed(achievementId, NotSignedIn));
+	}
+
+	// The stand-in's own, for tests only: the player's account is on the device, and the game's sign-in signs
+	// him in; ResetForTest takes it away with its cloud data.
+	public static void SignInForTest(string playerId, string name)
+	{
+		account_ = new GPGPlayerInfo { playerId = playerId, name = name };
+		signed_in_ = false;
+	}
+
+	public static void ResetForTest()
+	{
+		account_ = null;
+		signed_in_ = false;
+		cloud_data_.Clear();
 	}
 }
