@@ -25,8 +25,8 @@ public static partial class Scenes
 		ui.os_buttons_ = uiObjects(scene, ui.states_[0], "PlatformButtons", 2);
 		ui.fb_labels_ = new UILabel[2];
 		for (int i = 0; i < ui.fb_labels_.Length; ++i)
-			ui.fb_labels_[i] = scene.Child<UILabel>(ui.os_buttons_[i], "FacebookLabel");
-		ui.gc_label_ = scene.Child<UILabel>(ui.os_buttons_[1], "GooglePlayLabel");
+			ui.fb_labels_[i] = scene.Child<UILabel>(menuButton(scene, ui.os_buttons_[i], "FacebookButton", options.gameObject, "OnToggleFBConnection"), "Label");
+		ui.gc_label_ = scene.Child<UILabel>(menuButton(scene, ui.os_buttons_[1], "GooglePlayButton", options.gameObject, "OnToggleGCConnection"), "Label");
 		ui.community_buttons_ = new GameObject[]
 		{
 			menuButton(scene, ui.states_[0], "ForumButton", options.gameObject, "OnCommunitySelected"),
@@ -107,7 +107,7 @@ public static partial class Scenes
 		ui.scroll_view_ = scene.Child<UIScrollView>(list, "ScrollView");
 		ui.create_challenge_card_ = menuButton(scene, ui.scroll_view_.gameObject, "CreateChallengeCard", state, "OnCreateChallenge");
 		ui.create_rewards_ = framedLabels(scene, ui.create_challenge_card_, "Reward", 2);     // the first and the next ones
-		ui.challenges_ = new List<ChallengeCardDescriptor> { challengeCard(scene, ui.scroll_view_.gameObject) };
+		ui.challenges_ = new List<ChallengeCardDescriptor> { challengeCard(scene, ui.scroll_view_.gameObject, challenges) };
 		ui.empty_slots_ = uiObjects(scene, ui.scroll_view_.gameObject, "EmptySlot", 2);
 
 		ui.create_challenge_selector_ = panel<AlphaTweenedPanel>(scene, go, "CreateChallenge");
@@ -144,8 +144,9 @@ public static partial class Scenes
 		challenges.ui_ = ui;
 	}
 
-	// a challenge: the opponent, the wins and losses, and whether to answer, challenge again or remove it
-	static ChallengeCardDescriptor challengeCard(SceneFile scene, GameObject parent)
+	// a challenge: the opponent, the wins and losses, and whether to answer, challenge again or remove it. Its
+	// buttons tell the state the card (the game names it after its challenge).
+	static ChallengeCardDescriptor challengeCard(SceneFile scene, GameObject parent, ChallengeMode state)
 	{
 		ChallengeCardDescriptor card = scene.Child<ChallengeCardDescriptor>(parent, "Challenge");
 		GameObject go = card.gameObject;
@@ -155,8 +156,17 @@ public static partial class Scenes
 		card.reward_ = new UILabel[] { scene.Child<UILabel>(go, "Reward") };
 		card.pic_ = scene.Child<UITexture>(go, "Picture");
 		card.default_pic_ = scene.Child(go, "DefaultPicture");
-		card.states_ = uiObjects(scene, go, "State", 3);
+		card.states_ = uiObjects(scene, go, "State", 3);     // own and open, to answer, over
+		cardButton(scene, card.states_[0], "DeleteButton", state.OnChallengeDeleted);
+		cardButton(scene, card.states_[1], "AcceptButton", state.OnChallengeAccepted);
+		cardButton(scene, card.states_[2], "ReChallengeButton", state.OnReChallenge);
+		cardButton(scene, card.states_[2], "DeleteButton", state.OnChallengeDeleted);
 		go.SetActive(false);
 		return card;
+	}
+
+	static void cardButton(SceneFile scene, GameObject card_state, string name, UIEventListener.VoidDelegate message)
+	{
+		scene.Child<UIEventListener>(card_state, name).onClick = button => message(button.transform.parent.parent.gameObject);
 	}
 }

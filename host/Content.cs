@@ -2,6 +2,7 @@
 // A small set: the track and its section types, a few vehicles with their upgrades, two series groups of
 // events on the track (the cups, the special races), the tutorial race, the game modes, objectives, a daily
 // challenge and the game's settings.
+using System.Globalization;
 using UnityEngine;
 
 public class Content
@@ -46,10 +47,11 @@ public class Content
 			scenename_ = TRACK_SCENE,
 			type_ = TrackDescription.TrackType.SHIPPED_TRACK,
 			targettimes_ = new float[] { 62f, 58f, 55f },
-			allowed_vehicles_ = new int[] { 0, 6, 7 },
+			allowed_vehicles_ = new int[] { 0, 1, 2 },
 		});
 
-		// ---- the vehicles: karts that share their physics, looks, effects and sound ----
+		// ---- the vehicles: karts that share their physics, looks, effects and sound; their ids are their
+		// places in the list, as the game's code reads the last vehicle raced ----
 		vehicle_prefab_ = vehiclePrefab();
 		VehicleDescription kart = new VehicleDescription
 		{
@@ -76,8 +78,8 @@ public class Content
 		vehicles_ = new VehicleDescription[]
 		{
 			vehicle(kart, 0, "Street Racer", "STREET", 300, 1, 0),
-			vehicle(kart, 6, "Kart 250cc", "FORMULA", 400, 1, 0),
-			vehicle(kart, 7, "Kart 500cc", "FORMULA", 500, 5, 2000),
+			vehicle(kart, 1, "Kart 250cc", "FORMULA", 400, 1, 0),
+			vehicle(kart, 2, "Kart 500cc", "FORMULA", 500, 5, 2000),
 		};
 		tutorial_vehicle_ = vehicles_[0];
 		vehicle_prefab_.vehicle_description_ = tutorial_vehicle_;     // the car of a race for which none is selected
@@ -102,7 +104,7 @@ public class Content
 			series_name_ = "STREET_1",
 			pic_ = "STREET_1",
 			ai_config_ = ai_config,
-			req_vehicle_ = new int[] { 0, 6, 7 },
+			req_vehicle_ = new int[] { 0, 1, 2 },
 			performanceindex_range_ = new int[] { 0, 1000 },
 			event_groups_ = new EventGroupDescription[]
 			{
@@ -217,6 +219,7 @@ public class Content
 			premium_dropchance_ = 2f,
 			cost_per_fuel_ = 2,
 			cash_diamond_ratio_ = 100,
+			community_url_ = "http://slotracer.example/forum",
 		});
 
 		// the game mode of each type of event, at the index of its type
@@ -238,11 +241,32 @@ public class Content
 		// the quality settings of the devices the game knows; with no device of its own, one for all
 		Resources.Add("CompatibilityResources/Platforms/Default", SceneFile.Asset(new PlatformConfig { name = "Default" }));
 
-		competition_ = SceneFile.Asset(new CompetitionEvent { name = "Competition", id_ = 900, lb_id_ = -1, track_ = track_ });
-		menu_audio_ = SceneFile.Asset(new MenuSceneAudio { name = "MenuSceneAudio" });
+		// the competition, as the game's server sends it (id, leaderboard, vehicle, AI skin, cash and XP factors,
+		// Brirero event, winning ranks, cash and premium prizes, start, end, images, name, text): a week from
+		// yesterday on the oval with the first kart
+		competition_ = SceneFile.Asset(new CompetitionEvent { name = "Competition", id_ = 900 });
+		CultureInfo us = new CultureInfo("en-US");
+		competition_.UpdateFromCSV(track_, new string[]
+		{
+			"900", "-1", "0", "-1", "1", "1", "0", "10", "1000", "10", System.DateTime.Now.AddDays(-1).ToString(us), System.DateTime.Now.AddDays(6).ToString(us),
+			"", "", "Oval Cup", "The best lap on the oval",
+		});
+		// the menu's interface sounds: blank placeholders
+		menu_audio_ = SceneFile.Asset(new MenuSceneAudio
+		{
+			name = "MenuSceneAudio",
+			interface_ = new InterfaceSound
+			{
+				upgrade_vehicle_ = new AudioClip[] { blankClip("upgrade_topspeed"), blankClip("upgrade_acceleration"), blankClip("upgrade_brake"), blankClip("upgrade_grip") },
+				add_powerup_ = new AudioClip[] { blankClip("add_powerup_0"), blankClip("add_powerup_1"), blankClip("add_powerup_2"), blankClip("add_powerup_3") },
+				buy_upgrade_ = blankClip("buy"),
+				add_diamonds_loop_ = blankClip("add_diamonds"),
+				purchase_diamonds_ = blankClip("purchase_diamonds"),
+			},
+		});
 
 		// the offers: the welcome package brings the Kart 500cc
-		promotion_ = SceneFile.Asset(new PromotionDescription { name = "Promotion", welcome_vehicle_ = 7, xmas_vehicle_ = 7 });
+		promotion_ = SceneFile.Asset(new PromotionDescription { name = "Promotion", welcome_vehicle_ = 2, xmas_vehicle_ = 2 });
 
 		// the store's products, in the game's Resources folder: premium packs paid through the store's billing,
 		// cash packs paid with premium, the welcome package (made once: an asset outlives the scenes)
@@ -331,6 +355,11 @@ public class Content
 				rpm_def_off_mid_ = engineLoop("OffMid"), rpm_def_off_high_ = engineLoop("OffHigh"),
 			},
 		});
+	}
+
+	static AudioClip blankClip(string name)
+	{
+		return AudioClip.Create(name, 0, 1, 44100, false, false);
 	}
 
 	static RPMDef engineLoop(string name)
@@ -424,7 +453,7 @@ public class Content
 			series_name_ = series_name,
 			pic_ = series_name,
 			ai_config_ = ai_config,
-			req_vehicle_ = new int[] { 0, 6, 7 },
+			req_vehicle_ = new int[] { 0, 1, 2 },
 			performanceindex_range_ = new int[] { 0, 1000 },
 			event_groups_ = new EventGroupDescription[]
 			{

@@ -44,6 +44,7 @@ public static partial class Scenes
 		status.default_pic_ = scene.Child<UITexture>(status.gameObject, "DefaultPicture");
 		status.bg_ = scene.Child<UISprite>(status.gameObject, "XPBar");
 		status.fg_ = scene.Child<UISprite>(status.gameObject, "XPFill");
+		menuButton(scene, status.gameObject, parent, "OnStatisticsSelected");
 		top.status_bar_ = status;
 
 		BatteryStatus battery = scene.Child<BatteryStatus>(go, "Battery");
@@ -51,13 +52,15 @@ public static partial class Scenes
 		battery.background_ = scene.Child<UISprite>(battery.gameObject, "Background");
 		battery.bg_t_ = new UISprite[] { scene.Child<UISprite>(battery.gameObject, "Frame"), scene.Child<UISprite>(battery.gameObject, "Shadow") };
 		battery.charges_ = new UISprite[] { scene.Child<UISprite>(battery.gameObject, "Charge0") };
+		menuButton(scene, battery.gameObject, parent, "OnBatterySelected");
 		top.battery_status_ = battery;
 
 		top.currency_status_ = currencyStatus(scene, scene.Child(go, "Currency"));
 
 		GameObject buttons = scene.Child(go, "Buttons");
 		top.button_transform_ = buttons.transform;
-		GameObject objectives = scene.Child(buttons, "ObjectivesButton");
+		GameObject objectives = menuButton(scene, buttons, "ObjectivesButton", parent, "OnObjectivesSelected");
+		top.obj_tut_marker_ = scene.Child(objectives, "TutorialMarker").transform;
 		top.obj_icon_ = scene.Child<UISprite>(objectives, "Icon");
 		top.obj_overview_label_ = scene.Child<UILabel>(objectives, "Overview");
 		top.obj_new_label_ = scene.Child<UILabel>(scene.Child(objectives, "New"), "Count");

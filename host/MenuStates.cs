@@ -34,6 +34,7 @@ public static partial class Scenes
 
 		menu.car_reward_ = carReward(scene, root);
 		menu.ui_camera_ = scene.Child<UICamera>(root, "UICamera");
+		infoStates(scene, menu, main);
 	}
 
 	// the top menu's message boxes and tutorial, and its store buttons on the player's cash and stars

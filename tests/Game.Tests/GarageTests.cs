@@ -7,7 +7,7 @@ using Xunit;
 [Collection("Engine")]
 public class GarageTests : EngineTests
 {
-	const int KART_500 = 7;             // the third vehicle of the street group: level 5, 2000 premium less 10 a level
+	const int KART_500 = 2;             // the third vehicle of the street group: level 5, 2000 premium less 10 a level
 	const int KART_500_CARD = 2;
 
 	// the game started with a save past the tutorial at the player's level, money and premium, on to the garage

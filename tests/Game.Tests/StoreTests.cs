@@ -117,7 +117,7 @@ public class StoreTests : EngineTests
 		GameSteps.Run(30);
 		save = SingletonManager.SaveGame;
 		Assert.False(save.has_bought_welcome_package_);
-		Assert.False(save.hasBoughtVehicle(7));
+		Assert.False(save.hasBoughtVehicle(2));
 		Assert.Equal(0, save.current_cash_);
 		Assert.Equal(0, save.current_premium_);
 		Assert.True(GameSteps.StateIs("PromotionState"));
