@@ -66,7 +66,7 @@ public static partial class Scenes
 		top.obj_new_label_ = scene.Child<UILabel>(scene.Child(objectives, "New"), "Count");
 		top.tutorial_unlock_box_ = panel<UnlockBox>(scene, go, "TutorialUnlockBox");
 		top.back_button_ = scene.Child<UIEventTrigger>(go, "BackButton");
-		top.backbutton_name_ = scene.Child<UILabel>(top.back_button_.gameObject, "Name");
+		top.backbutton_name_ = scene.Child<UILabel>(scene.Child(top.back_button_.gameObject, "NameFrame"), "Name");     // the frame hides when the name is empty
 		topMenuBoxes(scene, top, parent);
 
 		return top;

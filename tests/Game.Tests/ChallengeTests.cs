@@ -125,7 +125,7 @@ public class ChallengeTests : EngineTests
 		Assert.True(card.states_[1].activeSelf);
 
 		// he answers it: his race against my ghost and my time, on the gas all the way, beats it
-		state.OnChallengeAccepted(card.gameObject);
+		GameSteps.Press("AcceptButton");
 		RaceSteps.StartFromTheGarage();
 		Assert.Equal(my_time, SingletonManager.GameScene.ghost_.targetscore_);
 		startChallengeIntro();

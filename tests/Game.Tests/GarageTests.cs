@@ -70,10 +70,12 @@ public class GarageTests : EngineTests
 		click(SingletonManager.MenuScene.car_reward_.continue_bt_.gameObject);
 		Assert.True(GameSteps.RunUntil(() => garage.ui_.gameObject.activeInHierarchy));
 
-		// its first top speed upgrade: 1500 cash, delivered after an hour
+		// its first top speed upgrade: 1500 cash, delivered after an hour, with the menu's sounds of a purchase
 		click(upgradeButton(kart_card, 0));
 		Assert.Equal(500, save.current_cash_);
 		Assert.True(save.HasActiveDelivery(KART_500));
+		Assert.True(SingletonManager.SoundTools.getFixedAudioSource(SoundTools.menuAudioSource_ENUM.BUY).isPlaying);
+		Assert.True(SingletonManager.SoundTools.getFixedAudioSource(SoundTools.menuAudioSource_ENUM.UPGRADE_TOPSPEED).isPlaying);
 
 		// the game is started again: its save has kept both
 		GameSteps.Restart();
@@ -123,6 +125,23 @@ public class GarageTests : EngineTests
 		Assert.True(save.hasBoughtVehicle(KART_500));
 		Assert.Equal(0, save.current_premium_);
 		Assert.False(isShownLocked(garage.ui_.vehicle_cards_[KART_500_CARD]));
+		Assert.Empty(EngineLoop.exceptions_);
+	}
+
+	[Fact]
+	public void TheKartPickedForAnEventIsTheKartRaced()
+	{
+		RaceSteps.PlayedTheTutorial();
+		GameSteps.Restart();
+		Assert.True(GameSteps.ToMainMenu());
+
+		// the event's garage: the second kart, the Kart 250cc of level 1, goes to the race and is kept as the last
+		RaceSteps.OpenEvent(SingletonManager.MenuScene.SeriesGroups[0].GroupName, "STREET_1", 1);
+		Assert.True(GameSteps.RunUntilIn("Garage"));
+		scrollTo((Garage)Scenes.ActiveState(), 1);
+		RaceSteps.StartFromTheGarage();
+		Assert.Equal(1, SingletonManager.PlayerManager.getMainPlayer().vehicle_.getCoreVehicleDefinition().id_);
+		Assert.Equal(1, SingletonManager.SaveGame.last_vehicle_);
 		Assert.Empty(EngineLoop.exceptions_);
 	}
 }

@@ -165,4 +165,34 @@ public class LeaderboardTests : EngineTests
 		Assert.Equal(entry.ObjectId, SingletonManager.SaveGame.GetRaceResult(1).upload_id_);
 		Assert.Empty(EngineLoop.exceptions_);
 	}
+
+	[Fact]
+	public void TheRunningCompetitionOpensFromTheMainMenu()
+	{
+		OnlineSteps.SignUp(OnlineSteps.PLAYER, "Me");
+		RaceSteps.PlayedTheTutorial();
+		OnlineSteps.JoinedOnline();
+		GameSteps.Restart();
+		Assert.True(GameSteps.ToMainMenu());
+
+		// its card in the main menu opens it: its name, prizes and end; back to the main menu
+		GameSteps.Press("Competition");
+		Assert.True(GameSteps.RunUntilIn("CompetitionState"));
+		CompetitionOverview ui = ((CompetitionState)Scenes.ActiveState()).ui_;
+		Assert.Equal("Oval Cup", ui.competition_name_.text);
+		Assert.Equal("TOP 10", ui.prize_descs_[0].text);
+		// its leaderboard, loaded: nobody has raced it yet, the player has no rank
+		Assert.True(GameSteps.RunUntil(() => ui.states_[1].activeSelf));
+		Assert.Equal("-", ui.player_desc_[0].text);
+		GameSteps.Press("BackButton");
+		Assert.True(GameSteps.RunUntilIn("MainMenu"));
+		Assert.False(ui.gameObject.activeSelf);
+
+		// its race starts at the garage
+		GameSteps.Press("Competition");
+		Assert.True(GameSteps.RunUntilIn("CompetitionState"));
+		GameSteps.Press("RaceButton");
+		Assert.True(GameSteps.RunUntilIn("Garage"));
+		Assert.Empty(EngineLoop.exceptions_);
+	}
 }

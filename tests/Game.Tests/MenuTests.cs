@@ -36,4 +36,36 @@ public class MenuTests : EngineTests
 
 		Assert.Empty(EngineLoop.exceptions_);
 	}
+
+	[Fact]
+	public void TheOptionsConnectTheAccountsAndOpenTheForum()
+	{
+		GameSteps.PlayedTheTutorial();
+		GameSteps.Restart();
+		Assert.True(GameSteps.ToMainMenu());
+		SingletonManager.CommunityManager.Facebook.LogInForTest("4711");
+		GameSteps.Press("OptionsButton");
+		Assert.True(GameSteps.RunUntilIn("Options"));
+		OptionsUI ui = ((Options)Scenes.ActiveState()).ui_;
+
+		// Facebook, connected, is disconnected by its button; Google Play, not signed in, is tried and stays so
+		Assert.Equal(Localization.Get("BT_DISCONNECT"), ui.fb_labels_[1].text);
+		GameSteps.Press("FacebookButton");
+		GameSteps.Run(10);
+		Assert.False(SingletonManager.CommunityManager.Facebook.IsSessionValid());
+		Assert.Equal(Localization.Get("BT_CONNECT"), ui.fb_labels_[1].text);
+		GameSteps.Press("GooglePlayButton");
+		GameSteps.Run(10);
+		Assert.Equal(Localization.Get("BT_CONNECT"), ui.gc_label_.text);
+
+		// the forum's button asks first, then goes back to the options
+		GameSteps.Press("ForumButton");
+		Assert.True(GameSteps.RunUntilIn("MessagePopUpState"));
+		Messagebox message = SingletonManager.MenuScene.top_menu_.message_box_;
+		Assert.Equal(Localization.Get("LB_COMMUNITY_TXT"), message.msgs_[2].text);
+		UICamera.Notify(message.button_msg_[2].gameObject, "OnClick", null);
+		Assert.True(GameSteps.RunUntilIn("Options"));
+		Assert.True(GameSteps.RunUntil(() => !message.gameObject.activeSelf));
+		Assert.Empty(EngineLoop.exceptions_);
+	}
 }

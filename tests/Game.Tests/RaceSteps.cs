@@ -25,12 +25,24 @@ public static class RaceSteps
 	// The same from another group of the main menu.
 	public static void SelectEvent(string group, string cup, int event_id)
 	{
+		OpenEvent(group, cup, event_id);
+		StartFromTheGarage();
+	}
+
+	// From the main menu to an event's card of a cup, clicked: the game opens the garage.
+	public static void OpenEvent(string group, string cup, int event_id)
+	{
+		OpenCup(group, cup);
+		UICamera.Notify(GameObject.Find(Content.TRACK_SCENE + "_" + event_id), "OnClick", null);
+	}
+
+	// From the main menu to the events of a cup.
+	public static void OpenCup(string group, string cup)
+	{
 		GameSteps.Press(group);
 		Assert.True(GameSteps.RunUntilIn("CupSelection"));
 		UICamera.Notify(GameObject.Find(cup).transform.Find("State0/StartButton").gameObject, "OnClick", null);
 		Assert.True(GameSteps.RunUntilIn("LevelSelection"));
-		UICamera.Notify(GameObject.Find(Content.TRACK_SCENE + "_" + event_id), "OnClick", null);
-		StartFromTheGarage();
 	}
 
 	// From the garage that an event opens: its kart and the power-ups' start; the game loads the race.
