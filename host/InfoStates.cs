@@ -96,7 +96,6 @@ public static partial class Scenes
 		scene.Add<BoxCollider>(clip);
 		ui.ad_button_ = scene.Child<UISprite>(clip, "Background");
 		ui.back_bt_ = menuButton(scene, go, "CloseButton", state, "OnExecuteBack");
-		ui.tutorial_marker_ = scene.Child(go, "TutorialMarker").transform;
 		return ui;
 	}
 

@@ -1,6 +1,7 @@
 // The garage: from the main menu the player opens the garage, unlocks a vehicle of a higher level with premium
 // and buys an upgrade with cash; the save game keeps both. Without the money the garage refuses and opens the
-// store instead, and a vehicle's level, once reached, gives it to the player for free.
+// store instead, and a vehicle's level, once reached, gives it to the player for free. The kart picked for an
+// event is the kart raced.
 using UnityEngine;
 using Xunit;
 

@@ -1,6 +1,6 @@
 // Leaderboards: the game uploads the player's race results to its backend (the Parse stand-in, an in-process
 // store) and shows the ranking of the players in its leaderboards menu. The other players are in the store as
-// their games put them there, through Parse calls.
+// their games put them there, through Parse calls. The competition of the week opens from the main menu.
 using System.Linq;
 using Parse;
 using UnityEngine;

@@ -1,6 +1,7 @@
 // The menus: from the start with a save past the tutorial, the player goes from the main menu to the garage,
 // the options, the store and the cups through the menus' own buttons, and back each time; the state machine
-// opens each menu's state with its UI and closes it again.
+// opens each menu's state with its UI and closes it again. The options connect and disconnect the player's
+// accounts and open the forum.
 using UnityEngine;
 using Xunit;
 

@@ -95,6 +95,14 @@ public class TopMenuTests : EngineTests
 		save = SingletonManager.SaveGame;
 		Assert.Equal(SingletonManager.MenuScene.gameconfig_.total_fuel_charges_, save.BatteryStatus);
 		Assert.Equal(80, save.current_premium_);
+
+		// on to the power-ups, the top menu's battery shows it full
+		GameSteps.Press("ContinueButton");
+		Assert.True(GameSteps.RunUntilIn("PowerUpSelection"));
+		state = open<BatteryChargeState>("Battery");
+		Assert.True(state.ui_.states_[1].activeSelf);
+		GameSteps.Press("BackButton");
+		Assert.True(GameSteps.RunUntilIn("PowerUpSelection"));
 		Assert.Empty(EngineLoop.exceptions_);
 	}
 
