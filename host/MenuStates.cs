@@ -34,6 +34,7 @@ public static partial class Scenes
 
 		menu.car_reward_ = carReward(scene, root);
 		menu.ui_camera_ = scene.Child<UICamera>(root, "UICamera");
+		infoStates(scene, menu, main);
 	}
 
 	// the question whether to take a save from the cloud: the top menu's message box, its buttons set by the question

@@ -1,6 +1,6 @@
 // Leaderboards: the game uploads the player's race results to its backend (the Parse stand-in, an in-process
 // store) and shows the ranking of the players in its leaderboards menu. The other players are in the store as
-// their games put them there, through Parse calls.
+// their games put them there, through Parse calls. The competition of the week opens from the main menu.
 using System.Linq;
 using Parse;
 using UnityEngine;
@@ -163,6 +163,36 @@ public class LeaderboardTests : EngineTests
 		ParseObject entry = Assert.Single(entries("CupRace"));
 		Assert.Equal((int)(main.ResultTime * 1000f), entry.Get<int>("lb_101_Score"));
 		Assert.Equal(entry.ObjectId, SingletonManager.SaveGame.GetRaceResult(1).upload_id_);
+		Assert.Empty(EngineLoop.exceptions_);
+	}
+
+	[Fact]
+	public void TheRunningCompetitionOpensFromTheMainMenu()
+	{
+		OnlineSteps.SignUp(OnlineSteps.PLAYER, "Me");
+		RaceSteps.PlayedTheTutorial();
+		OnlineSteps.JoinedOnline();
+		GameSteps.Restart();
+		Assert.True(GameSteps.ToMainMenu());
+
+		// its card in the main menu opens it: its name, prizes and end; back to the main menu
+		GameSteps.Press("Competition");
+		Assert.True(GameSteps.RunUntilIn("CompetitionState"));
+		CompetitionOverview ui = ((CompetitionState)Scenes.ActiveState()).ui_;
+		Assert.Equal("Oval Cup", ui.competition_name_.text);
+		Assert.Equal("TOP 10", ui.prize_descs_[0].text);
+		// its leaderboard, loaded: nobody has raced it yet, the player has no rank
+		Assert.True(GameSteps.RunUntil(() => ui.states_[1].activeSelf));
+		Assert.Equal("-", ui.player_desc_[0].text);
+		GameSteps.Press("BackButton");
+		Assert.True(GameSteps.RunUntilIn("MainMenu"));
+		Assert.False(ui.gameObject.activeSelf);
+
+		// its race starts at the garage
+		GameSteps.Press("Competition");
+		Assert.True(GameSteps.RunUntilIn("CompetitionState"));
+		GameSteps.Press("RaceButton");
+		Assert.True(GameSteps.RunUntilIn("Garage"));
 		Assert.Empty(EngineLoop.exceptions_);
 	}
 }
