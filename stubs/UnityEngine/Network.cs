@@ -1,5 +1,6 @@
-// Stand-in for the Unity engine: WWW, WWWForm and Network. No server of the game can be reached: an http(s)
-// request is done at once with an error; a file:// request reads the local file.
+// Stand-in for the Unity engine: WWW, WWWForm and Network. A request to the game's server is answered at once by
+// its stand-in (GameServer.cs); any other http(s) request is done at once with an error; a file:// request reads
+// the local file.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -19,7 +20,7 @@ namespace UnityEngine
 
 	public class WWWForm
 	{
-		readonly List<KeyValuePair<string, object>> fields_ = new List<KeyValuePair<string, object>>();
+		internal readonly List<KeyValuePair<string, object>> fields_ = new List<KeyValuePair<string, object>>();
 
 		public void AddField(string fieldName, string value) { fields_.Add(new KeyValuePair<string, object>(fieldName, value)); }
 		public void AddField(string fieldName, int i) { AddField(fieldName, i.ToString()); }
@@ -48,6 +49,8 @@ namespace UnityEngine
 				else
 					error = "Couldn't open file " + path;
 			}
+			else if (GameServer.Answer(url, form) is byte[] answer)
+				bytes_ = answer;
 			else
 				error = NoNetwork;
 		}

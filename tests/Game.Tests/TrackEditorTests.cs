@@ -1,7 +1,8 @@
 // The track editor: from the menu the player opens the track browser, creates a track in a slot, builds it
 // in the editor, saves it and finds it in the browser; then the rules the job rests on: a track that is not
 // closed is not saved, leaving a closed track unsaved warns, auto-complete is offered only where it can close
-// the track, a track slot is bought, and a saved track is read back for the race as it was built.
+// the track, a track slot is bought, each slot opens its own track, a saved track is read back for the race as
+// it was built, and a track is shared through the game's server.
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -148,6 +149,53 @@ public class TrackEditorTests : EngineTests
 		Assert.Empty(EngineLoop.exceptions_);
 	}
 
+	// ---- each slot: its own track in the editor, and on its own place in the browser ----
+
+	[Fact]
+	public void ATrackSavedInASlotOpensAgainThereAndAnotherSlotOpensEmpty()
+	{
+		TrackBrowser browser = openTrackBrowser();
+		click(browser.ui_.previews_[1]);            // buys slot 1
+		string built = buildAndSave(browser, 1);
+
+		Assert.True(browser.ui_.previews_[0].create_slot_.gameObject.activeSelf);
+		TrackEditor editor = openEditor(browser, 0);
+		Assert.Empty(editor.track_builder_.build_track_.GetComponentsInChildren<TrackSection>());
+		Assert.False(editor.ui_.save_button_.gameObject.activeSelf);
+		click(editor.top_menu_.back_button_);
+		enter<TrackBrowser>();
+
+		editor = openEditor(browser, 1);
+		Assert.Equal(built, describe(editor.track_builder_.build_track_.GetComponentsInChildren<TrackSection>().OrderBy(s => s.GetSectionIndex())));
+		Assert.True(editor.ui_.save_button_.gameObject.activeSelf);
+		Assert.Empty(EngineLoop.exceptions_);
+	}
+
+	// ---- sharing: an uploaded track is found under the newest tracks and raced from the server ----
+
+	[Fact]
+	public void AnUploadedTrackIsFoundUnderNewestAndRacedFromThere()
+	{
+		TrackBrowser browser = openTrackBrowser();
+		string built = buildAndSave(browser, 0);
+		click(browser.ui_.previews_[0]);
+		click(browser.ui_.button_states_[0].Find("UploadButton"));
+		Assert.Equal("Your track is now uploaded to the community.", browser.ui_.trackupload_.message_label_.text);
+		click(browser.ui_.trackupload_.transform.Find("ContinueButton"));
+
+		// gone from this device: the race takes the track that the server sends
+		string track = SingletonManager.SaveGame.Username + "_0";
+		File.Delete(Path.Combine(data_path_, "tracks", track + ".track"));
+		click(browser.ui_.filter_buttons_[2]);      // the newest tracks
+		Assert.Equal(track, browser.ui_.previews_[0].name_label_.text);
+		click(browser.ui_.previews_[0]);
+		click(browser.ui_.button_states_[1].Find("PlayButton"));
+
+		enter<RaceStart>();
+		Assert.Equal(built, describe(SingletonManager.GameScene.track_.track_sections_));
+		Assert.Empty(EngineLoop.exceptions_);
+	}
+
 	// ---- the player's steps ----
 
 	// the game from its start with a save past the tutorial, through the main menu to the track browser
@@ -164,6 +212,20 @@ public class TrackEditorTests : EngineTests
 	{
 		click(browser.ui_.previews_[slot]);
 		return enter<TrackEditor>();
+	}
+
+	// a closed track (a start and what auto-complete adds) built and saved in that slot, back in the browser;
+	// the track as built
+	static string buildAndSave(TrackBrowser browser, int slot)
+	{
+		TrackEditor editor = openEditor(browser, slot);
+		addSection(editor, "StartStraight");
+		click(editor.onscreen_buttons_[2]);
+		string built = describe(editor.track_builder_.build_track_.GetComponentsInChildren<TrackSection>().OrderBy(s => s.GetSectionIndex()));
+		click(editor.ui_.save_button_);
+		click(editor.top_menu_.back_button_);
+		enter<TrackBrowser>();
+		return built;
 	}
 
 	// picks a section type in the editor's list of sections that may follow the selected one

@@ -372,7 +372,7 @@ public class ServerMessageController
 
 	}	// UploadCompetitionData
 
-	public IEnumerator UploadTrack(int user_id, string trackname, byte[] trackdata, byte[] screenshotdata)
+	public IEnumerator UploadTrack(int user_id, string trackname, byte[] trackdata, byte[] screenshotdata, Action<string> callback)
 	{
 		if (trackdata.Length > 0 && screenshotdata.Length > 0)
 		{
@@ -395,6 +395,11 @@ public class ServerMessageController
 			if (upload_post.error != null || upload_post.text.Length > 0)
 			{
 				Debug.Log("UploadTrack error: " + (upload_post.error != null ? upload_post.error : upload_post.text));
+			}
+
+			if (callback != null)
+			{
+				callback(upload_post.error != null ? upload_post.error : upload_post.text);
 			}
 
 			Debug.Log(trackname + " upload done");

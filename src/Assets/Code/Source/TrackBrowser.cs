@@ -103,12 +103,13 @@ public class TrackBrowser : GameState
 	{
 		my_tracks_.Clear();
 		
-		// the tracks saved by the editor: <username>_<slot>.track with its <username>_<slot>.jpg
+		// the tracks saved by the editor: <username>_<slot>.track with its <username>_<slot>.jpg, from slot 0 on
+		// up to the first empty slot (OnFilterMine shows track a on slot a, the create slots after them)
 		for(int a=0; a<SingletonManager.SaveGame.bought_trackslots_; a++)
 		{
 			string trackname = SingletonManager.SaveGame.Username+"_"+a;
 			string path = Application.persistentDataPath + "/tracks/" + trackname;
-			if(!File.Exists(path+".track")) {continue;}
+			if(!File.Exists(path+".track")) {break;}
 			
 			TrackPreview preview_info = new TrackPreview(a, trackname);
 			if(File.Exists(path+".jpg"))
@@ -349,6 +350,17 @@ public class TrackBrowser : GameState
 		ui_.ShowTrackUploadMessage(trackname);
 		
 		ui_.UpdateTrackUploadMessage("uploading...", Color.white);
+		
+		// the game keeps no numeric id of its player: creator 0
+		string answer = null;
+		yield return StartCoroutine( SingletonManager.ServerMessageController.UploadTrack(0, trackname,
+			File.ReadAllBytes(path+".track"), File.ReadAllBytes(path+".jpg"), (string result) => { answer = result; })
+		);
+		if(!string.IsNullOrEmpty(answer))
+		{
+			ui_.UpdateTrackUploadMessage(answer, Color.red);
+			yield break;
+		}
 		
 		ui_.UpdateTrackUploadMessage("Your track is now uploaded to the community.",Color.white);
 	}
