@@ -94,7 +94,10 @@ public static partial class Scenes
 		ui.rival_picture_ = scene.Child<AttachedUIObject>(go, "RivalPicture");
 
 		ui.camera_button_ = scene.Child(scene.Child(go, "CameraButton"), "Icon").transform;
-		ui.pause_button_ = scene.Child(scene.Child(go, "PauseButton"), "Icon").transform;
+		// the pause button pauses the race as the back key does
+		GameObject pause = scene.Child(go, "PauseButton");
+		menuButton(scene, pause, parent, "executePause");
+		ui.pause_button_ = scene.Child(pause, "Icon").transform;
 		ui.gas_button_ = inputButton(scene, go, "GasButton");
 		ui.switch_button_ = inputButton(scene, go, "SwitchButton");
 		ui.shield_button_ = scene.Child<PowerUpButton>(go, "ShieldButton");

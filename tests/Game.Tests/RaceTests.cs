@@ -231,4 +231,30 @@ public class RaceTests : EngineTests
 		Assert.Equal(1, SingletonManager.SaveGame.PlayerStats.GetValue("LaneSwitch"));
 		Assert.Empty(EngineLoop.exceptions_);
 	}
+
+	[Fact]
+	public void ThePauseButtonPausesTheRaceAndItsMenuResumesIt()
+	{
+		startPastTheTutorial();
+		RaceSteps.SelectEvent("STREET_1", STREET_RACE);
+		RaceSteps.StartIntro();
+		RaceSteps.HoldGas();
+		GameSteps.Run(30);
+
+		// the race stands while the pause menu shows
+		GameSceneBase scene = SingletonManager.GameScene;
+		GameSteps.Press("PauseButton");
+		Assert.True(GameSteps.RunUntilIn("Pause"));
+		Assert.True(scene.is_paused_);
+		Assert.Equal(0f, Time.timeScale);
+		Assert.True(scene.pause_ui_.gameObject.activeSelf);
+
+		GameSteps.Press("ResumeButton");
+		Assert.True(GameSteps.RunUntilIn("RacePlaying"));
+		Assert.False(scene.is_paused_);
+		Assert.Equal(1f, Time.timeScale);
+		Assert.False(scene.pause_ui_.gameObject.activeSelf);
+		Assert.True(GameSteps.RunUntil(() => GameSteps.StateIs("Rewards"), RaceSteps.RACE_FRAMES));
+		Assert.Empty(EngineLoop.exceptions_);
+	}
 }
