@@ -26,6 +26,9 @@ public static partial class Scenes
 		game.rewards_ui_ = rewardsUI(scene, root);
 		game.msg_box_ = ingameMessageBox(scene, root);
 		game.pause_ui_ = pauseUI(scene, root);
+		game.top_menu_ui_ = topMenu(scene, root);
+		game.top_menu_ui_.gameObject.SetActive(false);
+		game.store_ui_ = inGameStoreUI(scene, root);
 		game.fps_label_ = scene.Child<UILabel>(root, "FPS");
 
 		loader(scene, game);
@@ -276,6 +279,15 @@ public static partial class Scenes
 		reward.pic_tex_ = new UITexture[] { scene.Child<UITexture>(player, "Picture"), scene.Child<UITexture>(opponent, "Picture") };
 		reward.fb_icon_ = scene.Child(go, "FacebookIcon");
 		return reward;
+	}
+
+	// the store of the race, as the menu's: its state sets the clicks of the entries itself
+	static StoreUI inGameStoreUI(SceneFile scene, GameObject parent)
+	{
+		StoreUI ui = storeUI(scene, parent, null);
+		scene.Add<UIEventTrigger>(ui.premium_clip_.gameObject);
+		scene.Add<UIEventTrigger>(ui.premium_entries_[0].gameObject);
+		return ui;
 	}
 
 	// the menu of the paused race: resume, restart, back to the menu

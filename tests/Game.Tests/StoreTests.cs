@@ -146,4 +146,39 @@ public class StoreTests : EngineTests
 		Assert.Equal(120, SingletonManager.SaveGame.current_premium_);
 		Assert.Empty(EngineLoop.exceptions_);
 	}
+
+	[Fact]
+	public void TheUnlockButtonOfTheRewardsOpensTheInRaceStoreWhereAnUnpaidPurchaseGrantsNothing()
+	{
+		Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
+		GoogleIAB.SetPurchaseForTest("premium_pack_1", "0,99 €", "EUR");
+		toMainMenu(0, 0);
+		RaceSteps.SelectEvent("STREET_1", 1);
+		RaceSteps.StartIntro();
+		RaceSteps.RaceOnTheGas();
+
+		// on from the rank to the XP: without the premium to unlock the next kart, its button opens the store
+		RewardsUI ui = SingletonManager.GameScene.rewards_ui_;
+		for (int i = 0; i < 3 && !ui.buttons_[2].gameObject.activeInHierarchy; ++i)
+		{
+			GameSteps.Run(30 * 3);
+			UICamera.Notify(ui.buttons_[0].gameObject, "OnClick", null);
+			GameSteps.Run(1);
+		}
+		UICamera.Notify(ui.buttons_[2].gameObject, "OnClick", null);
+		Assert.True(GameSteps.RunUntilIn("IngameStore"));
+		Assert.Equal("PremiumPack1", SingletonManager.GameScene.store_ui_.premium_entries_[0].name);
+
+		// Google billing refuses the payment: no premium
+		GoogleIAB.ResetForTest();
+		buy("PremiumPack1");
+		Assert.Equal(0, SingletonManager.SaveGame.current_premium_);
+		Assert.True(GameSteps.StateIs("IngameStore"));
+
+		// the top menu's back button leaves the store for the rewards
+		GameSteps.Press("BackButton");
+		Assert.True(GameSteps.RunUntilIn("Rewards"));
+		Assert.False(SingletonManager.GameScene.store_ui_.gameObject.activeSelf);
+		Assert.Empty(EngineLoop.exceptions_);
+	}
 }
