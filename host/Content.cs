@@ -68,7 +68,8 @@ public class Content
 			crash_params_ = SceneFile.Asset(new CrashDesc { name = "KartCrash" }),
 			vehicle_attributes_ = SceneFile.Asset(new VehicleAttributeSet { name = "KartAttributes" }),
 			paramiter_ranges_ = SceneFile.Asset(new VehicleParameterRange { name = "KartRanges" }),
-			vehicle_renderables_ = SceneFile.Asset(new RenderableDesc { name = "KartRenderables", renderable_prefab_ = renderablesPrefab() }),
+			// the chassis turns ghost for a while after the car is back on the slot
+			vehicle_renderables_ = SceneFile.Asset(new RenderableDesc { name = "KartRenderables", renderable_prefab_ = renderablesPrefab(), ghost_material_switches_ = new MaterialSwitch[] { new MaterialSwitch { game_object_name_ = "Chasis" } } }),
 			vehicle_effect_params_ = SceneFile.Asset(new EffectsDesc { name = "KartEffects", enable_shield_effect_ = true, shield_effect_prefab_ = shieldPrefab(), enable_nitro_effect_ = true, track_guide_prefab_ = trackGuidePrefab() }),
 			audio_desc_ = SceneFile.Asset(new AudioDesc { name = "KartAudio", vehicle_engine_path_ = KART_ENGINE_SOUND }),
 		};

@@ -43,6 +43,11 @@ public static partial class Scenes
 
 		cameras(scene);
 
+		// the ground under the track, where a car off the slot comes to rest
+		BoxCollider ground = scene.Add<BoxCollider>(scene.Root("Ground"));
+		ground.center = new Vector3(0f, -1.5f, 0f);
+		ground.size = new Vector3(200f, 1f, 200f);
+
 		scene.Load();
 	}
 

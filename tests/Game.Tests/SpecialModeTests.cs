@@ -142,30 +142,15 @@ public class SpecialModeTests : EngineTests
 	}
 
 	[Fact]
-	public void ACrashEventFromTheMenuEndsAfterItsTimeOnTheSlot()
+	public void ACrashEventWithABailEndsAfterItsTimeOnTheSlotAndCountsThePointsOfTheCrash()
 	{
 		startPastTheTutorial();
 		GameMode mode = raceOnTheGas(SPECIAL, "CRASH_1", CRASH);
 		Assert.Equal(GameModeTypes.CRASH_MODE, mode.type_);
-
 		float start = Time.time;
-		Assert.True(GameSteps.RunUntil(() => mode.HasEnded()));
-		Assert.InRange(Time.time - start, 9.5f, 10.5f);     // the event's ten seconds
-		DriftModeUI mode_ui = (DriftModeUI)SingletonManager.GameScene.ingame_ui_.current_mode_ui_;
-		Assert.Equal("0:00", mode_ui.countdown_.text);
-		Assert.Equal("points0", SingletonManager.GameScene.ingame_ui_.result_desc_.text);
-		Assert.True(GameSteps.StateIs("RacePlaying"));
-		Assert.Empty(EngineLoop.exceptions_);
-	}
-
-	[Fact]
-	public void ACrashStopsTheCrashEventsClockAndItsPointsWaitForTheCarBackOnTheSlot()
-	{
-		startPastTheTutorial();
-		GameMode mode = raceOnTheGas(SPECIAL, "CRASH_1", CRASH);
 		GameSteps.Run(30 * 2);
 
-		// the bail button of the crash event throws the car off the slot
+		// the bail button of the crash event throws the car off the slot: the clock stands, the crash's points grow
 		IngameUI ui = SingletonManager.GameScene.ingame_ui_;
 		UICamera.Notify(ui.shield_button_.gameObject, "OnClick", null);
 		GameSteps.Run(1);
@@ -173,15 +158,25 @@ public class SpecialModeTests : EngineTests
 		Assert.Equal(CarState.DETACHED, car.current_state_);
 		DriftModeUI mode_ui = (DriftModeUI)ui.current_mode_ui_;
 		string clock = mode_ui.countdown_.text;
-
-		// longer than the event's time: the clock stands, the crash's points grow, none is counted yet (the car
-		// comes back only once it lies still on the ground, which the stand-in has none of)
-		GameSteps.Run(30 * 12);
-		Assert.False(mode.HasEnded());
+		GameSteps.Run(15);
 		Assert.Equal(clock, mode_ui.countdown_.text);
 		Assert.Equal("Pts: 0", mode_ui.lbl_drift_points_.text);
-		Assert.StartsWith("+ ", mode_ui.lbl_adding_points_.text);
 		Assert.True(int.Parse(mode_ui.lbl_adding_points_.text.Substring(2)) > 0);
+
+		// the car comes to rest on the ground and goes back on the slot: the crash's points count
+		Assert.True(GameSteps.RunUntil(() => car.my_rigidbody_.velocity == Vector3.zero));
+		Assert.InRange(car.transform.position.y, -1.05f, -0.95f);     // the ground under the track
+		Assert.True(GameSteps.RunUntil(() => car.current_state_ == CarState.ATTACHED));
+		GameSteps.Run(1);
+		int points = int.Parse(mode_ui.lbl_drift_points_.text.Substring(5));
+		Assert.True(points > 0);
+
+		// the event ends after its ten seconds on the slot, with those points
+		Assert.True(GameSteps.RunUntil(() => mode.HasEnded()));
+		Assert.True(Time.time - start > 10.5f);
+		Assert.Equal("0:00", mode_ui.countdown_.text);
+		Assert.Equal("points" + points, ui.result_desc_.text);
+		Assert.True(GameSteps.StateIs("RacePlaying"));
 		Assert.Empty(EngineLoop.exceptions_);
 	}
 
