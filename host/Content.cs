@@ -7,6 +7,7 @@ using UnityEngine;
 public class Content
 {
 	public const string TRACK_SCENE = "Oval_Track";
+	public const int DRIFT_BIKE = 3;     // the game takes a vehicle id for its place in the list
 	const string KART_ENGINE_SOUND = "Sounds/Engines/Kart";     // the engine sounds of the karts, a resource
 
 	public readonly TrackSectionDesc start_section_;
@@ -79,7 +80,13 @@ public class Content
 			vehicle(kart, 0, "Street Racer", "STREET", 300, 1, 0),
 			vehicle(kart, 6, "Kart 250cc", "FORMULA", 400, 1, 0),
 			vehicle(kart, 7, "Kart 500cc", "FORMULA", 500, 5, 2000),
+			vehicle(kart, DRIFT_BIKE, "Drift Bike", "SPECIAL", 300, 1, 1000),
 		};
+		// the drift bike: a kart that tilts into the corners (its tilt makes the drift event's points)
+		VehiclePhysicDesc bike_physics = (VehiclePhysicDesc)Object.Instantiate(kart.physic_desc_);
+		bike_physics.name = "BikePhysics";
+		bike_physics.vehicle_type = VehicleType.Bike;
+		vehicles_[3].physic_desc_ = bike_physics;
 		tutorial_vehicle_ = vehicles_[0];
 		vehicle_prefab_.vehicle_description_ = tutorial_vehicle_;     // the car of a race for which none is selected
 
@@ -126,7 +133,11 @@ public class Content
 		EventConfig long_time_trial = raceEvent(25, -1, GameModeTypes.TIME_TRIAL);
 		long_time_trial.override_criteria_ = 3;     // laps
 		EventSeries time_trial = specialSeries(1, "TIME_TRIAL_1", ai_config, raceEvent(21, -1, GameModeTypes.TIME_TRIAL), long_time_trial);
-		EventSeries drift = specialSeries(2, "DRIFT_1", ai_config, raceEvent(22, -1, GameModeTypes.DRIFT_MODE));
+		// the drift event is raced on the drift bike, the only vehicle its garage offers
+		EventConfig drift_event = raceEvent(22, -1, GameModeTypes.DRIFT_MODE);
+		drift_event.targetvehicle_ = DRIFT_BIKE;
+		EventSeries drift = specialSeries(2, "DRIFT_1", ai_config, drift_event);
+		drift.req_vehicle_ = new int[] { DRIFT_BIKE };
 		EventSeries crash = specialSeries(3, "CRASH_1", ai_config, raceEvent(23, -1, GameModeTypes.CRASH_MODE));
 		EventSeries elimination = specialSeries(4, "ELIMINATION_1", ai_config, raceEvent(24, 124, GameModeTypes.ELIMINATION));
 		series_groups_ = new EventSeriesGroup[]
@@ -161,7 +172,7 @@ public class Content
 			name = "ContentPackDefault",
 			series_group_ = series_groups_,
 			vehicle_descriptions_ = vehicles_,
-			vehicle_upgrades_ = new VehicleUpgradeDescription[] { upgrades(vehicles_[0], 500), upgrades(vehicles_[1], 800), upgrades(vehicles_[2], 1500) },
+			vehicle_upgrades_ = new VehicleUpgradeDescription[] { upgrades(vehicles_[0], 500), upgrades(vehicles_[1], 800), upgrades(vehicles_[2], 1500), upgrades(vehicles_[3], 500) },
 			objectives_ = new Objective[]
 			{
 				objective(1, "CupRacesWon", "OBJ_CUP_RACES_WON", new int[] { 1, 10, 50 }, new int[] { 5, 10, 20 }),

@@ -118,19 +118,35 @@ public class SpecialModeTests : EngineTests
 	}
 
 	[Fact]
-	public void ADriftEventFromTheMenuEndsWithItsPointsAndStartsAgainOnContinue()
+	public void ADriftEventOnTheDriftBikeEndsWithThePointsOfItsDriftsAndStartsAgainOnContinue()
 	{
-		startPastTheTutorial();
+		// the drift event's garage offers the drift bike, which the player has
+		playedTheTutorial();
+		SingletonManager.SaveGame.buyVehicle(Content.DRIFT_BIKE);
+		GameSteps.Restart();
+		Assert.True(GameSteps.ToMainMenu());
 		GameMode mode = raceOnTheGas(SPECIAL, "DRIFT_1", DRIFT);
 		Assert.Equal(GameModeTypes.DRIFT_MODE, mode.type_);
+		SlotVehicle bike = SingletonManager.PlayerManager.getMainPlayer().vehicle_;
+		Assert.Equal(VehicleType.Bike, bike.physic_params_.vehicle_type);
 
-		// its lap done, the drift's points: a kart on the stand-in's rigid hinge never swings out, it makes none
+		// the bike tilts through the first corner; off the gas on the straight after it, it rights itself and the
+		// drift's points count
+		IngameUI ui = SingletonManager.GameScene.ingame_ui_;
+		DriftModeUI mode_ui = (DriftModeUI)ui.current_mode_ui_;
+		Assert.True(GameSteps.RunUntil(() => mode_ui.lbl_adding_points_.text != string.Empty));
+		Assert.True(GameSteps.RunUntil(() => bike.pivot_velocity_ == 0f));
+		Input.SetTouches();
+		Assert.True(GameSteps.RunUntil(() => mode_ui.lbl_drift_points_.text != "Pts: 0", 30 * 5));
+		int points = int.Parse(mode_ui.lbl_drift_points_.text.Substring(5));
+		Assert.True(points > 0);
+
+		// its lap done, the event ends with those points
+		RaceSteps.HoldGas();
 		Player player = SingletonManager.PlayerManager.getMainPlayer();
 		Assert.True(GameSteps.RunUntil(() => mode.HasEnded()));
 		Assert.Equal(mode.Laps + 1, player.CurrentLap);
-		IngameUI ui = SingletonManager.GameScene.ingame_ui_;
-		Assert.Equal("points0", ui.result_desc_.text);
-		Assert.Equal("Pts: 0", ((DriftModeUI)ui.current_mode_ui_).lbl_drift_points_.text);
+		Assert.Equal("points" + points, ui.result_desc_.text);
 
 		// no rewards for a drift: the continue button starts the event again
 		GameSteps.Run(30 * 6);
