@@ -28,6 +28,8 @@ public static partial class Scenes
 		game.pause_ui_ = pauseUI(scene, root);
 		game.top_menu_ui_ = topMenu(scene, root);
 		game.top_menu_ui_.gameObject.SetActive(false);
+		// the sign-in of the rewards' Connect shows its box over the race, without the top menu
+		game.top_menu_ui_.login_box_.transform.parent = root.transform;
 		game.store_ui_ = inGameStoreUI(scene, root);
 		game.fps_label_ = scene.Child<UILabel>(root, "FPS");
 

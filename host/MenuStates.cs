@@ -110,7 +110,12 @@ public static partial class Scenes
 	// a message box: the decision, loading and standard message, with their buttons
 	static Messagebox messagebox(SceneFile scene, GameObject parent, string name)
 	{
-		Messagebox box = panel<Messagebox>(scene, parent, name);
+		return messagebox<Messagebox>(scene, parent, name);
+	}
+
+	static T messagebox<T>(SceneFile scene, GameObject parent, string name) where T : Messagebox
+	{
+		T box = panel<T>(scene, parent, name);
 		box.states_ = uiObjects(scene, box.gameObject, "State", 3);
 		box.header_ = uiLabels(scene, box.gameObject, "Header", 3);
 		box.msgs_ = framedLabels(scene, box.gameObject, "Message", 3);

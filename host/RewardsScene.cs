@@ -126,9 +126,10 @@ public static partial class Scenes
 		return xp;
 	}
 
-	// the message box of the race: the credentials of the competition, the upload, a message to a friend
+	// the message box of the race, as the menu's (the in-race store's messages); the credentials of the
+	// competition, the upload and a message to a friend use it too
 	static IngameMessageBox ingameMessageBox(SceneFile scene, GameObject parent)
 	{
-		return panel<IngameMessageBox>(scene, parent, "MessageBox");
+		return messagebox<IngameMessageBox>(scene, parent, "MessageBox");
 	}
 }

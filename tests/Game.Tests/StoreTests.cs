@@ -148,23 +148,40 @@ public class StoreTests : EngineTests
 	}
 
 	[Fact]
-	public void TheUnlockButtonOfTheRewardsOpensTheInRaceStoreWhereAnUnpaidPurchaseGrantsNothing()
+	public void TheRewardsOpenTheSignInAndTheInRaceStoreWhereAnUnpaidPurchaseGrantsNothing()
 	{
-		Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
 		GoogleIAB.SetPurchaseForTest("premium_pack_1", "0,99 €", "EUR");
 		toMainMenu(0, 0);
 		RaceSteps.SelectEvent("STREET_1", 1);
 		RaceSteps.StartIntro();
 		RaceSteps.RaceOnTheGas();
 
-		// on from the rank to the XP: without the premium to unlock the next kart, its button opens the store
+		// the rank's Connect opens the sign-in over the race; closed, the rewards come back
 		RewardsUI ui = SingletonManager.GameScene.rewards_ui_;
+		GameSteps.Run(30 * 3);
+		UICamera.Notify(ui.buttons_[4].gameObject, "OnClick", null);
+		Messagebox login = SingletonManager.GameScene.top_menu_ui_.login_box_;
+		Assert.True(GameSteps.RunUntil(() => login.gameObject.activeInHierarchy));
+		UICamera.Notify(login.button_msg_[3].gameObject, "OnClick", null);
+		Assert.True(GameSteps.RunUntil(() => ui.gameObject.activeInHierarchy && !login.gameObject.activeInHierarchy));
+
+		// on from the rank to the XP: without the premium to unlock the next kart, its button opens the store
 		for (int i = 0; i < 3 && !ui.buttons_[2].gameObject.activeInHierarchy; ++i)
 		{
 			GameSteps.Run(30 * 3);
 			UICamera.Notify(ui.buttons_[0].gameObject, "OnClick", null);
 			GameSteps.Run(1);
 		}
+		// offline, the store says so; its OK leaves it for the rewards
+		UICamera.Notify(ui.buttons_[2].gameObject, "OnClick", null);
+		Assert.True(GameSteps.RunUntilIn("IngameStore"));
+		IngameMessageBox box = SingletonManager.GameScene.msg_box_;
+		Assert.Equal(Localization.Get("LB_STORE_NOT_CONNECTED_TXT"), box.msgs_[2].text);
+		UICamera.Notify(box.button_msg_[2].gameObject, "OnClick", null);
+		Assert.True(GameSteps.RunUntilIn("Rewards"));
+
+		// online, the store lists the premium pack
+		Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
 		UICamera.Notify(ui.buttons_[2].gameObject, "OnClick", null);
 		Assert.True(GameSteps.RunUntilIn("IngameStore"));
 		Assert.Equal("PremiumPack1", SingletonManager.GameScene.store_ui_.premium_entries_[0].name);
