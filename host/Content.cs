@@ -86,7 +86,7 @@ public class Content
 		VehiclePhysicDesc bike_physics = (VehiclePhysicDesc)Object.Instantiate(kart.physic_desc_);
 		bike_physics.name = "BikePhysics";
 		bike_physics.vehicle_type = VehicleType.Bike;
-		vehicles_[3].physic_desc_ = bike_physics;
+		vehicles_[DRIFT_BIKE].physic_desc_ = bike_physics;
 		tutorial_vehicle_ = vehicles_[0];
 		vehicle_prefab_.vehicle_description_ = tutorial_vehicle_;     // the car of a race for which none is selected
 

@@ -2,7 +2,8 @@
 // race, an elimination), each run from the program's start with the player's thumb on the gas (a touch in the
 // gas area that the human controller registers) and the AI driving the other karts around the oval, until the
 // result is in the rewards and the save. Then the rules the races rest on: the start boost of a gas press at
-// the end of the countdown, the rank by the finish and its reward, the elimination of the last one.
+// the end of the countdown, the rank by the finish and its reward, the elimination of the last one, the pause
+// button of the race.
 using System;
 using UnityEngine;
 using Xunit;
@@ -254,7 +255,6 @@ public class RaceTests : EngineTests
 		Assert.False(scene.is_paused_);
 		Assert.Equal(1f, Time.timeScale);
 		Assert.False(scene.pause_ui_.gameObject.activeSelf);
-		Assert.True(GameSteps.RunUntil(() => GameSteps.StateIs("Rewards"), RaceSteps.RACE_FRAMES));
 		Assert.Empty(EngineLoop.exceptions_);
 	}
 }

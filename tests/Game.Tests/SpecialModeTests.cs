@@ -1,11 +1,10 @@
 // The special races and the daily challenge, each run from the program's start with a save past the tutorial:
 // the player picks the event in the menu and races it with the thumb on the gas (a touch in the gas area that
 // the game's human controller registers) until the mode's own rules give the result. The time trial against the
-// ghost of the best lap, to its rewards; the drift and the crash event, to their points (the game restarts them
-// on continue, they give no rewards); the day's challenge that the menu shows first, counted by the rewards.
-// Then the rules they rest on: a lap slower than the ghost's loses the time trial; the crash event's clock and
-// points while the car is off the slot; a lost race does not count for the daily challenge, the race that
-// meets it pays its reward.
+// ghost of the best lap, to its rewards; the drift event on the drift bike and the crash event with a bail, to
+// their points (the game restarts them on continue, they give no rewards); the day's challenge that the menu
+// shows first, counted by the rewards. Then the rules they rest on: a lap slower than the ghost's loses the time
+// trial; a lost race does not count for the daily challenge, the race that meets it pays its reward.
 using UnityEngine;
 using Xunit;
 

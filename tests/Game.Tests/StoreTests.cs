@@ -1,7 +1,8 @@
 // The store: from the main menu the player opens the store. Cash is bought with premium at the game's ratio
 // (less a package's discount); without the premium for it the store turns to its premium packages. Those are
 // paid through Google billing, which here pays only a purchase that a test set up (GoogleIAB.SetPurchaseForTest):
-// any other is refused and grants nothing; a paid one is consumed and granted once.
+// any other is refused and grants nothing; a paid one is consumed and granted once. After a race, the rewards
+// open the store of the race (and the sign-in) over it.
 using System;
 using System.IO;
 using UnityEngine;
