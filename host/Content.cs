@@ -8,6 +8,7 @@ using UnityEngine;
 public class Content
 {
 	public const string TRACK_SCENE = "Oval_Track";
+	public const int DRIFT_BIKE = 3;     // the drift event's vehicle, at its place in the list
 	const string KART_ENGINE_SOUND = "Sounds/Engines/Kart";     // the engine sounds of the karts, a resource
 
 	public readonly TrackSectionDesc start_section_;
@@ -70,7 +71,8 @@ public class Content
 			crash_params_ = SceneFile.Asset(new CrashDesc { name = "KartCrash" }),
 			vehicle_attributes_ = SceneFile.Asset(new VehicleAttributeSet { name = "KartAttributes" }),
 			paramiter_ranges_ = SceneFile.Asset(new VehicleParameterRange { name = "KartRanges" }),
-			vehicle_renderables_ = SceneFile.Asset(new RenderableDesc { name = "KartRenderables", renderable_prefab_ = renderablesPrefab() }),
+			// the chassis turns ghost for a while after the car is back on the slot
+			vehicle_renderables_ = SceneFile.Asset(new RenderableDesc { name = "KartRenderables", renderable_prefab_ = renderablesPrefab(), ghost_material_switches_ = new MaterialSwitch[] { new MaterialSwitch { game_object_name_ = "Chasis" } } }),
 			vehicle_effect_params_ = SceneFile.Asset(new EffectsDesc { name = "KartEffects", enable_shield_effect_ = true, shield_effect_prefab_ = shieldPrefab(), enable_nitro_effect_ = true, track_guide_prefab_ = trackGuidePrefab() }),
 			audio_desc_ = SceneFile.Asset(new AudioDesc { name = "KartAudio", vehicle_engine_path_ = KART_ENGINE_SOUND }),
 		};
@@ -80,7 +82,13 @@ public class Content
 			vehicle(kart, 0, "Street Racer", "STREET", 300, 1, 0),
 			vehicle(kart, 1, "Kart 250cc", "FORMULA", 400, 1, 0),
 			vehicle(kart, 2, "Kart 500cc", "FORMULA", 500, 5, 2000),
+			vehicle(kart, DRIFT_BIKE, "Drift Bike", "SPECIAL", 300, 1, 1000),
 		};
+		// the drift bike: a kart that tilts into the corners (its tilt makes the drift event's points)
+		VehiclePhysicDesc bike_physics = (VehiclePhysicDesc)Object.Instantiate(kart.physic_desc_);
+		bike_physics.name = "BikePhysics";
+		bike_physics.vehicle_type = VehicleType.Bike;
+		vehicles_[DRIFT_BIKE].physic_desc_ = bike_physics;
 		tutorial_vehicle_ = vehicles_[0];
 		vehicle_prefab_.vehicle_description_ = tutorial_vehicle_;     // the car of a race for which none is selected
 
@@ -127,7 +135,11 @@ public class Content
 		EventConfig long_time_trial = raceEvent(25, -1, GameModeTypes.TIME_TRIAL);
 		long_time_trial.override_criteria_ = 3;     // laps
 		EventSeries time_trial = specialSeries(1, "TIME_TRIAL_1", ai_config, raceEvent(21, -1, GameModeTypes.TIME_TRIAL), long_time_trial);
-		EventSeries drift = specialSeries(2, "DRIFT_1", ai_config, raceEvent(22, -1, GameModeTypes.DRIFT_MODE));
+		// the drift event is raced on the drift bike, the only vehicle its garage offers
+		EventConfig drift_event = raceEvent(22, -1, GameModeTypes.DRIFT_MODE);
+		drift_event.targetvehicle_ = DRIFT_BIKE;
+		EventSeries drift = specialSeries(2, "DRIFT_1", ai_config, drift_event);
+		drift.req_vehicle_ = new int[] { DRIFT_BIKE };
 		EventSeries crash = specialSeries(3, "CRASH_1", ai_config, raceEvent(23, -1, GameModeTypes.CRASH_MODE));
 		EventSeries elimination = specialSeries(4, "ELIMINATION_1", ai_config, raceEvent(24, 124, GameModeTypes.ELIMINATION));
 		series_groups_ = new EventSeriesGroup[]
@@ -162,7 +174,7 @@ public class Content
 			name = "ContentPackDefault",
 			series_group_ = series_groups_,
 			vehicle_descriptions_ = vehicles_,
-			vehicle_upgrades_ = new VehicleUpgradeDescription[] { upgrades(vehicles_[0], 500), upgrades(vehicles_[1], 800), upgrades(vehicles_[2], 1500) },
+			vehicle_upgrades_ = new VehicleUpgradeDescription[] { upgrades(vehicles_[0], 500), upgrades(vehicles_[1], 800), upgrades(vehicles_[2], 1500), upgrades(vehicles_[3], 500) },
 			objectives_ = new Objective[]
 			{
 				objective(1, "CupRacesWon", "OBJ_CUP_RACES_WON", new int[] { 1, 10, 50 }, new int[] { 5, 10, 20 }),

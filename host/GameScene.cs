@@ -26,6 +26,11 @@ public static partial class Scenes
 		game.rewards_ui_ = rewardsUI(scene, root);
 		game.msg_box_ = ingameMessageBox(scene, root);
 		game.pause_ui_ = pauseUI(scene, root);
+		game.top_menu_ui_ = topMenu(scene, root);
+		game.top_menu_ui_.gameObject.SetActive(false);
+		// the sign-in of the rewards' Connect shows its box over the race, without the top menu
+		game.top_menu_ui_.login_box_.transform.parent = root.transform;
+		game.store_ui_ = inGameStoreUI(scene, root);
 		game.fps_label_ = scene.Child<UILabel>(root, "FPS");
 
 		loader(scene, game);
@@ -94,7 +99,10 @@ public static partial class Scenes
 		ui.rival_picture_ = scene.Child<AttachedUIObject>(go, "RivalPicture");
 
 		ui.camera_button_ = scene.Child(scene.Child(go, "CameraButton"), "Icon").transform;
-		ui.pause_button_ = scene.Child(scene.Child(go, "PauseButton"), "Icon").transform;
+		// the pause button pauses the race as the back key does
+		GameObject pause = scene.Child(go, "PauseButton");
+		menuButton(scene, pause, parent, "executePause");
+		ui.pause_button_ = scene.Child(pause, "Icon").transform;
 		ui.gas_button_ = inputButton(scene, go, "GasButton");
 		ui.switch_button_ = inputButton(scene, go, "SwitchButton");
 		ui.shield_button_ = scene.Child<PowerUpButton>(go, "ShieldButton");
@@ -273,6 +281,15 @@ public static partial class Scenes
 		reward.pic_tex_ = new UITexture[] { scene.Child<UITexture>(player, "Picture"), scene.Child<UITexture>(opponent, "Picture") };
 		reward.fb_icon_ = scene.Child(go, "FacebookIcon");
 		return reward;
+	}
+
+	// the store of the race, as the menu's: its state sets the clicks of the entries itself
+	static StoreUI inGameStoreUI(SceneFile scene, GameObject parent)
+	{
+		StoreUI ui = storeUI(scene, parent, null);
+		scene.Add<UIEventTrigger>(ui.premium_clip_.gameObject);
+		scene.Add<UIEventTrigger>(ui.premium_entries_[0].gameObject);
+		return ui;
 	}
 
 	// the menu of the paused race: resume, restart, back to the menu

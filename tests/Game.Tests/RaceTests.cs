@@ -2,7 +2,8 @@
 // race, an elimination), each run from the program's start with the player's thumb on the gas (a touch in the
 // gas area that the human controller registers) and the AI driving the other karts around the oval, until the
 // result is in the rewards and the save. Then the rules the races rest on: the start boost of a gas press at
-// the end of the countdown, the rank by the finish and its reward, the elimination of the last one.
+// the end of the countdown, the rank by the finish and its reward, the elimination of the last one, the pause
+// button of the race.
 using System;
 using UnityEngine;
 using Xunit;
@@ -229,6 +230,31 @@ public class RaceTests : EngineTests
 		Assert.Equal(cashForRank(1), result.cash_won_);
 		Assert.Equal(1, SingletonManager.SaveGame.PlayerStats.GetValue("EliminationRacesWon"));
 		Assert.Equal(1, SingletonManager.SaveGame.PlayerStats.GetValue("LaneSwitch"));
+		Assert.Empty(EngineLoop.exceptions_);
+	}
+
+	[Fact]
+	public void ThePauseButtonPausesTheRaceAndItsMenuResumesIt()
+	{
+		startPastTheTutorial();
+		RaceSteps.SelectEvent("STREET_1", STREET_RACE);
+		RaceSteps.StartIntro();
+		RaceSteps.HoldGas();
+		GameSteps.Run(30);
+
+		// the race stands while the pause menu shows
+		GameSceneBase scene = SingletonManager.GameScene;
+		GameSteps.Press("PauseButton");
+		Assert.True(GameSteps.RunUntilIn("Pause"));
+		Assert.True(scene.is_paused_);
+		Assert.Equal(0f, Time.timeScale);
+		Assert.True(scene.pause_ui_.gameObject.activeSelf);
+
+		GameSteps.Press("ResumeButton");
+		Assert.True(GameSteps.RunUntilIn("RacePlaying"));
+		Assert.False(scene.is_paused_);
+		Assert.Equal(1f, Time.timeScale);
+		Assert.False(scene.pause_ui_.gameObject.activeSelf);
 		Assert.Empty(EngineLoop.exceptions_);
 	}
 }

@@ -1,11 +1,10 @@
 // The special races and the daily challenge, each run from the program's start with a save past the tutorial:
 // the player picks the event in the menu and races it with the thumb on the gas (a touch in the gas area that
 // the game's human controller registers) until the mode's own rules give the result. The time trial against the
-// ghost of the best lap, to its rewards; the drift and the crash event, to their points (the game restarts them
-// on continue, they give no rewards); the day's challenge that the menu shows first, counted by the rewards.
-// Then the rules they rest on: a lap slower than the ghost's loses the time trial; the crash event's clock and
-// points while the car is off the slot; a lost race does not count for the daily challenge, the race that
-// meets it pays its reward.
+// ghost of the best lap, to its rewards; the drift event on the drift bike and the crash event with a bail, to
+// their points (the game restarts them on continue, they give no rewards); the day's challenge that the menu
+// shows first, counted by the rewards. Then the rules they rest on: a lap slower than the ghost's loses the time
+// trial; a lost race does not count for the daily challenge, the race that meets it pays its reward.
 using UnityEngine;
 using Xunit;
 
@@ -118,19 +117,34 @@ public class SpecialModeTests : EngineTests
 	}
 
 	[Fact]
-	public void ADriftEventFromTheMenuEndsWithItsPointsAndStartsAgainOnContinue()
+	public void ADriftEventOnTheDriftBikeEndsWithThePointsOfItsDriftsAndStartsAgainOnContinue()
 	{
-		startPastTheTutorial();
+		// the drift event's garage offers the drift bike, which the menu unlocks at the player's level
+		playedTheTutorial();
+		GameSteps.Restart();
+		Assert.True(GameSteps.ToMainMenu());
 		GameMode mode = raceOnTheGas(SPECIAL, "DRIFT_1", DRIFT);
 		Assert.Equal(GameModeTypes.DRIFT_MODE, mode.type_);
+		SlotVehicle bike = SingletonManager.PlayerManager.getMainPlayer().vehicle_;
+		Assert.Equal(VehicleType.Bike, bike.physic_params_.vehicle_type);
 
-		// its lap done, the drift's points: a kart on the stand-in's rigid hinge never swings out, it makes none
+		// the bike tilts through the first corner; off the gas on the straight after it, it rights itself and the
+		// drift's points count
+		IngameUI ui = SingletonManager.GameScene.ingame_ui_;
+		DriftModeUI mode_ui = (DriftModeUI)ui.current_mode_ui_;
+		Assert.True(GameSteps.RunUntil(() => mode_ui.lbl_adding_points_.text != string.Empty));
+		Assert.True(GameSteps.RunUntil(() => bike.pivot_velocity_ == 0f));
+		Input.SetTouches();
+		Assert.True(GameSteps.RunUntil(() => mode_ui.lbl_drift_points_.text != "Pts: 0", 30 * 5));
+		int points = int.Parse(mode_ui.lbl_drift_points_.text.Substring(5));
+		Assert.True(points > 0);
+
+		// its lap done, the event ends with those points
+		RaceSteps.HoldGas();
 		Player player = SingletonManager.PlayerManager.getMainPlayer();
 		Assert.True(GameSteps.RunUntil(() => mode.HasEnded()));
 		Assert.Equal(mode.Laps + 1, player.CurrentLap);
-		IngameUI ui = SingletonManager.GameScene.ingame_ui_;
-		Assert.Equal("points0", ui.result_desc_.text);
-		Assert.Equal("Pts: 0", ((DriftModeUI)ui.current_mode_ui_).lbl_drift_points_.text);
+		Assert.Equal("points" + points, ui.result_desc_.text);
 
 		// no rewards for a drift: the continue button starts the event again
 		GameSteps.Run(30 * 6);
@@ -142,30 +156,15 @@ public class SpecialModeTests : EngineTests
 	}
 
 	[Fact]
-	public void ACrashEventFromTheMenuEndsAfterItsTimeOnTheSlot()
+	public void ACrashEventWithABailEndsAfterItsTimeOnTheSlotAndCountsThePointsOfTheCrash()
 	{
 		startPastTheTutorial();
 		GameMode mode = raceOnTheGas(SPECIAL, "CRASH_1", CRASH);
 		Assert.Equal(GameModeTypes.CRASH_MODE, mode.type_);
-
 		float start = Time.time;
-		Assert.True(GameSteps.RunUntil(() => mode.HasEnded()));
-		Assert.InRange(Time.time - start, 9.5f, 10.5f);     // the event's ten seconds
-		DriftModeUI mode_ui = (DriftModeUI)SingletonManager.GameScene.ingame_ui_.current_mode_ui_;
-		Assert.Equal("0:00", mode_ui.countdown_.text);
-		Assert.Equal("points0", SingletonManager.GameScene.ingame_ui_.result_desc_.text);
-		Assert.True(GameSteps.StateIs("RacePlaying"));
-		Assert.Empty(EngineLoop.exceptions_);
-	}
-
-	[Fact]
-	public void ACrashStopsTheCrashEventsClockAndItsPointsWaitForTheCarBackOnTheSlot()
-	{
-		startPastTheTutorial();
-		GameMode mode = raceOnTheGas(SPECIAL, "CRASH_1", CRASH);
 		GameSteps.Run(30 * 2);
 
-		// the bail button of the crash event throws the car off the slot
+		// the bail button of the crash event throws the car off the slot: the clock stands, the crash's points grow
 		IngameUI ui = SingletonManager.GameScene.ingame_ui_;
 		UICamera.Notify(ui.shield_button_.gameObject, "OnClick", null);
 		GameSteps.Run(1);
@@ -173,15 +172,25 @@ public class SpecialModeTests : EngineTests
 		Assert.Equal(CarState.DETACHED, car.current_state_);
 		DriftModeUI mode_ui = (DriftModeUI)ui.current_mode_ui_;
 		string clock = mode_ui.countdown_.text;
-
-		// longer than the event's time: the clock stands, the crash's points grow, none is counted yet (the car
-		// comes back only once it lies still on the ground, which the stand-in has none of)
-		GameSteps.Run(30 * 12);
-		Assert.False(mode.HasEnded());
+		GameSteps.Run(15);
 		Assert.Equal(clock, mode_ui.countdown_.text);
 		Assert.Equal("Pts: 0", mode_ui.lbl_drift_points_.text);
-		Assert.StartsWith("+ ", mode_ui.lbl_adding_points_.text);
 		Assert.True(int.Parse(mode_ui.lbl_adding_points_.text.Substring(2)) > 0);
+
+		// the car comes to rest on the ground and goes back on the slot: the crash's points count
+		Assert.True(GameSteps.RunUntil(() => car.my_rigidbody_.velocity == Vector3.zero));
+		Assert.InRange(car.transform.position.y, -1.05f, -0.95f);     // the ground under the track
+		Assert.True(GameSteps.RunUntil(() => car.current_state_ == CarState.ATTACHED));
+		GameSteps.Run(1);
+		int points = int.Parse(mode_ui.lbl_drift_points_.text.Substring(5));
+		Assert.True(points > 0);
+
+		// the event ends after its ten seconds on the slot, with those points
+		Assert.True(GameSteps.RunUntil(() => mode.HasEnded()));
+		Assert.True(Time.time - start > 10.5f);
+		Assert.Equal("0:00", mode_ui.countdown_.text);
+		Assert.Equal("points" + points, ui.result_desc_.text);
+		Assert.True(GameSteps.StateIs("RacePlaying"));
 		Assert.Empty(EngineLoop.exceptions_);
 	}
 

@@ -37,7 +37,7 @@ public class TopMenuTests : EngineTests
 		Assert.Equal("Me", ui.player_name_.text);
 		Assert.Equal(new[] { "3", "0", "7", "0" }, System.Array.ConvertAll(ui.common_stats_values_, l => l.text));
 		Assert.Equal("0/" + SingletonManager.MenuScene.GetNumTotalEvents(), ui.events_overview_.text);
-		Assert.Equal("2/3", ui.cars_overview_.text);
+		Assert.Equal("3/4", ui.cars_overview_.text);
 		back();
 		Assert.False(ui.gameObject.activeInHierarchy);
 		Assert.Empty(EngineLoop.exceptions_);
