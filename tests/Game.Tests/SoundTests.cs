@@ -124,20 +124,22 @@ public class SoundTests : EngineTests
 		AudioSource on_gas = engineLoop("KartOnIdle");
 		AudioSource off_gas = engineLoop("KartOffIdle");
 
-		// off the gas, the engine idles down: its off loop, at the lowest pitch
-		Assert.True(GameSteps.RunUntil(() => !on_gas.isPlaying, 30 * 3));
-		GameSteps.Run(15);
+		// on the gas, the kart speeds up through its gears to its top revs: the on loop alone, its pitch rising
+		RaceSteps.HoldGas();
+		GameSteps.Run(48);
+		Assert.True(on_gas.isPlaying && on_gas.volume > 0f);
+		Assert.False(off_gas.isPlaying);
+		float pitch = on_gas.pitch;
+		GameSteps.Run(6);
+		Assert.True(pitch < on_gas.pitch);
+		pitch = on_gas.pitch;
+
+		// off the gas, the engine slows down: the off loop alone, its pitch falling with the revs
+		Input.SetTouches();
+		GameSteps.Run(10);
 		Assert.True(off_gas.isPlaying && off_gas.volume > 0f);
 		Assert.False(on_gas.isPlaying);
-		float idle_pitch = on_gas.pitch;
-
-		// on the gas, the on loop; its pitch rises with the revs as the kart speeds up
-		RaceSteps.HoldGas();
-		GameSteps.Run(15);
-		Assert.True(on_gas.isPlaying && on_gas.volume > off_gas.volume);
-		float pitch = on_gas.pitch;
-		GameSteps.Run(30);
-		Assert.True(idle_pitch < pitch && pitch < on_gas.pitch);
+		Assert.True(off_gas.pitch < pitch);
 		Assert.Empty(EngineLoop.exceptions_);
 	}
 }
