@@ -50,8 +50,6 @@ public static class RealTime
 	static float last_time_;
 	static float delta_time_;
 
-	public static float time { get { return Time.realtimeSinceStartup; } }
-
 	// The unscaled length of the current frame, from the real time between the frames it was asked in.
 	public static float deltaTime
 	{

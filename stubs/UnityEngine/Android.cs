@@ -7,12 +7,8 @@ namespace UnityEngine
 	{
 		public AndroidJavaObject(string className, params object[] args) { }
 
-		public void Call(string methodName, params object[] args) { }
 		public ReturnType Call<ReturnType>(string methodName, params object[] args) { return default(ReturnType); }
-		public void CallStatic(string methodName, params object[] args) { }
 		public ReturnType CallStatic<ReturnType>(string methodName, params object[] args) { return default(ReturnType); }
-		public FieldType Get<FieldType>(string fieldName) { return default(FieldType); }
-		public FieldType GetStatic<FieldType>(string fieldName) { return default(FieldType); }
 		public void Dispose() { }
 	}
 

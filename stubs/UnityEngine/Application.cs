@@ -33,11 +33,8 @@ namespace UnityEngine
 		public static string loadedLevelName { get; internal set; } = "";
 
 		public static void LoadLevel(string name) { EngineLoop.ScheduleLoad(name); }
-		public static void LoadLevel(int index) { LoadLevel(EngineLoop.SceneName(index) ?? index.ToString()); }
 		public static void LoadLevelAdditive(string name) { EngineLoop.ScheduleLoad("+" + name); }
-		public static void LoadLevelAdditive(int index) { LoadLevelAdditive(EngineLoop.SceneName(index) ?? index.ToString()); }
 		public static AsyncOperation LoadLevelAdditiveAsync(string name) { return EngineLoop.ScheduleLoad("+" + name); }
-		public static AsyncOperation LoadLevelAdditiveAsync(int index) { return LoadLevelAdditiveAsync(EngineLoop.SceneName(index) ?? index.ToString()); }
 
 		public static void OpenURL(string url) { Debug.Log("OpenURL: " + url); }
 		public static void Quit() { Debug.Log("Application.Quit"); }

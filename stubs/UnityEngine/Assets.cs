@@ -54,7 +54,6 @@ namespace UnityEngine
 
 		public static void EnableKeyword(string keyword) { keywords_.Add(keyword); }
 		public static void DisableKeyword(string keyword) { keywords_.Remove(keyword); }
-		public static bool IsKeywordEnabled(string keyword) { return keywords_.Contains(keyword); }
 	}
 
 	public class Material : Object
@@ -90,13 +89,8 @@ namespace UnityEngine
 		public Vector2 mainTextureScale { get; set; } = new Vector2(1f, 1f);
 		public Vector2 mainTextureOffset { get; set; }
 
-		public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
-
 		public void SetFloat(string propertyName, float value) { floats_[propertyName] = value; }
-		public float GetFloat(string propertyName) { return floats_.TryGetValue(propertyName, out float v) ? v : 0f; }
 		public void SetColor(string propertyName, Color color) { colors_[propertyName] = color; }
-		public Color GetColor(string propertyName) { return colors_.TryGetValue(propertyName, out Color c) ? c : Color.white; }
-		public bool HasProperty(string propertyName) { return floats_.ContainsKey(propertyName) || colors_.ContainsKey(propertyName); }
 
 		public bool SetPass(int pass) { return true; }
 
@@ -146,9 +140,6 @@ namespace UnityEngine
 			if (x >= 0 && y >= 0 && x < width && y < height)
 				pixels_[y * width + x] = color;
 		}
-
-		public void Apply() { }
-		public void Apply(bool updateMipmaps) { }
 
 		// Nothing is drawn, so what is read from the screen (or RenderTexture.active) is opaque black.
 		public void ReadPixels(Rect source, int destX, int destY) { ReadPixels(source, destX, destY, true); }
@@ -283,8 +274,6 @@ namespace UnityEngine
 	public class TextAsset : Object
 	{
 		readonly byte[] bytes_;
-
-		public TextAsset(string text) : this(Encoding.UTF8.GetBytes(text ?? "")) { }
 
 		internal TextAsset(byte[] bytes)
 		{

@@ -47,7 +47,6 @@ namespace UnityEngine
 		public float volume { get; set; } = 1f;
 		public float pitch { get; set; } = 1f;
 		public bool loop { get; set; }
-		public bool mute { get; set; }
 		public bool playOnAwake { get; set; } = true;
 		public int priority { get; set; } = 128;
 		public float dopplerLevel { get; set; } = 1f;
@@ -104,7 +103,6 @@ namespace UnityEngine
 			start_position_ = 0f;
 		}
 
-		public void PlayOneShot(AudioClip clip) { }
 		public void PlayOneShot(AudioClip clip, float volumeScale) { }
 
 		internal override void Activated()

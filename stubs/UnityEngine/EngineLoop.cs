@@ -99,8 +99,6 @@ namespace UnityEngine
 			return operation;
 		}
 
-		internal static string SceneName(int index) { return index >= 0 && index < scenes_.Count ? scenes_[index].Key : null; }
-
 		static void LoadPending()
 		{
 			foreach (var load in pending_loads_.ToArray())

@@ -39,7 +39,6 @@ namespace UnityEngine
 		public int layer { get; set; }
 		public bool activeSelf { get { return active_self_; } }
 		public bool activeInHierarchy { get { return active_self_ && !destroyed_ && (transform_.parent == null || transform_.parent.gameObject.activeInHierarchy); } }
-		public bool active { get { return activeInHierarchy; } set { SetActive(value); } }
 
 		public bool CompareTag(string tag) { return this.tag == tag; }
 
@@ -135,7 +134,6 @@ namespace UnityEngine
 
 		public T GetComponent<T>() { return (T)(object)GetComponent(typeof(T)); }
 		public Component GetComponent(Type type) { return components_.FirstOrDefault(c => type.IsInstanceOfType(c)); }
-		public Component GetComponent(string type) { return components_.FirstOrDefault(c => c.GetType().Name == type); }
 		public T[] GetComponents<T>() { return components_.OfType<T>().ToArray(); }
 
 		public T GetComponentInChildren<T>() { return GetComponentInChildren<T>(false); }
@@ -143,7 +141,6 @@ namespace UnityEngine
 		public Component GetComponentInChildren(Type type) { return GetComponentsInChildren(type, false).FirstOrDefault(); }
 		public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }
 		public T[] GetComponentsInChildren<T>(bool includeInactive) { return GetComponentsInChildren(typeof(T), includeInactive).Cast<T>().ToArray(); }
-		public Component[] GetComponentsInChildren(Type type) { return GetComponentsInChildren(type, false); }
 
 		public Component[] GetComponentsInChildren(Type type, bool includeInactive)
 		{
@@ -182,8 +179,6 @@ namespace UnityEngine
 		public HingeJoint hingeJoint { get { return GetComponent<HingeJoint>(); } }
 
 		public void SendMessage(string methodName) { SendMessage(methodName, null, SendMessageOptions.RequireReceiver); }
-		public void SendMessage(string methodName, object value) { SendMessage(methodName, value, SendMessageOptions.RequireReceiver); }
-		public void SendMessage(string methodName, SendMessageOptions options) { SendMessage(methodName, null, options); }
 
 		public void SendMessage(string methodName, object value, SendMessageOptions options)
 		{
@@ -195,15 +190,6 @@ namespace UnityEngine
 					received = true;
 			if (!received && options == SendMessageOptions.RequireReceiver)
 				Debug.LogError("SendMessage " + methodName + " has no receiver!");
-		}
-
-		public void BroadcastMessage(string methodName) { BroadcastMessage(methodName, null); }
-
-		public void BroadcastMessage(string methodName, object value)
-		{
-			SendMessage(methodName, value, SendMessageOptions.DontRequireReceiver);
-			foreach (Transform child in transform_.children_.ToArray())
-				child.gameObject.BroadcastMessage(methodName, value);
 		}
 
 		public static GameObject Find(string name)

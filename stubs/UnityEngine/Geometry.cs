@@ -48,7 +48,6 @@ namespace UnityEngine
 		}
 
 		public Vector3 center { get { return center_; } set { center_ = value; } }
-		public Vector3 extents { get { return extents_; } set { extents_ = value; } }
 		public Vector3 size { get { return extents_ * 2f; } set { extents_ = value * 0.5f; } }
 		public Vector3 min { get { return center_ - extents_; } }
 		public Vector3 max { get { return center_ + extents_; } }
@@ -76,9 +75,6 @@ namespace UnityEngine
 			origin_ = origin;
 			direction_ = direction.normalized;
 		}
-
-		public Vector3 origin { get { return origin_; } set { origin_ = value; } }
-		public Vector3 direction { get { return direction_; } set { direction_ = value.normalized; } }
 
 		public override string ToString()
 		{

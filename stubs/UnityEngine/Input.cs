@@ -13,7 +13,6 @@ namespace UnityEngine
 		public int fingerId { get; set; }
 		public Vector2 position { get; set; }
 		public Vector2 deltaPosition { get; set; }
-		public float deltaTime { get; set; }
 		public int tapCount { get; set; }
 		public TouchPhase phase { get; set; }
 	}
@@ -25,7 +24,6 @@ namespace UnityEngine
 		{
 			public bool held;
 			public int down_frame = -1;
-			public int up_frame = -1;
 		}
 
 		static readonly Dictionary<string, State> states_ = new Dictionary<string, State>();
@@ -33,12 +31,9 @@ namespace UnityEngine
 
 		public static Vector3 mousePosition { get; set; }
 		public static int touchCount { get { return touches_.Length; } }
-		public static Touch[] touches { get { return (Touch[])touches_.Clone(); } }
 		public static Touch GetTouch(int index) { return touches_[index]; }
 
-		public static bool GetKey(KeyCode key) { return Held("key " + key); }
 		public static bool GetKeyDown(KeyCode key) { return Down("key " + key); }
-		public static bool GetKeyUp(KeyCode key) { return Up("key " + key); }
 		public static bool GetMouseButton(int button) { return Held("mouse " + button); }
 		public static bool GetMouseButtonDown(int button) { return Down("mouse " + button); }
 
@@ -47,8 +42,6 @@ namespace UnityEngine
 
 		// The stand-in's own: for a host or a test to press and release.
 		public static void SetKey(KeyCode key, bool held) { Set("key " + key, held); }
-		public static void SetMouseButton(int button, bool held) { Set("mouse " + button, held); }
-		public static void SetButton(string buttonName, bool held) { Set("button " + buttonName, held); }
 		public static void SetTouches(params Touch[] touches) { touches_ = touches == null ? new Touch[0] : (Touch[])touches.Clone(); }
 
 		// Releases everything (between tests).
@@ -74,8 +67,6 @@ namespace UnityEngine
 			s.held = held;
 			if (held)
 				s.down_frame = NextFrame;
-			else
-				s.up_frame = NextFrame;
 		}
 
 		// While a frame's behaviours run, a change shows from the next frame.
@@ -83,6 +74,5 @@ namespace UnityEngine
 
 		static bool Held(string name) { return states_.TryGetValue(name, out State s) && s.held; }
 		static bool Down(string name) { return states_.TryGetValue(name, out State s) && s.down_frame == Time.frameCount; }
-		static bool Up(string name) { return states_.TryGetValue(name, out State s) && s.up_frame == Time.frameCount; }
 	}
 }

@@ -57,8 +57,6 @@ namespace UnityEngine
 
 		public string url { get; private set; }
 		public string error { get; private set; }
-		public bool isDone { get { return true; } }
-		public float progress { get { return 1f; } }
 		public byte[] bytes { get { return bytes_; } }
 		public string text { get { return Encoding.UTF8.GetString(bytes_); } }
 

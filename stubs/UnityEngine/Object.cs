@@ -17,7 +17,6 @@ namespace UnityEngine
 		public virtual string name { get { return name_; } set { name_ = value; } }
 		public HideFlags hideFlags { get; set; }
 
-
 		internal static bool IsNull(Object o) { return ReferenceEquals(o, null) || o.destroyed_; }
 
 		public static implicit operator bool(Object o) { return !IsNull(o); }
@@ -154,9 +153,7 @@ namespace UnityEngine
 		internal object ShallowCopy() { return MemberwiseClone(); }
 		internal void NewIdentity() { instance_id_ = next_instance_id_++; destroyed_ = false; }
 
-		public static T FindObjectOfType<T>() where T : Object { return (T)FindObjectOfType(typeof(T)); }
 		public static Object FindObjectOfType(Type type) { return FindObjectsOfType(type).FirstOrDefault(); }
-		public static T[] FindObjectsOfType<T>() where T : Object { return FindObjectsOfType(typeof(T)).Cast<T>().ToArray(); }
 
 		public static Object[] FindObjectsOfType(Type type)
 		{
@@ -184,28 +181,17 @@ namespace UnityEngine
 		public GameObject gameObject { get { return game_object_; } }
 		public Transform transform { get { return game_object_.transform; } }
 		public override string name { get { return game_object_.name; } set { game_object_.name = value; } }
-		public string tag { get { return game_object_.tag; } set { game_object_.tag = value; } }
 
 		public T GetComponent<T>() { return game_object_.GetComponent<T>(); }
-		public Component GetComponent(Type type) { return game_object_.GetComponent(type); }
-		public Component GetComponent(string type) { return game_object_.GetComponent(type); }
 		public T[] GetComponents<T>() { return game_object_.GetComponents<T>(); }
 		public T GetComponentInChildren<T>() { return game_object_.GetComponentInChildren<T>(); }
 		public T GetComponentInChildren<T>(bool includeInactive) { return game_object_.GetComponentInChildren<T>(includeInactive); }
-		public Component GetComponentInChildren(Type type) { return game_object_.GetComponentInChildren(type); }
 		public T[] GetComponentsInChildren<T>() { return game_object_.GetComponentsInChildren<T>(); }
 		public T[] GetComponentsInChildren<T>(bool includeInactive) { return game_object_.GetComponentsInChildren<T>(includeInactive); }
-		public Component[] GetComponentsInChildren(Type type) { return game_object_.GetComponentsInChildren(type); }
-		public Component[] GetComponentsInChildren(Type type, bool includeInactive) { return game_object_.GetComponentsInChildren(type, includeInactive); }
 		public T GetComponentInParent<T>() { return game_object_.GetComponentInParent<T>(); }
 		public bool CompareTag(string tag) { return game_object_.CompareTag(tag); }
 
 		public void SendMessage(string methodName) { game_object_.SendMessage(methodName); }
-		public void SendMessage(string methodName, object value) { game_object_.SendMessage(methodName, value); }
-		public void SendMessage(string methodName, object value, SendMessageOptions options) { game_object_.SendMessage(methodName, value, options); }
-		public void SendMessage(string methodName, SendMessageOptions options) { game_object_.SendMessage(methodName, options); }
-		public void BroadcastMessage(string methodName) { game_object_.BroadcastMessage(methodName); }
-		public void BroadcastMessage(string methodName, object value) { game_object_.BroadcastMessage(methodName, value); }
 
 		// Unity 4's shortcut properties.
 		public Rigidbody rigidbody { get { return game_object_.rigidbody; } }
@@ -245,7 +231,6 @@ namespace UnityEngine
 				}
 			}
 		}
-
 
 		internal virtual void BecameEnabled() { }
 		internal virtual void BecameDisabled() { }

@@ -163,7 +163,6 @@ namespace UnityEngine
 
 	public class TrailRenderer : Renderer
 	{
-		public float time { get; set; } = 5f;
 	}
 
 	public class ParticleSystemRenderer : Renderer
@@ -179,9 +178,6 @@ namespace UnityEngine
 
 		public struct Particle
 		{
-			public Vector3 position { get; set; }
-			public Vector3 velocity { get; set; }
-			public float size { get; set; }
 		}
 
 		public bool loop { get; set; } = true;
@@ -211,7 +207,6 @@ namespace UnityEngine
 	public class Animation : Behaviour
 	{
 		public bool isPlaying { get { return false; } }
-		public bool Play() { return false; }
 		public bool Play(string animation) { return false; }
 	}
 }

@@ -64,8 +64,6 @@ namespace UnityEngine
 			return null;
 		}
 
-		public static Object[] LoadAll(string path) { return LoadAll(path, typeof(Object)); }
-
 		// Everything of the type in the folder and below it.
 		public static Object[] LoadAll(string path, Type systemTypeInstance)
 		{

@@ -24,8 +24,6 @@ namespace UnityEngine
 			set { SetParent(value, true); }
 		}
 
-		public void SetParent(Transform parent) { SetParent(parent, true); }
-
 		public void SetParent(Transform new_parent, bool worldPositionStays)
 		{
 			if (new_parent == parent_)
@@ -121,9 +119,7 @@ namespace UnityEngine
 			return new Vector3(Div(p.x, s.x), Div(p.y, s.y), Div(p.z, s.z));
 		}
 
-
 		public void Rotate(Vector3 eulerAngles) { local_rotation_ = local_rotation_ * Quaternion.Euler(eulerAngles); }
-		public void Rotate(float x, float y, float z) { Rotate(new Vector3(x, y, z)); }
 		public void Rotate(Vector3 axis, float angle) { local_rotation_ = local_rotation_ * Quaternion.AngleAxis(angle, axis); }
 
 		public void RotateAround(Vector3 point, Vector3 axis, float angle)
@@ -133,8 +129,6 @@ namespace UnityEngine
 			rotation = q * rotation;
 		}
 
-		public void LookAt(Transform target) { LookAt(target.position, Vector3.up); }
-		public void LookAt(Transform target, Vector3 worldUp) { LookAt(target.position, worldUp); }
 		public void LookAt(Vector3 worldPosition) { LookAt(worldPosition, Vector3.up); }
 
 		public void LookAt(Vector3 worldPosition, Vector3 worldUp)
