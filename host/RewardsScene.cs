@@ -28,7 +28,7 @@ public static partial class Scenes
 
 		ui.buttons_ = new UIEventTrigger[]
 		{
-			scene.Child<UIEventTrigger>(ui.rank_rewards_.gameObject, "ContinueButton"),
+			scene.Child<UIEventTrigger>(go, "ContinueButton"),     // on from the result: the rank, or the challenge's
 			scene.Child<UIEventTrigger>(ui.xp_rewards_.gameObject, "ContinueButton"),
 			scene.Child<UIEventTrigger>(ui.xp_rewards_.unlock_scaler_.gameObject, "UnlockButton"),
 			ui.car_reward_.continue_bt_,

@@ -143,6 +143,10 @@ public class ChallengeTests : EngineTests
 		Assert.False(challenge.Get<bool>("active"));
 		Assert.Equal(0, challenge.Get<int>("wins"));
 		Assert.Equal(1, challenge.Get<int>("losses"));
+
+		// on from the result back to the menu
+		RaceSteps.ContinueThroughTheRewards();
+		Assert.False(GameSteps.StateIs("Rewards"));
 		Assert.Empty(EngineLoop.exceptions_);
 	}
 
