@@ -144,9 +144,16 @@ public class ChallengeTests : EngineTests
 		Assert.Equal(0, challenge.Get<int>("wins"));
 		Assert.Equal(1, challenge.Get<int>("losses"));
 
-		// on from the result back to the menu
+		// on from the result back to the challenges: the card of the challenge that is over is deleted, for him
 		RaceSteps.ContinueThroughTheRewards();
-		Assert.False(GameSteps.StateIs("Rewards"));
+		Assert.True(GameSteps.RunUntilIn("ChallengeMode"));
+		card = ((ChallengeMode)Scenes.ActiveState()).ui_.challenges_[0];
+		Assert.True(GameSteps.RunUntil(() => card.gameObject.activeInHierarchy && card.states_[2].activeSelf));
+		GameSteps.Press("DeleteButton");
+		GameSteps.Run(30);
+		Assert.False(card.gameObject.activeInHierarchy);
+		challenge = Assert.Single(challenges());
+		Assert.Equal(ChallengeDescription.HIDDEN_FOR_CHALLENGEE, challenge.Get<int>("status") & ChallengeDescription.HIDDEN_FOR_CHALLENGEE);
 		Assert.Empty(EngineLoop.exceptions_);
 	}
 
