@@ -144,10 +144,19 @@ public class ChallengeTests : EngineTests
 		Assert.Equal(0, challenge.Get<int>("wins"));
 		Assert.Equal(1, challenge.Get<int>("losses"));
 
-		// on from the result back to the challenges: the card of the challenge that is over is deleted, for him
+		// on from the result back to his challenges: the card of the challenge that is over challenges me again (its
+		// garage opens), and deletes the challenge for him
 		RaceSteps.ContinueThroughTheRewards();
 		Assert.True(GameSteps.RunUntilIn("ChallengeMode"));
 		card = ((ChallengeMode)Scenes.ActiveState()).ui_.challenges_[0];
+		Assert.True(GameSteps.RunUntil(() => card.gameObject.activeInHierarchy && card.states_[2].activeSelf));
+		GameSteps.Press("ReChallengeButton");
+		Assert.True(GameSteps.RunUntilIn("Garage"));
+		ChallengeUploadDescription rechallenge = SingletonManager.GameInfo.UpcomingChallenge;
+		Assert.Equal(RICO, rechallenge.challenger_);
+		Assert.Equal(OnlineSteps.PLAYER, rechallenge.challengee_);
+		GameSteps.Press("BackButton");
+		Assert.True(GameSteps.RunUntilIn("ChallengeMode"));
 		Assert.True(GameSteps.RunUntil(() => card.gameObject.activeInHierarchy && card.states_[2].activeSelf));
 		GameSteps.Press("DeleteButton");
 		GameSteps.Run(30);
