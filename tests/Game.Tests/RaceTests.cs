@@ -103,8 +103,13 @@ public class RaceTests : EngineTests
 		Assert.Equal(result.cash_won_, SingletonManager.SaveGame.current_cash_);
 		Assert.True(main.BestLapTime > 0f && main.BestLapTime < main.ResultTime);
 
-		// through the rewards back to the menu, which opens the career
+		// through the rewards, where the level reached shows the premium it pays, back to the menu, which opens the
+		// career
+		UILabel level_premium = SingletonManager.GameScene.rewards_ui_.xp_rewards_.lvl_up_desc_.premium_;
+		int premium = SingletonManager.GameScene.gameconfig_.premium_per_levelup_;
 		RaceSteps.ContinueThroughTheRewards();
+		Assert.Equal("+" + premium, level_premium.text);
+		Assert.Equal(premium, SingletonManager.SaveGame.current_premium_);
 		Assert.False(GameSteps.StateIs("Rewards"));
 		Assert.True(GameSteps.RunUntil(() => SingletonManager.MenuScene != null && SingletonManager.MenuScene.top_menu_.tutorial_unlock_box_.Active));
 		Assert.Empty(EngineLoop.exceptions_);

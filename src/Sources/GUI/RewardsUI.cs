@@ -202,7 +202,7 @@ public class RewardsUI : MonoBehaviour
 		HideCarReward();
 
 		reward_category_.text = Localization.Get("LB_RWD_DRIVERXP");
-		xp_rewards_.lvl_up_desc_.Init(new_lvl, num_premium);
+		xp_rewards_.lvl_up_desc_.Init(new_lvl, num_premium / SingletonManager.GameConfig.premium_per_levelup_);
 
 		if(car_reward != null && car_reward.required_level_ <= new_lvl)
 			StartCoroutine(xp_rewards_.lvl_up_desc_.ShowCarReward(car_reward));
