@@ -2,8 +2,8 @@
 // inactive, their components get their inspector values, and only when the whole scene stands are they woken
 // (Awake, OnEnable), each root in the order it was made. Like Unity's deserializer, every serialized field
 // that a file leaves out holds an empty value: an empty string, array or list, or a new object of its
-// [Serializable] class; only references to objects and assets stay null. (The engine's AddComponent does
-// that for a component; Asset does it for an asset.)
+// [Serializable] class; only references to objects and assets stay null. (Add does that for a component,
+// Asset for an asset; a component that the game's code adds while it runs keeps its initializers' values.)
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -46,8 +46,10 @@ public class SceneFile
 		foreach (RequireComponentAttribute required in typeof(T).GetCustomAttributes(typeof(RequireComponentAttribute), true))
 			foreach (Type type in new Type[] { required.m_Type0, required.m_Type1, required.m_Type2 })
 				if (type != null && go.GetComponent(type) == null)
-					go.AddComponent(type);
-		return go.AddComponent<T>();
+					fill(go.AddComponent(type), 0);
+		T component = go.AddComponent<T>();
+		fill(component, 0);
+		return component;
 	}
 
 	// A child object with one component.

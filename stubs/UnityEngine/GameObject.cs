@@ -81,9 +81,9 @@ namespace UnityEngine
 				foreach (Type t in new[] { r.m_Type0, r.m_Type1, r.m_Type2 })
 					if (t != null && GetComponent(t) == null)
 						AddComponent(t);
+			// a component added while the game runs keeps its fields as its initializers leave them; the
+			// serialized defaults of a scene's or prefab's components are the loader's (the host's) to fill
 			var c = (Component)Activator.CreateInstance(type, true);
-			if (type.Assembly != typeof(GameObject).Assembly)
-				FillSerialized(c, 0);
 			c.game_object_ = this;
 			components_.Add(c);
 			if (activeInHierarchy)
@@ -91,7 +91,7 @@ namespace UnityEngine
 			return c;
 		}
 
-		// As Unity's serializer does for a new component: a serialized field of a string, array, list or
+		// As Unity's serializer does for a new ScriptableObject: a serialized field of a string, array, list or
 		// serializable class is never null.
 		internal static void FillSerialized(object target, int depth)
 		{

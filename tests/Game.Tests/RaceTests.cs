@@ -5,6 +5,7 @@
 // the end of the countdown, the rank by the finish and its reward, the elimination of the last one, the pause
 // button of the race.
 using System;
+using System.IO;
 using UnityEngine;
 using Xunit;
 
@@ -153,6 +154,35 @@ public class RaceTests : EngineTests
 		Assert.Equal(main.ResultTime, save.GetRaceResult(STREET_RACE).best_overall_);
 		// the cup's next event is open now
 		Assert.True(eventCard(STREET_RACE_2).GetComponent<TrackDescriptor>().states_[1].activeSelf);
+		Assert.Empty(EngineLoop.exceptions_);
+	}
+
+	// The computer's karts look at the cars nearest to them, the player's among them; the track fills their lists
+	// without an error.
+	[Fact]
+	public void TheComputerOpponentsOfACupRaceSeeThePlayersKart()
+	{
+		startPastTheTutorial();
+		RaceSteps.SelectEvent("STREET_1", STREET_RACE);
+		RaceSteps.StartIntro();
+		var errors = new StringWriter();
+		TextWriter console_errors = Console.Error;
+		Console.SetError(errors);
+		try
+		{
+			RaceSteps.HoldGas();
+			GameSteps.Run(30 * 5);
+		}
+		finally
+		{
+			Console.SetError(console_errors);
+		}
+
+		SlotVehicle kart = SingletonManager.PlayerManager.getMainPlayer().vehicle_;
+		UnityEngine.Object[] opponents = UnityEngine.Object.FindObjectsOfType(typeof(AIController));
+		Assert.Equal(3, opponents.Length);
+		Assert.All(opponents, ai => Assert.Contains(kart, ((AIController)ai).closest_vehicles_));
+		Assert.DoesNotContain("registered_vehicles_", errors.ToString());
 		Assert.Empty(EngineLoop.exceptions_);
 	}
 
