@@ -2,6 +2,7 @@
 // A small set: the track and its section types, a few vehicles with their upgrades, two series groups of
 // events on the track (the cups, the special races), the tutorial race, the game modes, objectives, a daily
 // challenge and the game's settings.
+using System.Collections.Generic;
 using System.Globalization;
 using UnityEngine;
 
@@ -247,21 +248,29 @@ public class Content
 		{
 			name = "TimeChallenge", type_ = GameModeTypes.TIME_CHALLENGE, base_laps_ = 0, num_opponents_ = 0, target_time_ = 30f,
 		});
+		game_modes_[(int)GameModeTypes.COMPETITION_MODE] = SceneFile.Asset(new TimeTrialMode
+		{
+			name = "Competition", type_ = GameModeTypes.COMPETITION_MODE, base_laps_ = 2, num_opponents_ = 0, target_time_ = 30f,
+		});
 		game_modes_[(int)GameModeTypes.DRIFT_MODE] = SceneFile.Asset(new DriftMode { name = "Drift", type_ = GameModeTypes.DRIFT_MODE, base_laps_ = 1, num_opponents_ = 0, collectable_prefab_ = collectiblePrefab(CollectibleType.MULTI_2X) });
 		game_modes_[(int)GameModeTypes.CRASH_MODE] = SceneFile.Asset(new CrashMode { name = "Crash", type_ = GameModeTypes.CRASH_MODE, num_opponents_ = 0, event_timme_sec_ = 10f, crash_mode_effects_ = crashEffectsPrefab() });
 
 		// the quality settings of the devices the game knows; with no device of its own, one for all
 		Resources.Add("CompatibilityResources/Platforms/Default", SceneFile.Asset(new PlatformConfig { name = "Default" }));
 
-		// the competition, as the game's server sends it (id, leaderboard, vehicle, AI skin, cash and XP factors,
-		// Brirero event, winning ranks, cash and premium prizes, start, end, images, name, text): a week from
-		// yesterday on the oval with the first kart
-		competition_ = SceneFile.Asset(new CompetitionEvent { name = "Competition", id_ = 900 });
+		// the competition, a race of the best lap against the ghosts of the other players, as the game's server
+		// sends it (Competition.cfg): a week from yesterday on the oval with the first kart, ranked in a leaderboard
+		// of its own
+		competition_ = SceneFile.Asset(new CompetitionEvent { name = "Competition", id_ = 900, mode_ = GameModeTypes.COMPETITION_MODE });
 		CultureInfo us = new CultureInfo("en-US");
-		competition_.UpdateFromCSV(track_, new string[]
+		competition_.UpdateFromDictionary(null, track_, string.Empty, new Dictionary<string, string>
 		{
-			"900", "-1", "0", "-1", "1", "1", "0", "10", "1000", "10", System.DateTime.Now.AddDays(-1).ToString(us), System.DateTime.Now.AddDays(6).ToString(us),
-			"", "", "Oval Cup", "The best lap on the oval",
+			{ "LeaderboardID", "200" }, { "LeaderboardName", "Competition" }, { "VehicleID", "0" }, { "AISkinID", "-1" },
+			{ "CashFactor", "1" }, { "XPFactor", "1" }, { "IsBrireroEvent", "0" }, { "AllowUpgrades", "1" },
+			{ "Criteria", "10" }, { "CashPrize", "1000" }, { "PremiumPrize", "10" },
+			{ "StartDate", System.DateTime.Now.AddDays(-1).ToString(us) }, { "EndDate", System.DateTime.Now.AddDays(6).ToString(us) },
+			{ "BigImage", "http://slotracer.example/images/competition.png" }, { "SmallImage", "http://slotracer.example/images/competition_small.png" },
+			{ "Name", "Oval Cup" }, { "Description", "The best lap on the oval" },
 		});
 		// the menu's interface sounds: blank placeholders
 		menu_audio_ = SceneFile.Asset(new MenuSceneAudio

@@ -53,6 +53,8 @@ public static partial class Scenes
 		battery.background_ = scene.Child<UISprite>(battery.gameObject, "Background");
 		battery.bg_t_ = new UISprite[] { scene.Child<UISprite>(battery.gameObject, "Frame"), scene.Child<UISprite>(battery.gameObject, "Shadow") };
 		battery.charges_ = new UISprite[] { scene.Child<UISprite>(battery.gameObject, "Charge0") };
+		battery.swoosh_ = scene.Child<UISprite>(battery.gameObject, "Swoosh");
+		battery.drain_label_ = scene.Child<PositionFadeText>(battery.gameObject, "DrainLabel");
 		menuButton(scene, battery.gameObject, parent, "OnBatterySelected");
 		top.battery_status_ = battery;
 

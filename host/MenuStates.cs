@@ -118,17 +118,17 @@ public static partial class Scenes
 	// a message box: the decision, loading and standard message, with their buttons
 	static Messagebox messagebox(SceneFile scene, GameObject parent, string name)
 	{
-		return messagebox<Messagebox>(scene, parent, name);
+		return messagebox<Messagebox>(scene, parent, name, 3, 5);
 	}
 
-	static T messagebox<T>(SceneFile scene, GameObject parent, string name) where T : Messagebox
+	static T messagebox<T>(SceneFile scene, GameObject parent, string name, int states, int buttons) where T : Messagebox
 	{
 		T box = panel<T>(scene, parent, name);
-		box.states_ = uiObjects(scene, box.gameObject, "State", 3);
-		box.header_ = uiLabels(scene, box.gameObject, "Header", 3);
+		box.states_ = uiObjects(scene, box.gameObject, "State", states);
+		box.header_ = uiLabels(scene, box.gameObject, "Header", states);
 		box.msgs_ = framedLabels(scene, box.gameObject, "Message", 3);
 		box.bt_labels_ = uiLabels(scene, box.gameObject, "ButtonLabel", 3);
-		box.button_msg_ = new UIEventTrigger[5];
+		box.button_msg_ = new UIEventTrigger[buttons];
 		for (int i = 0; i < box.button_msg_.Length; ++i)
 			box.button_msg_[i] = scene.Child<UIEventTrigger>(box.gameObject, "Button" + i);
 		box.graphic_ = scene.Child<UISprite>(scene.Child(box.gameObject, "Graphic"), "Sprite");

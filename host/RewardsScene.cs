@@ -127,9 +127,14 @@ public static partial class Scenes
 	}
 
 	// the message box of the race, as the menu's (the in-race store's messages); the credentials of the
-	// competition, the upload and a message to a friend use it too
+	// competition (state 3: the player's name, e-mail, address and birth date, the terms' checkbox, buttons 3 to 6)
+	// and a message to a friend (state 4, buttons 7 and 8) use it too
 	static IngameMessageBox ingameMessageBox(SceneFile scene, GameObject parent)
 	{
-		return messagebox<IngameMessageBox>(scene, parent, "MessageBox");
+		IngameMessageBox box = messagebox<IngameMessageBox>(scene, parent, "MessageBox", 5, 9);
+		box.input_fields_ = uiLabels(scene, box.states_[3], "Input", 10);
+		box.checkbox_ = scene.Child<UIToggle>(box.states_[3], "TermsCheckbox");
+		box.submit_bt_ = scene.Child<UISprite>(box.button_msg_[5].gameObject, "Background");
+		return box;
 	}
 }

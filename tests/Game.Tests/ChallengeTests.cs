@@ -38,18 +38,6 @@ public class ChallengeTests : EngineTests
 		return (ChallengeMode)Scenes.ActiveState();
 	}
 
-	// the race's title, then the driver against the opponent's time, each with its button; the countdown
-	static void startChallengeIntro()
-	{
-		IntroUI intro = SingletonManager.GameScene.intro_ui_;
-		Assert.True(GameSteps.RunUntil(() => intro.opener_.Active));
-		UICamera.Notify(intro.button_msgs_[0].gameObject, "OnClick", null);
-		Assert.True(GameSteps.RunUntil(() => intro.time_attack_scroller_.gameObject.activeInHierarchy));
-		GameSteps.Run(60);
-		UICamera.Notify(intro.button_msgs_[2].gameObject, "OnClick", null);
-		Assert.True(GameSteps.RunUntil(() => GameSteps.StateIs("RacePlaying")));
-	}
-
 	// the player's challenges in the store
 	static ParseObject[] challenges()
 	{
@@ -85,7 +73,7 @@ public class ChallengeTests : EngineTests
 		Assert.Equal(GameModeTypes.TIME_CHALLENGE, SingletonManager.GameScene.gamemode_.type_);
 
 		// the warm-up lap, then the timed lap with the thumb off the gas for a while; the challenge is sent
-		startChallengeIntro();
+		RaceSteps.StartGhostIntro();
 		RaceSteps.HoldGas();
 		Player me = SingletonManager.PlayerManager.getMainPlayer();
 		Assert.True(GameSteps.RunUntil(() => me.CurrentLap == 2));
@@ -129,7 +117,7 @@ public class ChallengeTests : EngineTests
 		GameSteps.Press("AcceptButton");
 		RaceSteps.StartFromTheGarage();
 		Assert.Equal(my_time, SingletonManager.GameScene.ghost_.targetscore_);
-		startChallengeIntro();
+		RaceSteps.StartGhostIntro();
 		RaceSteps.HoldGas();
 		hud = SingletonManager.GameScene.ingame_ui_;
 		Assert.True(GameSteps.RunUntil(() => hud.continue_bt_.gameObject.activeInHierarchy));

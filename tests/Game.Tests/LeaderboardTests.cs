@@ -167,7 +167,7 @@ public class LeaderboardTests : EngineTests
 	}
 
 	[Fact]
-	public void TheRunningCompetitionOpensFromTheMainMenu()
+	public void TheRunningCompetitionIsRacedAndRankedFromTheMainMenu()
 	{
 		OnlineSteps.SignUp(OnlineSteps.PLAYER, "Me");
 		RaceSteps.PlayedTheTutorial();
@@ -188,11 +188,35 @@ public class LeaderboardTests : EngineTests
 		Assert.True(GameSteps.RunUntilIn("MainMenu"));
 		Assert.False(ui.gameObject.activeSelf);
 
-		// its race starts at the garage
+		// its race starts at the garage: the best lap against the others' ghosts
 		GameSteps.Press("Competition");
 		Assert.True(GameSteps.RunUntilIn("CompetitionState"));
 		GameSteps.Press("RaceButton");
-		Assert.True(GameSteps.RunUntilIn("Garage"));
+		RaceSteps.StartFromTheGarage();
+		RaceSteps.StartGhostIntro();
+		RaceSteps.HoldGas();
+
+		// at its end the player ticks the terms, gives his name and address, and submits them; his time goes up
+		IngameMessageBox box = SingletonManager.GameScene.msg_box_;
+		Assert.True(GameSteps.RunUntil(() => box.states_[3].activeInHierarchy, RaceSteps.RACE_FRAMES));
+		box.checkbox_.value = true;
+		foreach (UILabel field in box.input_fields_)
+			field.text = "Me";
+		UICamera.Notify(box.button_msg_[5].gameObject, "OnClick", null);
+		Assert.True(GameSteps.RunUntil(() => GameSteps.StateIs("Rewards")));
+		string lap = Utils.ConvertTimeString((int)(SingletonManager.PlayerManager.getMainPlayer().BestLapTime * 1000f) / 1000f, Utils.TimeType.MIN_SEC_MS_3DIGITS);
+		Assert.Equal(1, SingletonManager.SaveGame.CompetitionResult.BestRank);
+		RaceSteps.ContinueThroughTheRewards();
+		Assert.True(GameSteps.RunUntilIn("MainMenu"));
+
+		// its ranking button opens its leaderboard, which lists the player's lap
+		GameSteps.Press("Competition");
+		Assert.True(GameSteps.RunUntilIn("CompetitionState"));
+		GameSteps.Press("RankingButton");
+		Assert.True(GameSteps.RunUntilIn("Leaderboards"));
+		LeaderboardUI ranking_ui = ((Leaderboards)Scenes.ActiveState()).ui_;
+		Assert.True(GameSteps.RunUntil(() => ranking(ranking_ui).Length > 0));
+		Assert.Equal(new[] { "1 Me " + lap }, ranking(ranking_ui));
 		Assert.Empty(EngineLoop.exceptions_);
 	}
 }

@@ -62,6 +62,19 @@ public static class RaceSteps
 		Assert.True(GameSteps.RunUntil(() => GameSteps.StateIs("RacePlaying")));
 	}
 
+	// The intro of a race against a ghost (a challenge, the competition): the race's title, then the driver against
+	// the opponent's time, each with its button; the countdown, until the race runs.
+	public static void StartGhostIntro()
+	{
+		IntroUI intro = SingletonManager.GameScene.intro_ui_;
+		Assert.True(GameSteps.RunUntil(() => intro.opener_.Active));
+		UICamera.Notify(intro.button_msgs_[0].gameObject, "OnClick", null);
+		Assert.True(GameSteps.RunUntil(() => intro.time_attack_scroller_.gameObject.activeInHierarchy));
+		GameSteps.Run(60);
+		UICamera.Notify(intro.button_msgs_[2].gameObject, "OnClick", null);
+		Assert.True(GameSteps.RunUntil(() => GameSteps.StateIs("RacePlaying")));
+	}
+
 	// The race's title, then the drivers on the grid: the start button goes on from each to the countdown.
 	public static void StartCountdown()
 	{
