@@ -338,14 +338,21 @@ public class Content
 		return scene.Child<TrackGuide>(prefabs_, "TrackGuide").gameObject;
 	}
 
-	// a pickup on the track, taken when a car drives through it
 	GameObject collectiblePrefab(CollectibleType type)
 	{
-		var scene = new SceneFile();
-		Collectible collectible = scene.Child<Collectible>(prefabs_, "Collectible" + type);
-		collectible.collectible_type_ = type;
-		scene.Add<BoxCollider>(collectible.gameObject).isTrigger = true;
-		return collectible.gameObject;
+		return collectible(new SceneFile(), prefabs_, type).gameObject;
+	}
+
+	// a pickup on the track, taken when a car drives through it: wide enough for a car on either lane of the
+	// place where the game puts it
+	public static Collectible collectible(SceneFile scene, GameObject parent, CollectibleType type)
+	{
+		Collectible pickup = scene.Child<Collectible>(parent, "Collectible" + type);
+		pickup.collectible_type_ = type;
+		BoxCollider volume = scene.Add<BoxCollider>(pickup.gameObject);
+		volume.isTrigger = true;
+		volume.size = new Vector3(3f, 2f, 3f);
+		return pickup;
 	}
 
 	// what a crash of the crash mode does to the car

@@ -80,8 +80,8 @@ public static partial class Scenes
 	}
 
 	// The section types of the editor and of the tracks it builds: the oval's sections, each with its prefab
-	// (laid out as the oval's, kept over scene loads as Unity keeps its assets) and the tag of the filter that
-	// shows it.
+	// (laid out as the oval's, with the volume where no other section may lie, kept over scene loads as Unity
+	// keeps its assets) and the tag of the filter that shows it.
 	static TrackSectionDesc[] sectionTypes()
 	{
 		TrackSectionDesc[] types = { content_.start_section_, content_.straight_section_, content_.curve_section_ };
@@ -102,16 +102,38 @@ public static partial class Scenes
 			startPoint(scene, start, 0, 4), startPoint(scene, start, 1, 4), startPoint(scene, start, 0, 2), startPoint(scene, start, 1, 2),
 		};
 		introCams(scene, start);
+		placementTriggers(scene, start, new Vector3(0f, 0f, STRAIGHT_LENGTH / 2f), new Vector3(2f * LANE_WIDTH, 1f, STRAIGHT_LENGTH));
 		content_.start_section_.section_prefab_ = start.gameObject;
 
 		position = Vector3.zero;
-		content_.straight_section_.section_prefab_ = straight(scene, prefabs, 0, content_.straight_section_, ref position, ref heading).gameObject;
+		TrackSection straight_section = straight(scene, prefabs, 0, content_.straight_section_, ref position, ref heading);
+		placementTriggers(scene, straight_section, new Vector3(0f, 0f, STRAIGHT_LENGTH / 2f), new Vector3(2f * LANE_WIDTH, 1f, STRAIGHT_LENGTH));
+		content_.straight_section_.section_prefab_ = straight_section.gameObject;
 		content_.straight_section_.type_tags_ = new TrackTag[] { SceneFile.Asset(new TrackTag { name = "Straight", tag_id_ = 1, tag_name_ = "Straight" }) };
 
+		// the half circle's box: across both its ends, out to the outer edge of its middle
 		position = Vector3.zero;
-		content_.curve_section_.section_prefab_ = curve(scene, prefabs, 0, content_.curve_section_, ref position, ref heading).gameObject;
+		TrackSection curve_section = curve(scene, prefabs, 0, content_.curve_section_, ref position, ref heading);
+		float outer = CURVE_RADIUS + LANE_WIDTH;
+		placementTriggers(scene, curve_section, new Vector3(CURVE_RADIUS, 0f, outer / 2f), new Vector3(2f * outer, 1f, outer));
+		content_.curve_section_.section_prefab_ = curve_section.gameObject;
 		content_.curve_section_.type_tags_ = new TrackTag[] { SceneFile.Asset(new TrackTag { name = "Curve", tag_id_ = 2, tag_name_ = "Curve" }) };
 		return types;
+	}
+
+	// The volume where no other section may be placed (the editor's SectionPlacement finds its dispatcher): the
+	// section's footprint around its local center, a little inside, so that joined neighbours do not touch it.
+	static void placementTriggers(SceneFile scene, TrackSection section, Vector3 center, Vector3 footprint)
+	{
+		const float INSET = 0.2f;
+		TriggerDispatcher dispatcher = scene.Child<TriggerDispatcher>(section.gameObject, "PlacementTriggers");
+		GameObject volume = scene.Child(dispatcher.gameObject, "Volume");
+		scene.Add<TriggerListener>(volume);
+		scene.Add<Rigidbody>(volume).isKinematic = true;
+		BoxCollider box = scene.Add<BoxCollider>(volume);
+		box.isTrigger = true;
+		box.center = center;
+		box.size = footprint - new Vector3(2f * INSET, 0f, 2f * INSET);
 	}
 
 	// a time trial on a track of the player (local) or of another player (online), built from its saved file

@@ -1,7 +1,7 @@
 // The start of the game: the track scene, as Unity loads it from its scene file into the game scene. An oval
-// of two lanes (a start straight, a curve, a straight, a curve) laid out as the track editor leaves it, the
-// vehicle manager with its vehicle prefab, the cameras of the vehicles' intro and the camera manager with the
-// race cameras.
+// of two lanes (a start straight, a curve, a straight, a curve) laid out as the track editor leaves it, with its
+// premium drop, the vehicle manager with its vehicle prefab, the cameras of the vehicles' intro and the camera
+// manager with the race cameras.
 using UnityEngine;
 
 public static partial class Scenes
@@ -40,6 +40,10 @@ public static partial class Scenes
 			startPoint(scene, start, 0, 4), startPoint(scene, start, 1, 4), startPoint(scene, start, 0, 2), startPoint(scene, start, 1, 2),
 		};
 		introCams(scene, start);
+
+		// the premium that the game drops ahead of a player after a perfect corner, hidden until then
+		track.randomdrop_ = Content.collectible(scene, root, CollectibleType.PREMIUM_DROP_).gameObject;
+		track.randomdrop_.SetActive(false);
 
 		cameras(scene);
 

@@ -59,6 +59,12 @@ namespace UnityEngine
 			return point.x >= lo.x && point.x <= hi.x && point.y >= lo.y && point.y <= hi.y && point.z >= lo.z && point.z <= hi.z;
 		}
 
+		public bool Intersects(Bounds bounds)
+		{
+			Vector3 lo = min, hi = max, other_lo = bounds.min, other_hi = bounds.max;
+			return lo.x <= other_hi.x && hi.x >= other_lo.x && lo.y <= other_hi.y && hi.y >= other_lo.y && lo.z <= other_hi.z && hi.z >= other_lo.z;
+		}
+
 		public override string ToString()
 		{
 			return "Center: " + center_ + ", Extents: " + extents_;

@@ -268,6 +268,28 @@ public class RaceTests : EngineTests
 		Assert.Empty(EngineLoop.exceptions_);
 	}
 
+	// After a perfect corner the game may drop premium on the track ahead of the player; the kart that drives
+	// through it picks it up, and the player is paid. (The test raises the drop chance to a drop after every
+	// perfect corner, and gives the karts a speed that the oval's curves allow, below top speed, so that their
+	// corners are evaluated.)
+	[Fact]
+	public void APremiumDropAfterAPerfectCornerIsPickedUpAndPaid()
+	{
+		startPastTheTutorial();
+		RaceSteps.SelectEvent("STREET_1", STREET_RACE);
+		GameSceneBase scene = SingletonManager.GameScene;
+		scene.gameconfig_.premium_dropchance_ = 50f;
+		Player main = SingletonManager.PlayerManager.getMainPlayer();
+		main.vehicle_.getCoreVehicleDefinition().crash_params_.angle_speed_crash_factor_ = AnimationCurve.Linear(0f, 1f, 1f, 0.9f);
+		RaceSteps.StartIntro();
+		RaceSteps.HoldGas();
+		Assert.True(GameSteps.RunUntil(() => main.Premium > 0));
+		Assert.True(GameSteps.RunUntil(() => GameSteps.StateIs("Rewards"), RaceSteps.RACE_FRAMES));
+		Assert.Equal(main.Premium, SingletonManager.GameInfo.last_result_.premium_collected_);
+		Assert.Equal(main.Premium, SingletonManager.SaveGame.current_premium_);
+		Assert.Empty(EngineLoop.exceptions_);
+	}
+
 	[Fact]
 	public void ThePauseButtonPausesTheRaceAndItsMenuResumesIt()
 	{

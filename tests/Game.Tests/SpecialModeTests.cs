@@ -156,6 +156,25 @@ public class SpecialModeTests : EngineTests
 	}
 
 	[Fact]
+	public void TheDriftEventsMultiplierOnTheTrackIsPickedUpByTheBike()
+	{
+		playedTheTutorial();
+		GameSteps.Restart();
+		Assert.True(GameSteps.ToMainMenu());
+		raceOnTheGas(SPECIAL, "DRIFT_1", DRIFT);
+
+		// the event puts its collectible on the track ahead of the bike, which drives through it: the HUD's
+		// multiplier goes up
+		DriftModeUI mode_ui = (DriftModeUI)SingletonManager.GameScene.ingame_ui_.current_mode_ui_;
+		Collectible multiplier = System.Array.Find((Collectible[])Object.FindObjectsOfType(typeof(Collectible)), c => c.collectible_type_ == CollectibleType.MULTI_2X);
+		Assert.NotNull(multiplier);
+		Assert.Equal("x1", mode_ui.lbl_points_multi_.text);
+		Assert.True(GameSteps.RunUntil(() => mode_ui.lbl_points_multi_.text == "x2", 30 * 5));
+		Assert.False(multiplier.gameObject.activeSelf);
+		Assert.Empty(EngineLoop.exceptions_);
+	}
+
+	[Fact]
 	public void ACrashEventWithABailEndsAfterItsTimeOnTheSlotAndCountsThePointsOfTheCrash()
 	{
 		startPastTheTutorial();

@@ -1,8 +1,8 @@
 // The track editor: from the menu the player opens the track browser, creates a track in a slot, builds it
 // in the editor, saves it and finds it in the browser; then the rules the job rests on: a track that is not
-// closed is not saved, leaving a closed track unsaved warns, auto-complete is offered only where it can close
-// the track, a track slot is bought, each slot opens its own track, a saved track is read back for the race as
-// it was built, and a track is shared through the game's server.
+// closed is not saved, nor one that crosses itself, leaving a closed track unsaved warns, auto-complete is
+// offered only where it can close the track, a track slot is bought, each slot opens its own track, a saved
+// track is read back for the race as it was built, and a track is shared through the game's server.
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -71,6 +71,27 @@ public class TrackEditorTests : EngineTests
 		enter<DailyChallengeState>();
 		Assert.NotNull(SingletonManager.MenuScene);
 		Assert.Equal(agree, File.Exists(Path.Combine(data_path_, "tracks", SingletonManager.SaveGame.Username + "_0.track")));
+		Assert.Empty(EngineLoop.exceptions_);
+	}
+
+	// ---- placement: a section laid over another blocks the save while it is there ----
+
+	[Theory]
+	[InlineData(false)]
+	[InlineData(true)]
+	public void ATrackThatCrossesItselfIsSavedOnlyOnceTheCrossingSectionIsRemoved(bool remove)
+	{
+		TrackEditor editor = openEditor(openTrackBrowser(), 0);
+		addSection(editor, "StartStraight");
+		click(editor.ui_.filter_buttons_[1]);       // the curves
+		addSection(editor, "Curve180");
+		addSection(editor, "Curve180");             // a second right turn, back over the start straight
+		if (remove)
+			click(editor.onscreen_buttons_[1]);     // the selected section: the second curve
+		click(editor.onscreen_buttons_[2]);         // auto-complete
+
+		Assert.True(editor.track_builder_.build_track_.IsClosed());
+		Assert.Equal(remove, editor.ui_.save_button_.gameObject.activeSelf);
 		Assert.Empty(EngineLoop.exceptions_);
 	}
 
