@@ -96,18 +96,19 @@ public static partial class Scenes
 		// each laid out at the origin (its objects are placed in the world as it is built), heading on
 		Vector3 position = Vector3.zero;
 		float heading = 0f;
+		Vector3 straight_center = new Vector3(0f, 0f, STRAIGHT_LENGTH / 2f), straight_footprint = new Vector3(2f * LANE_WIDTH, 1f, STRAIGHT_LENGTH);
 		TrackSection start = straight(scene, prefabs, 0, content_.start_section_, ref position, ref heading);
 		start.starting_positions_ = new VehicleStartPoint[]
 		{
 			startPoint(scene, start, 0, 4), startPoint(scene, start, 1, 4), startPoint(scene, start, 0, 2), startPoint(scene, start, 1, 2),
 		};
 		introCams(scene, start);
-		placementTriggers(scene, start, new Vector3(0f, 0f, STRAIGHT_LENGTH / 2f), new Vector3(2f * LANE_WIDTH, 1f, STRAIGHT_LENGTH));
+		placementTriggers(scene, start, straight_center, straight_footprint);
 		content_.start_section_.section_prefab_ = start.gameObject;
 
 		position = Vector3.zero;
 		TrackSection straight_section = straight(scene, prefabs, 0, content_.straight_section_, ref position, ref heading);
-		placementTriggers(scene, straight_section, new Vector3(0f, 0f, STRAIGHT_LENGTH / 2f), new Vector3(2f * LANE_WIDTH, 1f, STRAIGHT_LENGTH));
+		placementTriggers(scene, straight_section, straight_center, straight_footprint);
 		content_.straight_section_.section_prefab_ = straight_section.gameObject;
 		content_.straight_section_.type_tags_ = new TrackTag[] { SceneFile.Asset(new TrackTag { name = "Straight", tag_id_ = 1, tag_name_ = "Straight" }) };
 
