@@ -308,7 +308,9 @@ public class Content
 		GameObject root = scene.Child(prefabs_, "SlotCar");
 		VehicleRoot vehicle = scene.Add<VehicleRoot>(root);
 
+		// the guide runs in the slot, which holds it up: no gravity pulls it off the track while the car stands
 		Rigidbody guide = scene.Child<Rigidbody>(root, "Guide");
+		guide.useGravity = false;
 		GameObject body = scene.Child(root, "Body");
 		SlotVehicle slot_vehicle = scene.Add<SlotVehicle>(body);
 		scene.Add<Rigidbody>(body);

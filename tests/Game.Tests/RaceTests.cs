@@ -157,6 +157,24 @@ public class RaceTests : EngineTests
 		Assert.Empty(EngineLoop.exceptions_);
 	}
 
+	// A slot car stays on its slot while it waits: the player lets the countdown end and waits 3 s before the gas,
+	// and still finishes the race with its rewards.
+	[Fact]
+	public void ACupRaceStartedLateOnTheGasEndsWithItsRewards()
+	{
+		startPastTheTutorial();
+		RaceSteps.SelectEvent("STREET_1", STREET_RACE);
+		RaceSteps.StartIntro();
+		GameSteps.Run(30 * 3);
+		Player main = SingletonManager.PlayerManager.getMainPlayer();
+		Assert.Equal(0f, main.vehicle_.guided_rigid_body_.position.y, 2);
+
+		RaceSteps.RaceOnTheGas();
+		Assert.True(main.Finished);
+		Assert.Equal(main.ResultTime, SingletonManager.SaveGame.GetRaceResult(STREET_RACE).best_overall_);
+		Assert.Empty(EngineLoop.exceptions_);
+	}
+
 	// The computer's karts look at the cars nearest to them, the player's among them; the track fills their lists
 	// without an error.
 	[Fact]
