@@ -48,7 +48,9 @@ public class Content
 			displayname_ = "TRACK_OVAL",
 			scenename_ = TRACK_SCENE,
 			type_ = TrackDescription.TrackType.SHIPPED_TRACK,
-			targettimes_ = new float[] { 62f, 58f, 55f },
+			// the laps that the computer's karts aim at, for each kart that may race it: a lap of the oval takes them
+			// a little over 2 s at their speed in its curves
+			targettimes_ = new float[] { 2.5f, 2.4f, 2.3f },
 			allowed_vehicles_ = new int[] { 0, 1, 2 },
 		});
 
@@ -69,7 +71,9 @@ public class Content
 				wheel_desc_ = SceneFile.Asset(new WheelDesc { name = "KartWheels" }),
 				vehicle_motor_ = SceneFile.Asset(new MotorDesc { name = "KartMotor" }),
 			}),
-			crash_params_ = SceneFile.Asset(new CrashDesc { name = "KartCrash" }),
+			// the speed that a corner allows, by how sharp it is: all of the top speed on a straight, less in a
+			// corner (the oval's curves allow a little under the top speed)
+			crash_params_ = SceneFile.Asset(new CrashDesc { name = "KartCrash", angle_speed_crash_factor_ = AnimationCurve.Linear(0f, 1f, 1f, 0.85f) }),
 			vehicle_attributes_ = SceneFile.Asset(new VehicleAttributeSet { name = "KartAttributes" }),
 			paramiter_ranges_ = SceneFile.Asset(new VehicleParameterRange { name = "KartRanges" }),
 			// the chassis turns ghost for a while after the car is back on the slot

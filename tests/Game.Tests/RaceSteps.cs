@@ -86,6 +86,12 @@ public static class RaceSteps
 		UICamera.Notify(intro.button_msgs_[0].gameObject, "OnClick", null);
 	}
 
+	// The player lets the countdown end and waits 3 s on the grid before the gas: the field drives away.
+	public static void WaitOnTheGrid()
+	{
+		GameSteps.Run(30 * 3);
+	}
+
 	// The player's thumb goes down in the gas area (bottom right) and stays there.
 	public static void HoldGas()
 	{

@@ -165,7 +165,7 @@ public class RaceTests : EngineTests
 		startPastTheTutorial();
 		RaceSteps.SelectEvent("STREET_1", STREET_RACE);
 		RaceSteps.StartIntro();
-		GameSteps.Run(30 * 3);
+		RaceSteps.WaitOnTheGrid();
 		Player main = SingletonManager.PlayerManager.getMainPlayer();
 		Assert.Equal(0f, main.vehicle_.guided_rigid_body_.position.y, 2);
 
@@ -213,6 +213,7 @@ public class RaceTests : EngineTests
 		Assert.Equal(GameModeTypes.ELIMINATION, scene.gamemode_.type_);
 
 		RaceSteps.StartIntro();
+		RaceSteps.WaitOnTheGrid();
 		RaceSteps.RaceOnTheGas();
 
 		// the last of each round left the track; the player, out of the race too, ranks after those still in
@@ -288,8 +289,7 @@ public class RaceTests : EngineTests
 
 	// After a perfect corner the game may drop premium on the track ahead of the player; the kart that drives
 	// through it picks it up, and the player is paid. (The test raises the drop chance to a drop after every
-	// perfect corner, and gives the karts a speed that the oval's curves allow, below top speed, so that their
-	// corners are evaluated.)
+	// perfect corner.)
 	[Fact]
 	public void APremiumDropAfterAPerfectCornerIsPickedUpAndPaid()
 	{
@@ -298,10 +298,10 @@ public class RaceTests : EngineTests
 		GameSceneBase scene = SingletonManager.GameScene;
 		scene.gameconfig_.premium_dropchance_ = 50f;
 		Player main = SingletonManager.PlayerManager.getMainPlayer();
-		main.vehicle_.getCoreVehicleDefinition().crash_params_.angle_speed_crash_factor_ = AnimationCurve.Linear(0f, 1f, 1f, 0.9f);
 		RaceSteps.StartIntro();
 		RaceSteps.HoldGas();
 		Assert.True(GameSteps.RunUntil(() => main.Premium > 0));
+		Assert.True(main.GetTotalXP((int)XPTypes.CORNERS) > 0);     // the XP of the corners
 		Assert.True(GameSteps.RunUntil(() => GameSteps.StateIs("Rewards"), RaceSteps.RACE_FRAMES));
 		Assert.Equal(main.Premium, SingletonManager.GameInfo.last_result_.premium_collected_);
 		Assert.Equal(main.Premium, SingletonManager.SaveGame.current_premium_);

@@ -250,8 +250,11 @@ public class SpecialModeTests : EngineTests
 		SaveGame save = SingletonManager.SaveGame;
 		Challenge daily = SingletonManager.MenuScene.GetDailyChallengeByID(dailyStatus().id_);
 
-		// a cup race lost to the AI
-		raceOnTheGas(STREET, "STREET_1", STREET_RACE);
+		// a cup race lost to the AI: the player starts late
+		RaceSteps.SelectEvent(STREET, "STREET_1", STREET_RACE);
+		RaceSteps.StartIntro();
+		RaceSteps.WaitOnTheGrid();
+		RaceSteps.HoldGas();
 		Assert.True(GameSteps.RunUntil(() => GameSteps.StateIs("Rewards")));
 		Assert.True(SingletonManager.GameInfo.last_result_.rank_ > 1);
 		continueThroughTheRewards();

@@ -202,10 +202,11 @@ public class StoreTests : EngineTests
 		Assert.True(GameSteps.RunUntilIn("IngameStore"));
 		Assert.Equal("PremiumPack1", SingletonManager.GameScene.store_ui_.premium_entries_[0].name);
 
-		// Google billing refuses the payment: no premium
+		// Google billing refuses the payment: no premium (but what the race dropped)
+		int premium = SingletonManager.SaveGame.current_premium_;
 		GoogleIAB.ResetForTest();
 		buy("PremiumPack1");
-		Assert.Equal(0, SingletonManager.SaveGame.current_premium_);
+		Assert.Equal(premium, SingletonManager.SaveGame.current_premium_);
 		Assert.True(GameSteps.StateIs("IngameStore"));
 
 		// the top menu's back button leaves the store for the rewards
