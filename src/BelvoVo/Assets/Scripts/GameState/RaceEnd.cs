@@ -205,7 +205,7 @@ public class RaceEnd : GameState
 						{
 							float time = save_game.GetRaceResult(event_config.id_).best_overall_;
 							
-							if (player.ResultTime < time)
+							if (time <= 0f || player.ResultTime < time)
 								time = player.ResultTime;
 							
 							ranking = comm_man.GetFriendsRanking(event_config.lb_id_, (int)(time * 1000));
