@@ -105,7 +105,8 @@ public class Content
 			},
 		});
 
-		// a cup of three races, and the race against the friends' best times that every series has
+		// a cup of three races, a group each, and the race against the friends' best times that every series has,
+		// in the fourth group: the event selection shows the friends' ranking on that group's cards
 		EventSeries street_cup = SceneFile.Asset(new EventSeries
 		{
 			name = "StreetCup",
@@ -117,15 +118,12 @@ public class Content
 			performanceindex_range_ = new int[] { 0, 1000 },
 			event_groups_ = new EventGroupDescription[]
 			{
+				new EventGroupDescription { group_id_ = 0, events_ = new EventConfig[] { raceEvent(1, 101, GameModeTypes.LADDER_RACE) }, ai_upgrades_ = new float[] { 0f, 0f, 0f, 0f } },
+				new EventGroupDescription { group_id_ = 1, events_ = new EventConfig[] { raceEvent(2, 102, GameModeTypes.LADDER_RACE) }, ai_upgrades_ = new float[] { 0f, 0f, 0f, 0f } },
+				new EventGroupDescription { group_id_ = 2, events_ = new EventConfig[] { raceEvent(3, 103, GameModeTypes.LADDER_RACE) }, ai_upgrades_ = new float[] { 0f, 0f, 0f, 0f } },
 				new EventGroupDescription
 				{
-					group_id_ = 0,
-					events_ = new EventConfig[] { raceEvent(1, 101, GameModeTypes.LADDER_RACE), raceEvent(2, 102, GameModeTypes.LADDER_RACE), raceEvent(3, 103, GameModeTypes.LADDER_RACE) },
-					ai_upgrades_ = new float[] { 0f, 0f, 0f, 0f },
-				},
-				new EventGroupDescription
-				{
-					group_id_ = 1,
+					group_id_ = 3,
 					events_ = new EventConfig[] { raceEvent(4, 104, GameModeTypes.TIME_ATTACK_FRIENDS) },
 					ai_upgrades_ = new float[] { 0.1f, 0.1f, 0.1f, 0.1f },
 				},
@@ -251,6 +249,11 @@ public class Content
 		game_modes_[(int)GameModeTypes.COMPETITION_MODE] = SceneFile.Asset(new TimeTrialMode
 		{
 			name = "Competition", type_ = GameModeTypes.COMPETITION_MODE, base_laps_ = 2, num_opponents_ = 0, target_time_ = 30f,
+		});
+		// the friends' race: the best lap against a friend's ghost
+		game_modes_[(int)GameModeTypes.TIME_ATTACK_FRIENDS] = SceneFile.Asset(new TimeTrialMode
+		{
+			name = "FriendsRace", type_ = GameModeTypes.TIME_ATTACK_FRIENDS, base_laps_ = 2, num_opponents_ = 0, target_time_ = 30f,
 		});
 		game_modes_[(int)GameModeTypes.DRIFT_MODE] = SceneFile.Asset(new DriftMode { name = "Drift", type_ = GameModeTypes.DRIFT_MODE, base_laps_ = 1, num_opponents_ = 0, collectable_prefab_ = collectiblePrefab(CollectibleType.MULTI_2X) });
 		game_modes_[(int)GameModeTypes.CRASH_MODE] = SceneFile.Asset(new CrashMode { name = "Crash", type_ = GameModeTypes.CRASH_MODE, num_opponents_ = 0, event_timme_sec_ = 10f, crash_mode_effects_ = crashEffectsPrefab() });

@@ -1,6 +1,7 @@
 // Stand-in for the game's Facebook sign-in component (FacebookWrapper over the Facebook SDK): no Facebook
 // here. It is initialized after Init, never logged in unless a test's own call logs in (LogInForTest);
-// Login answers through its callback on the next frame with the player still logged out.
+// Login answers through its callback on the next frame with the player still logged out. The player has no
+// Facebook friends unless a test's own call adds them (FBFriendIDs, FBFriends).
 using System;
 using System.Collections.Generic;
 using PluginStandIns;

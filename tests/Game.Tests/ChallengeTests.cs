@@ -154,25 +154,13 @@ public class ChallengeTests : EngineTests
 		Assert.Empty(EngineLoop.exceptions_);
 	}
 
-	// from the main menu's challenges button, the login box: signed up and logged in with Facebook
-	static void signUpWithFacebook(string facebook_id)
-	{
-		Assert.True(GameSteps.ToMainMenu());
-		SingletonManager.CommunityManager.Facebook.LogInForTest(facebook_id);
-		GameSteps.Press("ChallengeButton");
-		Messagebox login = SingletonManager.MenuScene.top_menu_.login_box_;
-		Assert.True(GameSteps.RunUntil(() => login.gameObject.activeSelf && login.states_[0].activeSelf));
-		UICamera.Notify(login.button_msg_[2].gameObject, "OnClick", null);
-		Assert.True(GameSteps.RunUntil(() => SingletonManager.CommunityManager.LoggedIn));
-	}
-
 	[Fact]
 	public void APlayerSignsUpThroughTheLoginBoxAndKeepsHisAccount()
 	{
 		// a player who has not joined the online service yet signs up with his Facebook id
 		GameSteps.PlayedTheTutorial();
 		GameSteps.Restart();
-		signUpWithFacebook("4711");
+		OnlineSteps.SignUpWithFacebook("4711");
 		Assert.Equal("FB_4711", SingletonManager.SaveGame.CommunityID);
 		GameSteps.Run(10);
 		ParseUser user = Assert.Single(users());
@@ -192,7 +180,7 @@ public class ChallengeTests : EngineTests
 		Application.persistentDataPath = data_path_ + "-other";
 		GameSteps.PlayedTheTutorial();
 		GameSteps.Restart();
-		signUpWithFacebook("4711");
+		OnlineSteps.SignUpWithFacebook("4711");
 		Assert.Equal(user.ObjectId, Assert.Single(users()).ObjectId);
 		Assert.Equal(user.ObjectId, ParseUser.CurrentUser.ObjectId);
 		Assert.Empty(EngineLoop.exceptions_);

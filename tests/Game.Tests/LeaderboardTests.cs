@@ -1,6 +1,7 @@
 // Leaderboards: the game uploads the player's race results to its backend (the Parse stand-in, an in-process
 // store) and shows the ranking of the players in its leaderboards menu. The other players are in the store as
-// their games put them there, through Parse calls. The competition of the week opens from the main menu.
+// their games put them there, through Parse calls. The competition of the week opens from the main menu. Friends
+// on Facebook race each other's ghosts in the friends' race.
 using System.Linq;
 using Parse;
 using UnityEngine;
@@ -217,6 +218,65 @@ public class LeaderboardTests : EngineTests
 		LeaderboardUI ranking_ui = ((Leaderboards)Scenes.ActiveState()).ui_;
 		Assert.True(GameSteps.RunUntil(() => ranking(ranking_ui).Length > 0));
 		Assert.Equal(new[] { "1 Me " + lap }, ranking(ranking_ui));
+		Assert.Empty(EngineLoop.exceptions_);
+	}
+
+	// the friends' race of the street cup, from its card
+	static void raceTheFriendsRace()
+	{
+		RaceSteps.SelectEvent("STREET_1", 4);
+		RaceSteps.StartGhostIntro();
+		RaceSteps.HoldGas();
+	}
+
+	[Fact]
+	public void FriendsRaceAgainstEachOthersGhostAndAreRankedOnItsCard()
+	{
+		// Anna signs up with Facebook; no friend of hers has a time: she races the friends' race alone
+		SingletonManager.SaveGame.Username = "Anna";
+		RaceSteps.PlayedTheTutorial();
+		GameSteps.Restart();
+		OnlineSteps.SignUpWithFacebook("1001");
+		raceTheFriendsRace();
+		Assert.Equal("LB_IG_NO_GHOST_TXT", SingletonManager.GameScene.intro_ui_.first_one_labels_[1].text);
+		Assert.True(GameSteps.RunUntil(() => GameSteps.StateIs("Rewards"), RaceSteps.RACE_FRAMES));
+		RaceSteps.ContinueThroughTheRewards();
+
+		// Bert, on his device, is her friend on Facebook and signs up with it: the intro shows Anna, and her ghost
+		// drives her lap while he lets go of the gas for a moment
+		EngineLoop.Reset();
+		ParseUser.LogOut();
+		Application.persistentDataPath = System.IO.Path.Combine(data_path_, "Bert");
+		SingletonManager.SaveGame.Username = "Bert";
+		RaceSteps.PlayedTheTutorial();
+		GameSteps.Restart();
+		SingletonManager.CommunityManager.Facebook.FBFriendIDs.Add("1001");
+		SingletonManager.CommunityManager.Facebook.FBFriends.Add(new Friend(string.Empty, "1001", "Anna Berg"));
+		OnlineSteps.SignUpWithFacebook("1002");
+		raceTheFriendsRace();
+		Assert.Equal("Anna", SingletonManager.GameScene.intro_ui_.opponents_[0].name_.text);
+		Player me = SingletonManager.PlayerManager.getMainPlayer();
+		Transform ghost = SingletonManager.PlayerManager.getPlayers()[1].vehicle_.transform;
+		Assert.True(GameSteps.RunUntil(() => me.CurrentLap == 2, RaceSteps.RACE_FRAMES));
+		Vector3 start = ghost.position;
+		Input.SetTouches();
+		GameSteps.Run(10);
+		Assert.NotEqual(start, ghost.position);
+		RaceSteps.HoldGas();
+		Assert.True(GameSteps.RunUntil(() => GameSteps.StateIs("Rewards"), RaceSteps.RACE_FRAMES));
+
+		// he is second behind Anna, in his result and in the rewards' ranking of the friends
+		Assert.Equal(2, SingletonManager.GameInfo.last_result_.rank_);
+		RewardsRanking ranking = SingletonManager.GameScene.rewards_ui_.rank_rewards_.rankings_[RewardsLbItem.RankingTypes.FRIENDS];
+		Assert.True(GameSteps.RunUntil(() => ranking.friend_names_[1].text == "Bert"));
+		Assert.Equal(new[] { "1st Anna", "2nd Bert" }, new[] { 0, 1 }.Select(i => ranking.friend_ranks_[i].text + " " + ranking.friend_names_[i].text));
+
+		// back at the cup, the friends' card shows his second place and Anna as its leader
+		RaceSteps.ContinueThroughTheRewards();
+		Assert.True(GameSteps.RunUntilIn("LevelSelection"));
+		TrackDescriptor card = GameObject.Find(Content.TRACK_SCENE + "_4").GetComponent<TrackDescriptor>();
+		Assert.Equal("SILVER_BIG", card.trophy_icon_.spriteName);
+		Assert.Equal("Anna", card.owner_label_.text);
 		Assert.Empty(EngineLoop.exceptions_);
 	}
 }

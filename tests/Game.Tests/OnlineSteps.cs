@@ -1,5 +1,6 @@
 // Steps of the leaderboard and challenge tests: the players in the backend (the Parse stand-in), put there
-// through Parse calls as their games do, and the player who has joined the online service.
+// through Parse calls as their games do, the player who has joined the online service, and the sign-up with
+// Facebook through the game's login.
 using System.Threading.Tasks;
 using Parse;
 using UnityEngine;
@@ -47,6 +48,20 @@ public static class OnlineSteps
 		score["userPtr"] = user;
 		score["lb_" + lb_id + "_Score"] = time_ms;
 		Done(score.SaveAsync());
+	}
+
+	// From the daily challenges to the main menu, its challenges button and the login box: the player signs up with
+	// Facebook. The game asks Facebook to log him in, and he does with that id before its answer; the game takes
+	// his Facebook friends who play it.
+	public static void SignUpWithFacebook(string facebook_id)
+	{
+		Assert.True(GameSteps.ToMainMenu());
+		GameSteps.Press("ChallengeButton");
+		Messagebox login = SingletonManager.MenuScene.top_menu_.login_box_;
+		Assert.True(GameSteps.RunUntil(() => login.gameObject.activeSelf && login.states_[0].activeSelf));
+		UICamera.Notify(login.button_msg_[2].gameObject, "OnClick", null);
+		SingletonManager.CommunityManager.Facebook.LogInForTest(facebook_id);
+		Assert.True(GameSteps.RunUntil(() => SingletonManager.CommunityManager.LoggedIn && !login.gameObject.activeSelf));
 	}
 
 	// The player has played the tutorial and joined the online service with his community id, as "Me".
