@@ -221,12 +221,11 @@ public class LeaderboardTests : EngineTests
 		Assert.Empty(EngineLoop.exceptions_);
 	}
 
-	// the friends' race of the street cup, from its card
-	static void raceTheFriendsRace()
+	// the friends' race of the street cup, from its card to the start
+	static void startTheFriendsRace()
 	{
 		RaceSteps.SelectEvent("STREET_1", 4);
 		RaceSteps.StartGhostIntro();
-		RaceSteps.HoldGas();
 	}
 
 	[Fact]
@@ -237,9 +236,9 @@ public class LeaderboardTests : EngineTests
 		RaceSteps.PlayedTheTutorial();
 		GameSteps.Restart();
 		OnlineSteps.SignUpWithFacebook("1001");
-		raceTheFriendsRace();
+		startTheFriendsRace();
 		Assert.Equal("LB_IG_NO_GHOST_TXT", SingletonManager.GameScene.intro_ui_.first_one_labels_[1].text);
-		Assert.True(GameSteps.RunUntil(() => GameSteps.StateIs("Rewards"), RaceSteps.RACE_FRAMES));
+		RaceSteps.RaceOnTheGas();
 		RaceSteps.ContinueThroughTheRewards();
 
 		// Bert, on his device, is her friend on Facebook and signs up with it: the intro shows Anna, and her ghost
@@ -253,8 +252,9 @@ public class LeaderboardTests : EngineTests
 		SingletonManager.CommunityManager.Facebook.FBFriendIDs.Add("1001");
 		SingletonManager.CommunityManager.Facebook.FBFriends.Add(new Friend(string.Empty, "1001", "Anna Berg"));
 		OnlineSteps.SignUpWithFacebook("1002");
-		raceTheFriendsRace();
+		startTheFriendsRace();
 		Assert.Equal("Anna", SingletonManager.GameScene.intro_ui_.opponents_[0].name_.text);
+		RaceSteps.HoldGas();
 		Player me = SingletonManager.PlayerManager.getMainPlayer();
 		Transform ghost = SingletonManager.PlayerManager.getPlayers()[1].vehicle_.transform;
 		Assert.True(GameSteps.RunUntil(() => me.CurrentLap == 2, RaceSteps.RACE_FRAMES));
@@ -262,8 +262,7 @@ public class LeaderboardTests : EngineTests
 		Input.SetTouches();
 		GameSteps.Run(10);
 		Assert.NotEqual(start, ghost.position);
-		RaceSteps.HoldGas();
-		Assert.True(GameSteps.RunUntil(() => GameSteps.StateIs("Rewards"), RaceSteps.RACE_FRAMES));
+		RaceSteps.RaceOnTheGas();
 
 		// he is second behind Anna, in his result and in the rewards' ranking of the friends
 		Assert.Equal(2, SingletonManager.GameInfo.last_result_.rank_);
