@@ -143,10 +143,12 @@ public class Content
 		drift.req_vehicle_ = new int[] { DRIFT_BIKE };
 		EventSeries crash = specialSeries(3, "CRASH_1", ai_config, raceEvent(23, -1, GameModeTypes.CRASH_MODE));
 		EventSeries elimination = specialSeries(4, "ELIMINATION_1", ai_config, raceEvent(24, 124, GameModeTypes.ELIMINATION));
+		// the rivals' race: a lap against the ghost of an AI rival, from the slowest on to the fastest
+		EventSeries rivals = specialSeries(5, "RIVALS_1", ai_config, raceEvent(26, -1, GameModeTypes.TIME_ATTACK_LOCAL));
 		series_groups_ = new EventSeriesGroup[]
 		{
 			SceneFile.Asset(new EventSeriesGroup { name = "Street", group_name_ = "STREET", group_picture_ = "STREET", series_list_ = new EventSeries[] { street_cup, elimination } }),
-			SceneFile.Asset(new EventSeriesGroup { name = "Special", group_name_ = "SPECIAL", group_picture_ = "SPECIAL", series_list_ = new EventSeries[] { time_trial, drift, crash } }),
+			SceneFile.Asset(new EventSeriesGroup { name = "Special", group_name_ = "SPECIAL", group_picture_ = "SPECIAL", series_list_ = new EventSeries[] { time_trial, drift, crash, rivals } }),
 		};
 
 		// the tutorial mini-series: one race
@@ -247,6 +249,11 @@ public class Content
 		game_modes_[(int)GameModeTypes.TIME_CHALLENGE] = SceneFile.Asset(new TimeTrialMode
 		{
 			name = "TimeChallenge", type_ = GameModeTypes.TIME_CHALLENGE, base_laps_ = 0, num_opponents_ = 0, target_time_ = 30f,
+		});
+		// the rivals' race: laps until one beats the time of the rival's ghost (GhostData/<event id>_<rival>)
+		game_modes_[(int)GameModeTypes.TIME_ATTACK_LOCAL] = SceneFile.Asset(new TimeTrialMode
+		{
+			name = "Rivals", type_ = GameModeTypes.TIME_ATTACK_LOCAL, base_laps_ = 0, num_opponents_ = 0, target_time_ = 30f,
 		});
 		game_modes_[(int)GameModeTypes.COMPETITION_MODE] = SceneFile.Asset(new TimeTrialMode
 		{

@@ -206,7 +206,13 @@ public static partial class Scenes
 		ui.opponent_scroller_ = scene.Child<TweenPosition>(ui.time_attack_scroller_.gameObject, "OpponentScroller");
 		ui.player_desc_ = opponentDescriptor(scene, ui.player_scroller_.gameObject, "Player");
 		GameObject opponents = scene.Child(ui.opponent_scroller_.gameObject, "Opponents");
-		ui.opponents_ = new OpponentDescriptor[] { opponentDescriptor(scene, opponents, "Opponent") };
+		// the three rivals of the rivals' race, one below the other
+		ui.opponents_ = new OpponentDescriptor[3];
+		for (int i = 0; i < ui.opponents_.Length; ++i)
+		{
+			ui.opponents_[i] = opponentDescriptor(scene, opponents, "Opponent" + i);
+			ui.opponents_[i].transform.localPosition = new Vector3(0f, 160f - i * 160f, 0f);
+		}
 		ui.vs_bg_ = scene.Child<TweenAlpha>(ui.time_attack_scroller_.gameObject, "VsBackground");
 		ui.vs_icon_ = scene.Child<TweenResize>(ui.time_attack_scroller_.gameObject, "VsIcon");
 		GameObject first_one = scene.Child(ui.time_attack_scroller_.gameObject, "FirstOne");
@@ -248,7 +254,7 @@ public static partial class Scenes
 	}
 
 	// a driver of a time attack: name, rank, time, vehicle, performance and picture (the game copies the
-	// first opponent for the others)
+	// first opponent for more online rivals)
 	static OpponentDescriptor opponentDescriptor(SceneFile scene, GameObject parent, string name)
 	{
 		OpponentDescriptor driver = scene.Child<OpponentDescriptor>(parent, name);

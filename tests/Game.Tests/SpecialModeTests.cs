@@ -2,9 +2,10 @@
 // the player picks the event in the menu and races it with the thumb on the gas (a touch in the gas area that
 // the game's human controller registers) until the mode's own rules give the result. The time trial against the
 // ghost of the best lap, to its rewards; the drift event on the drift bike and the crash event with a bail, to
-// their points (the game restarts them on continue, they give no rewards); the day's challenge that the menu
-// shows first, counted by the rewards. Then the rules they rest on: a lap slower than the ghost's loses the time
-// trial; a lost race does not count for the daily challenge, the race that meets it pays its reward.
+// their points (the game restarts them on continue, they give no rewards); the rivals' race against the ghost
+// of a rival; the day's challenge that the menu shows first, counted by the rewards. Then the rules they rest
+// on: a lap slower than the ghost's loses the time trial; a lost race does not count for the daily challenge,
+// the race that meets it pays its reward.
 using UnityEngine;
 using Xunit;
 
@@ -14,6 +15,7 @@ public class SpecialModeTests : EngineTests
 	const int TIME_TRIAL = 21;
 	const int DRIFT = 22;
 	const int CRASH = 23;
+	const int RIVALS = 26;
 	const int STREET_RACE = 1;          // the first cup race of the street cup
 	const string SPECIAL = "SPECIAL";   // the group of the special races' cups
 	const string STREET = "STREET";
@@ -210,6 +212,45 @@ public class SpecialModeTests : EngineTests
 		Assert.Equal("0:00", mode_ui.countdown_.text);
 		Assert.Equal("points" + points, ui.result_desc_.text);
 		Assert.True(GameSteps.StateIs("RacePlaying"));
+		Assert.Empty(EngineLoop.exceptions_);
+	}
+
+	[Fact]
+	public void TheRivalsRaceIsWonAgainstTheSlowestRivalsGhostAndTheNextRaceBringsAFasterRival()
+	{
+		// the intro: the three rivals, the slowest, third, the one to beat with his lap time
+		startPastTheTutorial();
+		RaceSteps.SelectEvent(SPECIAL, "RIVALS_1", RIVALS);
+		RaceSteps.StartGhostIntro();
+		OpponentDescriptor[] rivals = SingletonManager.GameScene.intro_ui_.opponents_;
+		Assert.Equal(new[] { "Rico", "Mara", "Jules" }, System.Array.ConvertAll(rivals, r => r.name_.text));
+		Assert.Equal("3rd", rivals[2].rank_.text);
+		string jules_time = rivals[2].score_.text;
+		Assert.NotEqual(string.Empty, jules_time);
+
+		// his ghost drives the race: it starts on its flying lap, ahead of the player on his first
+		RaceSteps.HoldGas();
+		Player player = SingletonManager.PlayerManager.getMainPlayer();
+		Assert.Equal("Jules", SingletonManager.PlayerManager.getPlayers()[1].name);
+		Assert.True(GameSteps.RunUntil(() => player.CurrentRank == 2, 30));
+
+		// the player's flying lap beats his time and takes his place
+		Assert.True(GameSteps.RunUntil(() => GameSteps.StateIs("Rewards"), RaceSteps.RACE_FRAMES));
+		Assert.True(Utils.ConvertTimeString(player.BestLapTime, Utils.TimeType.MIN_SEC_MS_3DIGITS).CompareTo(jules_time) < 0);
+		Assert.Equal(Localization.Get("LB_IG_WON"), SingletonManager.GameScene.ingame_ui_.result_header_.text);
+		Assert.Equal(3, SingletonManager.GameInfo.last_result_.rank_);
+		Assert.Equal(3, SingletonManager.SaveGame.GetRaceResult(RIVALS).best_rank_);
+		continueThroughTheRewards();
+		Assert.Equal("BRONZE_BIG", GameObject.Find(Content.TRACK_SCENE + "_" + RIVALS).GetComponent<TrackDescriptor>().trophy_icon_.spriteName);
+
+		// its card again: the second rival, faster, is the one to beat now; the third is beaten
+		GameSteps.Press(Content.TRACK_SCENE + "_" + RIVALS);
+		RaceSteps.StartFromTheGarage();
+		RaceSteps.StartGhostIntro();
+		Assert.Equal("Mara", SingletonManager.PlayerManager.getPlayers()[1].name);
+		rivals = SingletonManager.GameScene.intro_ui_.opponents_;
+		Assert.True(rivals[1].score_.text.CompareTo(jules_time) < 0);
+		Assert.True(rivals[2].beaten_.activeSelf);
 		Assert.Empty(EngineLoop.exceptions_);
 	}
 
