@@ -288,8 +288,8 @@ public class RaceTests : EngineTests
 	}
 
 	// After a perfect corner the game may drop premium on the track ahead of the player; the kart that drives
-	// through it picks it up, and the player is paid. (The test raises the drop chance to a drop after every
-	// perfect corner.)
+	// through it picks it up, and the player is paid. A lap of perfect corners counts in the statistics. (The
+	// test raises the drop chance to a drop after every perfect corner.)
 	[Fact]
 	public void APremiumDropAfterAPerfectCornerIsPickedUpAndPaid()
 	{
@@ -305,6 +305,7 @@ public class RaceTests : EngineTests
 		Assert.True(GameSteps.RunUntil(() => GameSteps.StateIs("Rewards"), RaceSteps.RACE_FRAMES));
 		Assert.Equal(main.Premium, SingletonManager.GameInfo.last_result_.premium_collected_);
 		Assert.Equal(main.Premium, SingletonManager.SaveGame.current_premium_);
+		Assert.True(SingletonManager.SaveGame.PlayerStats.GetValue("PerfectLaps") > 0);
 		Assert.Empty(EngineLoop.exceptions_);
 	}
 

@@ -197,6 +197,7 @@ public class SpecialModeTests : EngineTests
 		Assert.Equal(clock, mode_ui.countdown_.text);
 		Assert.Equal("Pts: 0", mode_ui.lbl_drift_points_.text);
 		Assert.True(int.Parse(mode_ui.lbl_adding_points_.text.Substring(2)) > 0);
+		Assert.Equal(1, SingletonManager.SaveGame.PlayerStats.GetValue("TimesCrashed"));     // in the statistics
 
 		// the car comes to rest on the ground and goes back on the slot: the crash's points count
 		Assert.True(GameSteps.RunUntil(() => car.my_rigidbody_.velocity == Vector3.zero));

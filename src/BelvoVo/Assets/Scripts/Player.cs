@@ -38,6 +38,7 @@ public class Player : MonoBehaviour, IComparable<Player>
 	// corners of the current lap
 	private float lap_corner_sum_;
 	private int lap_corners_;
+	private int lap_perfect_corners_;
 	private float last_lap_corner_accuracy_;
 
 	private int times_crashed_;
@@ -103,8 +104,12 @@ public class Player : MonoBehaviour, IComparable<Player>
 		++current_lap_;
 
 		last_lap_corner_accuracy_ = (lap_corners_ > 0) ? lap_corner_sum_ / lap_corners_ : 0f;
+		// a lap of perfect corners only counts in the player's statistics
+		if (lap_corners_ > 0 && lap_perfect_corners_ == lap_corners_)
+			SingletonManager.SaveGame.PlayerStats.AddValue("PerfectLaps", 1);
 		lap_corner_sum_ = 0f;
 		lap_corners_ = 0;
+		lap_perfect_corners_ = 0;
 
 		if (best_time)
 			return false;
@@ -162,6 +167,8 @@ public class Player : MonoBehaviour, IComparable<Player>
 		evaluation_factor = Mathf.Clamp01(evaluation_factor);
 		lap_corner_sum_ += evaluation_factor;
 		++lap_corners_;
+		if (evaluation_factor >= SingletonManager.GameScene.gameconfig_.perfect_corner_val_)
+			++lap_perfect_corners_;
 
 		addXP(XPTypes.CORNERS, Mathf.RoundToInt(evaluation_factor * corner_xp_));
 	}
@@ -170,6 +177,7 @@ public class Player : MonoBehaviour, IComparable<Player>
 	{
 		++times_crashed_;
 		crashed_ = true;
+		SingletonManager.SaveGame.PlayerStats.AddValue("TimesCrashed", 1);
 	}
 
 	public void Respawned()
