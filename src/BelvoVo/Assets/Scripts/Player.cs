@@ -104,7 +104,7 @@ public class Player : MonoBehaviour, IComparable<Player>
 		++current_lap_;
 
 		last_lap_corner_accuracy_ = (lap_corners_ > 0) ? lap_corner_sum_ / lap_corners_ : 0f;
-		// a lap of perfect corners only counts in the player's statistics
+		// a lap whose corners were all perfect counts as a perfect lap in the statistics
 		if (lap_corners_ > 0 && lap_perfect_corners_ == lap_corners_)
 			SingletonManager.SaveGame.PlayerStats.AddValue("PerfectLaps", 1);
 		lap_corner_sum_ = 0f;
