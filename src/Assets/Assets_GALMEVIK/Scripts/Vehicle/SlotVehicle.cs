@@ -616,7 +616,7 @@ public class SlotVehicle : CamTarget
 
     public void RemoveCornerEvaluateDelegate(VehicleDelegate cornerstart_function, VehicleCornerEvaluateDelegate cornerend_function)
     {
-        corner_evaluation_start_delegate_ += cornerstart_function;
+        corner_evaluation_start_delegate_ -= cornerstart_function;
         corner_evaluation_end_delegate_ -= cornerend_function;
     }
 
@@ -627,7 +627,7 @@ public class SlotVehicle : CamTarget
 
     public void RemoveSwitchEvaluateDelegate(VehicleCornerEvaluateDelegate switch_evaluation_delegate)
     {
-        switch_evaluation_delegate_ += switch_evaluation_delegate;
+        switch_evaluation_delegate_ -= switch_evaluation_delegate;
     }
 
     public void AddSwitchIncomingEvaluateDelegate(VehicleCornerEvaluateDelegate switch_incoming_delegate)
@@ -716,7 +716,7 @@ public class SlotVehicle : CamTarget
 
     public void RemoveSwitchIncomingEvaluateDelegate(VehicleCornerEvaluateDelegate switch_incoming_delegate)
     {
-        switch_incoming_delegate_ += switch_incoming_delegate;
+        switch_incoming_delegate_ -= switch_incoming_delegate;
     }
 
 
@@ -2551,7 +2551,7 @@ public class SlotVehicle : CamTarget
         return 
             ((current_state_ != CarState.ATTACHED &&
             reg_vehicle_.guide_mode_ != GuideMode.AIR &&
-            (bail_effects_.crash_time_ <= 0.0f)) || (time_on_track_ < 0.1f));
+            (bail_effects_ == null || bail_effects_.crash_time_ <= 0.0f)) || (time_on_track_ < 0.1f));
     }
 
     public float getCurrentVelocity()
