@@ -207,6 +207,7 @@ public class TrackBrowser : GameState
 	
 	private void startFiltering()
 	{
+		int offset = Mathf.Max(displayed_from_ - 1, 0);
 		switch(current_filter_)
 		{
 			case FilterTypes.FRIEND_FILTER:
@@ -214,13 +215,13 @@ public class TrackBrowser : GameState
 			case FilterTypes.NEWEST_FILTER:
 				if(uploaded_entries_ == 0)
 				{
-					StartCoroutine( SingletonManager.ServerMessageController.FilterByNewest(displayed_from_, 12,
+					StartCoroutine( SingletonManager.ServerMessageController.FilterByNewest(offset, 12,
 						SetUploadedEntries, AddFilterResults)
 				    );
 				}
 				else
 				{
-					StartCoroutine( SingletonManager.ServerMessageController.FilterByNewest(displayed_from_, 12,
+					StartCoroutine( SingletonManager.ServerMessageController.FilterByNewest(offset, 12,
 						null, AddFilterResults)
 					);
 				}
@@ -228,13 +229,13 @@ public class TrackBrowser : GameState
 			case FilterTypes.POPULAR_FILTER:
 				if(uploaded_entries_ == 0)
 				{
-					StartCoroutine( SingletonManager.ServerMessageController.FilterByNewest(displayed_from_, 12,
+					StartCoroutine( SingletonManager.ServerMessageController.FilterByNewest(offset, 12,
 						SetUploadedEntries, AddFilterResults)
 				    );
 				}
 				else
 				{
-					StartCoroutine( SingletonManager.ServerMessageController.FilterByNewest(displayed_from_, 12,
+					StartCoroutine( SingletonManager.ServerMessageController.FilterByNewest(offset, 12,
 						null, AddFilterResults)
 					);
 				}
@@ -377,7 +378,7 @@ public class TrackBrowser : GameState
 		
 		if(current_filter_ == FilterTypes.MY_FILTER)
 		{
-			int tracks_slot = Convert.ToInt32( obj.name.Substring(obj.name.IndexOf("_")+1) );
+			int tracks_slot = Convert.ToInt32( obj.name.Substring(obj.name.LastIndexOf("_")+1) );
 			if(tracks_slot < SingletonManager.SaveGame.bought_trackslots_)
 			{
 				selected_track_ = null;
