@@ -36,6 +36,7 @@ public class TrackEditor : GameState
 	private int error_tick_;
 	private bool saving_trackdata_;
 	private bool track_saved_;
+	private bool leave_after_save_;
 	private string trackname_;
 	
 	public override void OnLoad()
@@ -338,8 +339,8 @@ public class TrackEditor : GameState
 		
 		if(type == TrackEditorUI.WarningTypes.SAVE_WARNING)
 		{
+			leave_after_save_ = true;
 			saveTrack();
-			Application.LoadLevel("BackToMenu");
 		}
 	}
 	
@@ -434,14 +435,14 @@ public class TrackEditor : GameState
 		{
 			track_.shiftDownSectionIndecies(selected_track_section_.sub_section_.GetSectionIndex());
 			
-			SectionPlacement placement_script = section.GetComponent<SectionPlacement>();
+			SectionPlacement placement_script = selected_track_section_.sub_section_.GetComponent<SectionPlacement>();
 			if(placement_script)
 			{
 				placement_script.removePlacedTracksection();
 			}
 			else
 			{
-				GameObject.DestroyImmediate(selected_track_section_.gameObject);
+				GameObject.DestroyImmediate(selected_track_section_.sub_section_.gameObject);
 			}
 		}
 		
@@ -560,8 +561,9 @@ public class TrackEditor : GameState
 		trackdata_ = encoder_.GetBytes();
 		File.WriteAllBytes(saving_path+".jpg", encoder_.GetBytes());
 		
-		if(ui_.current_warning_ == TrackEditorUI.WarningTypes.SAVE_WARNING)
+		if(leave_after_save_ || ui_.current_warning_ == TrackEditorUI.WarningTypes.SAVE_WARNING)
 		{
+			leave_after_save_ = false;
         	Application.LoadLevel("BackToMenu");
 		}
 		ui_.ShowWarningWindow(false);
