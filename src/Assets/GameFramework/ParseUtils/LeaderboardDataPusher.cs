@@ -211,6 +211,11 @@ public class LeaderboardDataPusher
 		if (upload_data_.ghost_id_ == string.Empty || parse_mode_ == ParseOperationMode.STANDARD_MODE)
 		{
 			var ghost = obj.Get<ParseObject>(upload_data_.upload_prefix_ + "Ghost");
+			if (ghost == null)
+			{
+				yield return SingletonManager.CommunityManager.StartCoroutine(proceedWithFetchedResult(null));
+				yield break;
+			}
 			var query_t = ghost.FetchIfNeededAsync();
 			if (query_t == null)
 			{
@@ -638,7 +643,7 @@ public class LeaderboardDataPusher
 			userscore_ = raceresult_score;
 		}
 		
-		userrank_ = result.Result;
+		userrank_ = result.Result + 1;
 
 		StaticDbg.__LOG("found rank " + userrank_ + " and score " + userscore_);
 	}
