@@ -46,7 +46,9 @@ public class VehicleManager : MonoBehaviour {
 		}
 		
 		for (int i = 0; i < vehicles_.Length; i++) {
-			GameObject.Destroy(vehicles_[i].transform.parent.gameObject);
+			if (vehicles_[i] != null) {
+				GameObject.Destroy(vehicles_[i].transform.parent.gameObject);
+			}
 			vehicles_[i] = null;
 			
 		}
