@@ -226,7 +226,7 @@ public class Messagebox : AlphaTweenedPanel
 		int i = -1;
 		switch(type_)
 		{
-		case Type.CONVERSION_MSG:	i = 0;	break;
+		case Type.CONVERSION_MSG:	i = 1;	break;
 		default:
 			return;
 		}
