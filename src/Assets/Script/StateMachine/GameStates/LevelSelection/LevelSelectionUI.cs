@@ -293,9 +293,9 @@ public class LevelSelectionUI : MonoBehaviour
 	
 	private void createTrackGroups(int num_groups)
 	{
+		System.Array.Resize(ref track_groups_, Mathf.Max(1, num_groups));
 		if (num_groups > 1)
 		{
-			System.Array.Resize(ref track_groups_, num_groups);
 			
 			for (int i=1; i<num_groups; ++i)
 			{
