@@ -98,6 +98,9 @@ public class BackgroundSoundSceneOneShot : MonoBehaviour
 
 			play_position_ = new_pos;
 
+			if(background_oneShots_[ii].audioSource == null)
+				continue;
+
 			background_oneShots_[ii].audioSource.transform.position = play_position_;
 
 			if(background_oneShots_[ii].audioSource != null)
