@@ -70,10 +70,15 @@ public class StaticTrackSection : MonoBehaviour {
 	public void removeSection()
 	{
 		StaticDbg.__LOG ("removeSection" + getTrackSection());
+		Track track_ = GetComponentInParent<Track> ();
 		for( int i = 0; i < connected_sections_.Length; ++i)
-			DestroyImmediate(connected_sections_[i]);
+			DestroyImmediate(connected_sections_[i].gameObject);
 
-		DestroyImmediate (this);
+		if (this != null)
+			DestroyImmediate (gameObject);
+
+		if (track_ != null)
+			track_.track_sections_ = track_.gameObject.GetComponentsInChildren<TrackSection> ();
 	}
 
 	public void bendTowards(ref Vector3 error_position, ref Vector3 error_target_position, ref Vector3 current_error_, ref Vector3 total_movement, float allowed_section_error, float error_threshold)
