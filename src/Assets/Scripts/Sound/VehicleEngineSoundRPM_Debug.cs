@@ -689,8 +689,8 @@ public class VehicleEngineSoundRPM_Debug : MonoBehaviour {
 	/// </summary>
 	void Update() 
 	{	
-		// safety check slot_vehicle
-		if (slot_vehicle_ == null)
+		// safety check slot_vehicle and engine sounds
+		if (slot_vehicle_ == null || engine_on_ == null || engine_off_ == null)
 			return;
 		
 		// copy audio source parameters from audio desc
