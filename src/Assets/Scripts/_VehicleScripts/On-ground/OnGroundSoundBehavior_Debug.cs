@@ -373,6 +373,10 @@ public class OnGroundSoundBehavior_Debug : MonoBehaviour
 		if ( valid_material == false )
 		{
 			drift_source.volume	-=	fade_out_step_;
+			if ( drift_source.volume < 0.0f )
+			{
+				drift_source.volume	=	0.0f;
+			}
 
 			drift_source.audio_source.volume	=	drift_source.volume;
 			if ( drift_source.audio_source.volume  <= 0.0f )
