@@ -264,7 +264,7 @@ public class TrackGuide : MonoBehaviour
 				}
 				else
 				{
-					float num3 = Mathf.Max(0f, this.attached_Vehicle_.acceleration_ * Time.deltaTime * ((float)num * this.min_line_distance_));
+					float num3 = Mathf.Max(0f, this.attached_Vehicle_.acceleration_ * Time.deltaTime * ((float)i * this.min_line_distance_));
 					t = ((num2 <= SlotVehicle.upper_guide_cap_) ? ((speed_factor_ + num3) / num2) : 0f);
 				}
 				this.new_line_buffer_[num].last_color_eval_ = ((!this.debug_color_) ? this.collor_range_.Evaluate(t) : Color.red);
