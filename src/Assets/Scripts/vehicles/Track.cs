@@ -857,7 +857,7 @@ public class Track : MonoBehaviour
         }
         if (registered_vehicle.current_lane_items_[2].track_section_.track_section_lanes_.Length == 1 && registered_vehicle.current_lane_items_[3].track_section_.track_section_lanes_.Length != 1)
         {
-            registered_vehicle.current_lane_items_[3].current_lane_index_ = Mathf.Clamp(registered_vehicle.cached_Unclamped_lane_index_, 0, registered_vehicle.current_lane_items_[3].track_section_.track_section_lanes_.Length);
+            registered_vehicle.current_lane_items_[3].current_lane_index_ = Mathf.Clamp(registered_vehicle.cached_Unclamped_lane_index_, 0, registered_vehicle.current_lane_items_[3].track_section_.track_section_lanes_.Length - 1);
             if (registered_vehicle.current_lane_items_[3].current_lane_index_ != registered_vehicle.current_lane_items_[2].current_lane_index_ && registered_vehicle.slot_vehicle_.getTrackGuide() != null)
             {
                 registered_vehicle.slot_vehicle_.getTrackGuide().rebuild_buffer_ = true;
