@@ -22,7 +22,7 @@ public class BailEffects : BailEffectsBase {
 	private bool bailed_from_jump_;
 
 	void FixedUpdate() {
-		if ( crash_active_ && vehicle_.getRegisteredSlotVehicle().guide_mode_ != GuideMode.AIR ) {
+		if ( crash_active_ ) {
 			if ( vehicle_.getRegisteredSlotVehicle() != null && vehicle_.getRegisteredSlotVehicle().guide_mode_ == GuideMode.AIR ) {
 				bail_angle_ = 0.0f;
 			}
