@@ -9,7 +9,7 @@ public class ParticleSystemScale : MonoBehaviour {
 
 	public void setFactor( float factor ) {
 		particleSystem.startSize = Mathf.Lerp( 0.0f, starting_size_, factor );
-		ParticleSystem.Particle[] particle_system_particles = null;
+		ParticleSystem.Particle[] particle_system_particles = new ParticleSystem.Particle[particleSystem.particleCount];
 		int particles = particleSystem.GetParticles( particle_system_particles );
 	}
 }
