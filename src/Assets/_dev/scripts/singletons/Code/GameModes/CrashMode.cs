@@ -101,7 +101,6 @@ public class CrashMode : GameMode
 				triggerGameModeCrash();
 			}
 
-			accumulating_points_multi_ = 1;
 			if (accumulating_points_ != 0)
 			{
 				addTotalPoints(accumulating_points_, accumulating_points_multi_, ref accumulating_points_by_type_);
