@@ -224,14 +224,6 @@ public class RaceEnd : GameState
 			else
 			{
 				ranking = prev_best_rank > 0 ? prev_best_rank : 1;
-				
-				if (game_mode == GameModeTypes.COMPETITION_MODE && comm_man.Upload != null && !save_game.CompetitionResult.SentCredentials)
-				{
-					evaluation_state = State.CREDENTIALS_INPUT_PENDING;
-			
-					msg_box_.Show();
-					msg_box_.InitCredentialsMessage(SingletonManager.GameInfo.CompetitionCredentialsText, this);
-				}
 			}
 		}
 
@@ -331,7 +323,7 @@ public class RaceEnd : GameState
 	        TelemetryUtils.SetCareerStep("ChallengePlayed");
         else if(game_mode == GameModeTypes.TUTORIAL)
             TelemetryUtils.SetCareerStep("TutorialCompleted");
-		else if(event_config.id_ >= 1 && event_config.id_ < 14)
+		else if(event_config != null && event_config.id_ >= 1 && event_config.id_ < 14)
 			TelemetryUtils.SetCareerStep("CompletedEvent_" + event_config.id_.ToString());
 		
 		return ranking;
@@ -526,7 +518,10 @@ public class RaceEnd : GameState
 			SingletonManager.SaveGame.CompetitionResult.SentCredentials = true;
 		}
 		
-		evaluation_state = State.EVALUATION_DONE;
+		if(evaluation_state == State.EVALUATION_DONE)
+			return;
+		
+		evaluation_state = State.EVALUATION_PENDING;
 		
 		msg_box_.Hide();
 		
