@@ -47,6 +47,7 @@ public class InfoPopup : MonoBehaviour
         InitTween();
         pos_tween_.from = to_;
         pos_tween_.to = from_;
+        pos_tween_.ResetToBeginning();
         pos_tween_.PlayForward();
     }
 
