@@ -421,7 +421,7 @@ public class MenuSceneBase : MonoBehaviour
             return null;
         }
 
-        int pi_after_upgrade = current_pi + 5;
+        int pi_after_upgrade = current_pi + 10;
         for (int g = 0; g < series_group_.Length; g++)
         {
             for (int s = 0; s < series_group_[g].series_list_.Length; s++)
@@ -1162,7 +1162,7 @@ public class MenuSceneBase : MonoBehaviour
         for (int tr = 0; tr < track_config.Length; tr++)
         {
             string[] line = track_config[tr].Split(';');
-            if (line.Length <= 0) { continue; }
+            if (line.Length <= 0 || line[0].Trim().Length == 0) { continue; }
 
             TrackDescription track = null;
             for (int s = 0; s < series_group_.Length; s++)
@@ -1189,7 +1189,7 @@ public class MenuSceneBase : MonoBehaviour
         for (int ec = 0; ec < event_config.Length; ec++)
         {
             string[] line = event_config[ec].Split(';');
-            if (line.Length <= 0) { continue; }
+            if (line.Length <= 0 || line[0].Trim().Length == 0) { continue; }
 
             //search in series cups
             for (int s = 0; s < series_group_.Length; s++)
