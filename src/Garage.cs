@@ -205,7 +205,10 @@ public class Garage : GameState
         SingletonManager.GameInfo.last_vehicle_ = id;
 
         if (current_state_ == State.BUY_TO_UNLOCK)
+        {
             SingletonManager.GameStateManager.changeState("LevelSelection");
+            return;
+        }
 
         if (current_state_ == State.CHALLENGE_SELECTION) 
         {
