@@ -27,7 +27,7 @@ public class VehicleParameterRange : ScriptableObject
     public void resizeArray() //!< resizes paramiter_ranges_ array.
 	{
 		ParameterRange[] p_range = new ParameterRange[ 9 ];
-		paramiter_ranges_.CopyTo( p_range, 0 );
+		Array.Copy( paramiter_ranges_, p_range, Math.Min( paramiter_ranges_.Length, p_range.Length ) );
 		for( int i = paramiter_ranges_.Length; i < p_range.Length; ++i )
 			p_range[ i ] = new ParameterRange();
 		paramiter_ranges_ = p_range;
