@@ -61,7 +61,7 @@ public class TrackSectionFollower : CustomMonoBehaviour {
         }
         current_time_ += Time.deltaTime;
 
-        current_distance_ = (current_time_ / (total_distance_ / Mathf.Clamp(speed, float.Epsilon, float.MaxValue) ) );
+        current_distance_ = (current_time_ * Mathf.Clamp(speed, float.Epsilon, float.MaxValue));
         if(current_distance_ > total_distance_)
         {
             current_distance_ = current_distance_ - total_distance_;
