@@ -226,6 +226,9 @@ public class TrackSectionLane : MonoBehaviour {
 
     public int getClosestCpIndex(Vector3 position, out Vector3 true_position_)
     {
+        int best_index = -1;
+        float best_dist = float.MaxValue;
+        true_position_ = lane_control_points_[0].getPos();
         for (int d = 0; d < lane_control_points_.Length - 1; d++)
         {
             float percent = VectorUtils.getLineFactorFromPoint(position,
@@ -234,9 +237,20 @@ public class TrackSectionLane : MonoBehaviour {
 
             if (percent > 0 && percent < 1)
             {
-                true_position_ = Vector3.Lerp(lane_control_points_[d].getPos(), lane_control_points_[d + 1].getPos(), percent);
-                return d;
+                Vector3 candidate = Vector3.Lerp(lane_control_points_[d].getPos(), lane_control_points_[d + 1].getPos(), percent);
+                float dist = (candidate - position).sqrMagnitude;
+                if (dist < best_dist)
+                {
+                    best_dist = dist;
+                    best_index = d;
+                    true_position_ = candidate;
+                }
             }
+        }
+
+        if (best_index >= 0)
+        {
+            return best_index;
         }
 
         true_position_ = lane_control_points_[0].getPos();
