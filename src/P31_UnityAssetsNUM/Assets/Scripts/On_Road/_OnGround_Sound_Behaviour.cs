@@ -460,6 +460,10 @@ public class OnGroundSoundBehavior : MonoBehaviour
 		{
 			// fade out drift sound
 			as_drift_ground.volume -= fade_out_step_;
+			if (as_drift_ground.volume < 0.0f)
+			{
+				as_drift_ground.volume = 0.0f;
+			}
 			as_drift_ground.audio_source.volume = as_drift_ground.volume * SingletonManager.AudioMixer.vol_drift_ * SingletonManager.AudioMixer.vol_after_race_;
             if (as_drift_ground.audio_source.volume <= 0)
             {
