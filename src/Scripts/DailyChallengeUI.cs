@@ -69,6 +69,8 @@ public class DailyChallengeUI : PositionTweenedPanel
     {
         for (int i = 1; i < cards_.Length; i++)
         {
+            if (cards_[i] == null)
+                continue;
             DestroyImmediate(cards_[i].gameObject);
             cards_[i] = null;
         }
