@@ -260,7 +260,7 @@ public class Rewards : GameState
             setRankRewardInfo(game_event, result);
             savedata.current_cash_ += result.cash_won_;
 
-            if (game_event.mode_ == GameModeTypes.TIME_ATTACK_LOCAL &&
+            if (game_event != null && game_event.mode_ == GameModeTypes.TIME_ATTACK_LOCAL &&
                SingletonManager.CommunityManager.all_friends_.Count > 0)
             {
                 var first_challenge_creation = (savedata.has_created_challenge_ == false);
@@ -427,7 +427,7 @@ public class Rewards : GameState
                         next_score = scores[j];
                         if (next_score == null)
                             continue;
-                        ui_.rank_rewards_.SetFriendRankingInfo(slot_index, false, show_rank + slot_index, next_score.Username, getScoreString(current_event_mode, next_score.Score), next_score.FBUserID);
+                        ui_.rank_rewards_.SetFriendRankingInfo(slot_index, false, show_rank + (j - i) + 1, next_score.Username, getScoreString(current_event_mode, next_score.Score), next_score.FBUserID);
                         slot_index++;
                     }
                     slot_found = true;
