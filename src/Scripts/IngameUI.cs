@@ -58,8 +58,11 @@ public class IngameUI : MonoBehaviour {
     {
         NGUITools.SetActive(gameObject, false);
 
-        SingletonManager.GameScene.cam_mgr_.SetCameraLateUpdateCallback(obj_marker_.UpdatePosition, false);
-        SingletonManager.GameScene.cam_mgr_.SetCameraLateUpdateCallback(rival_picture_.UpdatePosition, false);
+        if (obj_marker_)
+            SingletonManager.GameScene.cam_mgr_.SetCameraLateUpdateCallback(obj_marker_.UpdatePosition, false);
+
+        if (rival_picture_)
+            SingletonManager.GameScene.cam_mgr_.SetCameraLateUpdateCallback(rival_picture_.UpdatePosition, false);
     }
 
     public void SetPlayerSetup(int num_players)
