@@ -469,7 +469,9 @@ public class ServerMessageController
 			Debug.Log("CountEntries error: " + count_post.error);
 		}
 
-		int result = Convert.ToInt32(count_post.text);
+		int result = 0;
+		if (count_post.error == null)
+			int.TryParse(count_post.text, out result);
 		callback(result);
 	
 		Debug.Log("CountEntries done");
