@@ -476,6 +476,9 @@ public class MainMenu : GameState
 
     private void setCompetitionResult(bool success)
     {
+        if (!success)
+            return;
+
         CompetitionResult result = SingletonManager.SaveGame.LastCompetition;
         LeaderboardScore own_result = SingletonManager.CommunityManager.GetOwnLeaderboardResult(pending_lb_id_);
 
