@@ -227,26 +227,31 @@ public static class Utils {
 	//------------------------------------------------------------------------------
 	public static void SortArray<T>(ref float[] sort_index_, ref T[] array, ref int[] index_buffer) where T : UnityEngine.Object {
 		float sortIndexLowBound = float.MinValue;
+		int lowIndex = -1;
 		for (int n = 0; n < array.Length; n++) {
 			float sortIndexHighBound = float.MaxValue;
+			int highIndex = array.Length;
 			int next_index = 0;
 			for (int i = 0; i < array.Length; i++) {
-				if (sort_index_[i] > sortIndexLowBound && sort_index_[i] < sortIndexHighBound) {
+				float key = sort_index_[i];
+				if ((key > sortIndexLowBound || (key == sortIndexLowBound && i > lowIndex)) && (key < sortIndexHighBound || (key == sortIndexHighBound && i < highIndex))) {
 					next_index = i;
-					sortIndexHighBound = sort_index_[i];
+					sortIndexHighBound = key;
+					highIndex = i;
 				} 
 			}
 			index_buffer[n] = next_index;
 			sortIndexLowBound = sortIndexHighBound;
+			lowIndex = highIndex;
 		}
+		T[] source = (T[])array.Clone();
 		for (int n = 0; n < array.Length; n++) {
 			T elem = array[n];
-			T next = array[index_buffer[n]];
+			T next = source[index_buffer[n]];
 			if (elem == next) {
 				continue;
 			}
 			array[n] = next;
-			array[index_buffer[n]] = elem;
 		}
 	}
 
