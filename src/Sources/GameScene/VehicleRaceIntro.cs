@@ -164,6 +164,7 @@ public class VehicleRaceIntro : TimedEvent {
 	{
 		if(g_object == null){
 			Debug.LogError(" null preview object " + current_camera_itt);
+			return;
 		}
 		OnVehicleStartDelegate(active_vehicle_++);
 		
