@@ -85,7 +85,7 @@ public class TrackSection : RuleItem
 
     public void flipAllLanes()
     {
-        TrackSectionLane[] temp = new TrackSectionLane[track_section_lanes_.Length];
+        TrackSectionLane[] temp = (TrackSectionLane[])track_section_lanes_.Clone();
         for (int i = 0; i < temp.Length - 1; i = i + 2)
         {
             temp[i] = track_section_lanes_[i + 1];
