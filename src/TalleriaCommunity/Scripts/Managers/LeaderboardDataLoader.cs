@@ -550,6 +550,11 @@ public class LeaderboardDataLoader
 					summary_friends_data_[i][j].Rank = (j+1 + player_offset);
 				}
 			}
+
+			if(summary_user_data_[i] != null && player_offset == 0)
+			{
+				summary_user_data_[i].Rank = summary_friends_data_[i].Count + 1;
+			}
 		}
 		
 		StaticDbg.__LOG("downloadFinished with results " + summary_friends_data_.Count + " " + summary_user_data_.Count);
