@@ -338,12 +338,12 @@ public class ChallengeModeUI : MonoBehaviour
 		for(int i=0; i<challenges_.Count; i++)
 		{
 			// Does card state implies challenge is to removed
-			if(obj_index < 0 && challenges_[i].gameObject == obj)
+			if(obj_index < 0 && challenges_[i] && challenges_[i].gameObject == obj)
 			{
 				obj_index = i;
 			}
 			// Does connected card exist to set new card position to
-			else if(obj_index >= 0)
+			else if(obj_index >= 0 && challenges_[i])
 			{
 				Vector3 challenge_offset = display_create_card ? new Vector3((i-1)*360, 0.0f, 0.0f) : new Vector3((i-2)*360, 0.0f, 0.0f);
 				challenges_[i].transform.localPosition = tplate_trans.localPosition + challenge_offset;
