@@ -393,7 +393,7 @@ public class BikeEngineSound : MonoBehaviour
 			if (decel_)
 			{
 				decel_ = false;
-				current_decel_ = UnityEngine.Random.Range(0, bike_engine_sound_container_.bike_engine_.decelerate_.Length);
+				current_decel_ = UnityEngine.Random.Range(0, (state == BikeEngineState.DECELERATE_AIR) ? bike_engine_sound_container_.bike_engine_.decelerate_air_.Length : bike_engine_sound_container_.bike_engine_.decelerate_.Length);
 				playSoundClipReplacementMethod(state, current_decel_);
 			}
 			if (!engine_sound_[4].is_playing_ && engine_sound_[(int)state].audioSources_[0].time > engine_sound_[(int)state].audioSources_[0].clip.length * 0.9f)
