@@ -61,7 +61,7 @@ public class TrackBrowserUI : MonoBehaviour
 		
 		string trackname = track.Name;
 		
-		int index = trackname.IndexOf("_");
+		int index = trackname.LastIndexOf("_");
 		string username = trackname.Substring(0, index);
 		trackoverview_.Set(trackname, username, track.ImageData);
 	}
