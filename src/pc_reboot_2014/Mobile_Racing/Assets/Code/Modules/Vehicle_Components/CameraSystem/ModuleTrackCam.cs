@@ -206,7 +206,8 @@ public class ModuleTrackCam : CustomMonoBehaviour
         else
         {
             target_dir = target_vehicle_.pivot_pin_position.position;
-            fov *= crash_fov_multi_.Evaluate(target_vehicle_.getBailEffects().crash_time_ / target_vehicle_.vehicle_params_.getVehicleCrashTime());
+            if (target_vehicle_.getBailEffects() != null)
+                fov *= crash_fov_multi_.Evaluate(target_vehicle_.getBailEffects().crash_time_ / target_vehicle_.vehicle_params_.getVehicleCrashTime());
         }
 
         setCam(eye_pos, target_dir - eye_pos, fov, eye_pos + (target_dir - eye_pos));
