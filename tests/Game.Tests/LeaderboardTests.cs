@@ -207,6 +207,7 @@ public class LeaderboardTests : EngineTests
 		Assert.True(GameSteps.RunUntil(() => GameSteps.StateIs("Rewards")));
 		string lap = Utils.ConvertTimeString((int)(SingletonManager.PlayerManager.getMainPlayer().BestLapTime * 1000f) / 1000f, Utils.TimeType.MIN_SEC_MS_3DIGITS);
 		Assert.Equal(1, SingletonManager.SaveGame.CompetitionResult.BestRank);
+		Assert.Equal(1, Assert.Single(entries(SingletonManager.GameInfo.CompetitionLBName)).Get<int>("rank"));
 		RaceSteps.ContinueThroughTheRewards();
 		Assert.True(GameSteps.RunUntilIn("MainMenu"));
 
@@ -218,6 +219,30 @@ public class LeaderboardTests : EngineTests
 		LeaderboardUI ranking_ui = ((Leaderboards)Scenes.ActiveState()).ui_;
 		Assert.True(GameSteps.RunUntil(() => ranking(ranking_ui).Length > 0));
 		Assert.Equal(new[] { "1 Me " + lap }, ranking(ranking_ui));
+		Assert.Empty(EngineLoop.exceptions_);
+	}
+
+	[Fact]
+	public void APlayerWhoDeclinesToGiveTheCompetitionHisAddressGoesOnToTheRewards()
+	{
+		OnlineSteps.SignUp(OnlineSteps.PLAYER, "Me");
+		RaceSteps.PlayedTheTutorial();
+		OnlineSteps.JoinedOnline();
+		GameSteps.Restart();
+		Assert.True(GameSteps.ToMainMenu());
+		GameSteps.Press("Competition");
+		Assert.True(GameSteps.RunUntilIn("CompetitionState"));
+		GameSteps.Press("RaceButton");
+		RaceSteps.StartFromTheGarage();
+		RaceSteps.StartGhostIntro();
+		RaceSteps.HoldGas();
+
+		// at its end he closes the credentials box: the race is evaluated without them
+		IngameMessageBox box = SingletonManager.GameScene.msg_box_;
+		Assert.True(GameSteps.RunUntil(() => box.states_[3].activeInHierarchy, RaceSteps.RACE_FRAMES));
+		UICamera.Notify(box.button_msg_[4].gameObject, "OnClick", null);
+		Assert.True(GameSteps.RunUntil(() => GameSteps.StateIs("Rewards")));
+		Assert.False(SingletonManager.SaveGame.CompetitionResult.SentCredentials);
 		Assert.Empty(EngineLoop.exceptions_);
 	}
 

@@ -6,6 +6,7 @@
 // button of the race.
 using System;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -176,7 +177,7 @@ public class RaceTests : EngineTests
 	}
 
 	// The computer's karts look at the cars nearest to them, the player's among them; the track fills their lists
-	// without an error.
+	// without an error, and ranks the karts by how far they have raced.
 	[Fact]
 	public void TheComputerOpponentsOfACupRaceSeeThePlayersKart()
 	{
@@ -201,6 +202,9 @@ public class RaceTests : EngineTests
 		Assert.Equal(3, opponents.Length);
 		Assert.All(opponents, ai => Assert.Contains(kart, ((AIController)ai).closest_vehicles_));
 		Assert.DoesNotContain("registered_vehicles_", errors.ToString());
+		Track track = SingletonManager.GameScene.track_;
+		float[] raced = track.ranked_vehicles_.Select(v => v.reg_vehicle_.current_race_distance_ + v.reg_vehicle_.current_lap_ * track.total_race_distance_).ToArray();
+		Assert.Equal(raced.OrderByDescending(d => d), raced);
 		Assert.Empty(EngineLoop.exceptions_);
 	}
 

@@ -17,6 +17,7 @@ public class TrackEditorTests : EngineTests
 	public void APlayerBuildsATrackAndFindsItInTheBrowser()
 	{
 		TrackBrowser browser = openTrackBrowser();
+		SingletonManager.SaveGame.Username = "Race_Fan";
 
 		TrackEditor editor = openEditor(browser, 0);
 		addSection(editor, "StartStraight");
@@ -24,11 +25,16 @@ public class TrackEditorTests : EngineTests
 		click(editor.ui_.save_button_);
 		click(editor.top_menu_.back_button_);
 
-		string track = SingletonManager.SaveGame.Username + "_0";
+		string track = "Race_Fan_0";
 		Assert.Same(browser, enter<TrackBrowser>());
 		Assert.True(File.Exists(Path.Combine(data_path_, "tracks", track + ".track")));
 		Assert.Equal(track, browser.ui_.previews_[0].name_label_.text);
 		Assert.False(browser.ui_.previews_[0].create_slot_.gameObject.activeSelf);
+
+		// selected, it is the player's own: his name and the buttons for his tracks
+		click(browser.ui_.previews_[0]);
+		Assert.Equal("Race_Fan", browser.ui_.trackoverview_.username_label_.text);
+		Assert.True(browser.ui_.button_states_[0].gameObject.activeSelf);
 		Assert.Empty(EngineLoop.exceptions_);
 	}
 
