@@ -154,10 +154,10 @@ public class TrackGuide : MonoBehaviour
 
 	private void fillBuffer()
 	{
-		float num = 0f;
-		int num2 = 0;
-		bool flag = this.new_buffer_start_position_ == null;
-		if (flag)
+		float leftover_distance = 0f;
+		int items_added = 0;
+		bool first_fill = this.new_buffer_start_position_ == null;
+		if (first_fill)
 		{
 			IndexedLanePosition[] current_lane_items_ = this.attached_Vehicle_.getRegisteredSlotVehicle().current_lane_items_;
 			this.new_buffer_start_position_ = new IndexedLanePosition();
@@ -170,9 +170,9 @@ public class TrackGuide : MonoBehaviour
 			this.lane_build_timer_ += Time.deltaTime;
 			if (this.lane_build_timer_ > 0.33f && this.attached_Vehicle_.current_state_ == CarState.ATTACHED)
 			{
-				IndexedLanePosition[] current_lane_items_2 = this.attached_Vehicle_.getRegisteredSlotVehicle().current_lane_items_;
-				this.new_buffer_start_position_.fillTrackSectionInfo(current_lane_items_2[1]);
-				this.new_buffer_next_position_.fillTrackSectionInfo(current_lane_items_2[2]);
+				IndexedLanePosition[] current_lane_items_ = this.attached_Vehicle_.getRegisteredSlotVehicle().current_lane_items_;
+				this.new_buffer_start_position_.fillTrackSectionInfo(current_lane_items_[1]);
+				this.new_buffer_next_position_.fillTrackSectionInfo(current_lane_items_[2]);
 				this.setBufferDirty();
 				this.rebuild_buffer_ = false;
 				this.lane_build_timer_ = 0f;
@@ -184,41 +184,41 @@ public class TrackGuide : MonoBehaviour
 			{
 				break;
 			}
-			if (!flag)
+			if (!first_fill)
 			{
 				this.new_buffer_start_position_.fillTrackSectionInfo(this.new_buffer_next_position_);
 				this.track_.getNextIndexedLanePosition(this.new_buffer_start_position_, this.new_buffer_next_position_);
 			}
 			else
 			{
-				flag = false;
+				first_fill = false;
 			}
-			float num3 = Vector3.Distance(this.new_buffer_start_position_.getControlPointPosition(), this.new_buffer_next_position_.getControlPointPosition());
-			float num5 = num;
-			num += num3;
-			int num6 = 0;
-			while (num > this.min_line_distance_)
+			float segment_length = Vector3.Distance(this.new_buffer_start_position_.getControlPointPosition(), this.new_buffer_next_position_.getControlPointPosition());
+			float previous_leftover = leftover_distance;
+			leftover_distance += segment_length;
+			int samples_in_segment = 0;
+			while (leftover_distance > this.min_line_distance_)
 			{
-				float num7 = this.min_line_distance_ - num5 + this.min_line_distance_ * (float)num6;
-				float t = num7 / num3;
-				num -= this.min_line_distance_;
-				num6++;
+				float distance_along_segment = this.min_line_distance_ - previous_leftover + this.min_line_distance_ * samples_in_segment;
+				float t = distance_along_segment / segment_length;
+				leftover_distance -= this.min_line_distance_;
+				samples_in_segment++;
 				this.new_line_buffer_[this.buffer_end_index_].valid_section_ = true;
 				this.new_line_buffer_[this.buffer_end_index_].up_ = Vector3.Lerp(this.new_buffer_start_position_.control_point_.getUp(), this.new_buffer_next_position_.control_point_.getUp(), t);
 				this.new_line_buffer_[this.buffer_end_index_].position_ = Vector3.Lerp(this.new_buffer_start_position_.getControlPointPosition(), this.new_buffer_next_position_.getControlPointPosition(), t) + this.new_line_buffer_[this.buffer_end_index_].up_ * this.guide_up_offset_;
 				this.new_line_buffer_[this.buffer_end_index_].original_position_ = this.new_line_buffer_[this.buffer_end_index_].position_;
 				this.new_line_buffer_[this.buffer_end_index_].item_angle_factor_ = this.new_buffer_start_position_.getControlPoint().angular_movement_factor_;
-				float num8 = this.new_buffer_start_position_.getDistanceInRace();
-				float num9 = this.new_buffer_next_position_.getDistanceInRace();
-				if (num9 < num8)
+				float start_distance = this.new_buffer_start_position_.getDistanceInRace();
+				float next_distance = this.new_buffer_next_position_.getDistanceInRace();
+				if (next_distance < start_distance)
 				{
-					num8 = 0f;
+					start_distance = 0f;
 				}
-				this.new_line_buffer_[this.buffer_end_index_].distance_in_race_ = Mathf.Lerp(num8, num9, t);
+				this.new_line_buffer_[this.buffer_end_index_].distance_in_race_ = Mathf.Lerp(start_distance, next_distance, t);
 				this.addNextBufferIndex();
-				num2++;
+				items_added++;
 				this.current_buffer_distance_ += this.min_line_distance_;
-				if (num2 > this.new_buffer_length_ - 1 || this.new_line_buffer_[this.buffer_end_index_].valid_section_)
+				if (items_added > this.new_buffer_length_ - 1 || this.new_line_buffer_[this.buffer_end_index_].valid_section_)
 				{
 					break;
 				}
@@ -246,29 +246,29 @@ public class TrackGuide : MonoBehaviour
 		float speed_factor_ = this.attached_Vehicle_.speed_factor_;
 		for (int i = 0; i < this.new_buffer_length_; i++)
 		{
-			int num = this.buffer_start_index_ + i;
-			if (num >= this.new_buffer_length_)
+			int buffer_index = this.buffer_start_index_ + i;
+			if (buffer_index >= this.new_buffer_length_)
 			{
-				num -= this.new_buffer_length_;
+				buffer_index -= this.new_buffer_length_;
 			}
-			if (this.new_line_buffer_[num].valid_section_ && (this.new_line_buffer_[num].item_angle_factor_ != 0f || !this.new_line_buffer_[num].last_color_eval_checked_))
+			if (this.new_line_buffer_[buffer_index].valid_section_ && (this.new_line_buffer_[buffer_index].item_angle_factor_ != 0f || !this.new_line_buffer_[buffer_index].last_color_eval_checked_))
 			{
 				float t = 0f;
-				float num2 = Mathf.Max(0.0001f, this.attached_Vehicle_.vehicle_params_.evaluateSpeedAngle(Mathf.Clamp01(this.new_line_buffer_[num].item_angle_factor_ * this.attached_Vehicle_.vehicle_params_.getHandlingFactor() / this.track_.max_element_delta_angle_)));
+				float corner_speed_factor = Mathf.Max(0.0001f, this.attached_Vehicle_.vehicle_params_.evaluateSpeedAngle(Mathf.Clamp01(this.new_line_buffer_[buffer_index].item_angle_factor_ * this.attached_Vehicle_.vehicle_params_.getHandlingFactor() / this.track_.max_element_delta_angle_)));
 				if (this.attached_Vehicle_.go_factor_ < 1f)
 				{
-					if (this.new_line_buffer_[num].item_angle_factor_ > 0.1f)
+					if (this.new_line_buffer_[buffer_index].item_angle_factor_ > 0.1f)
 					{
-						t = ((num2 <= SlotVehicle.upper_guide_cap_) ? (this.placeholder_speed_factor_ / num2) : 0f);
+						t = ((corner_speed_factor <= SlotVehicle.upper_guide_cap_) ? (this.placeholder_speed_factor_ / corner_speed_factor) : 0f);
 					}
 				}
 				else
 				{
-					float num3 = Mathf.Max(0f, this.attached_Vehicle_.acceleration_ * Time.deltaTime * ((float)i * this.min_line_distance_));
-					t = ((num2 <= SlotVehicle.upper_guide_cap_) ? ((speed_factor_ + num3) / num2) : 0f);
+					float speed_gain = Mathf.Max(0f, this.attached_Vehicle_.acceleration_ * Time.deltaTime * (i * this.min_line_distance_));
+					t = ((corner_speed_factor <= SlotVehicle.upper_guide_cap_) ? ((speed_factor_ + speed_gain) / corner_speed_factor) : 0f);
 				}
-				this.new_line_buffer_[num].last_color_eval_ = ((!this.debug_color_) ? this.collor_range_.Evaluate(t) : Color.red);
-				this.new_line_buffer_[num].last_color_eval_checked_ = true;
+				this.new_line_buffer_[buffer_index].last_color_eval_ = ((!this.debug_color_) ? this.collor_range_.Evaluate(t) : Color.red);
+				this.new_line_buffer_[buffer_index].last_color_eval_checked_ = true;
 			}
 		}
 	}
