@@ -30,17 +30,17 @@ public class TireEffects : MonoBehaviour
 		{
 			if (vehicle_effect_params_.track_effects_[j].tire_drift_ != null)
 			{
-				GameObject gameObject = UnityEngine.Object.Instantiate(vehicle_effect_params_.track_effects_[j].tire_drift_) as GameObject;
-				Utils.SetChild(gameObject, base.transform);
-				this.tire_effects_[j].tire_drift_ = gameObject;
+				GameObject drift_object = UnityEngine.Object.Instantiate(vehicle_effect_params_.track_effects_[j].tire_drift_) as GameObject;
+				Utils.SetChild(drift_object, base.transform);
+				this.tire_effects_[j].tire_drift_ = drift_object;
 			}
 			if (vehicle_effect_params_.track_effects_[j].tire_trail_ != null)
 			{
-				GameObject gameObject2 = UnityEngine.Object.Instantiate(vehicle_effect_params_.track_effects_[j].tire_trail_) as GameObject;
-				Utils.SetChild(gameObject2, base.transform);
-				this.tire_effects_[j].tire_trail_ = gameObject2;
-				gameObject2.particleSystem.Play();
-				gameObject2.particleSystem.enableEmission = false;
+				GameObject trail_object = UnityEngine.Object.Instantiate(vehicle_effect_params_.track_effects_[j].tire_trail_) as GameObject;
+				Utils.SetChild(trail_object, base.transform);
+				this.tire_effects_[j].tire_trail_ = trail_object;
+				trail_object.particleSystem.Play();
+				trail_object.particleSystem.enableEmission = false;
 			}
 		}
 	}
