@@ -15,13 +15,13 @@ public class AttributeValues
 
 	public void set(VehicleAttributeSet attributes)
 	{
-		int num = attributes.vehicle_attributes_.Length;
-		this.attribute_ref_ = new VehicleAttributes[num];
+		int attribute_count = attributes.vehicle_attributes_.Length;
+		this.attribute_ref_ = new VehicleAttributes[attribute_count];
 		attributes.vehicle_attributes_.CopyTo(this.attribute_ref_, 0);
-		this.attribute_values_ = new float[num];
-		for (uint num2 = 0u; num2 < (long)this.attribute_values_.Length; num2 += 1u)
+		this.attribute_values_ = new float[attribute_count];
+		for (int i = 0; i < this.attribute_values_.Length; i++)
 		{
-			this.attribute_values_[(int)num2] = 0f;
+			this.attribute_values_[i] = 0f;
 		}
 	}
 }
