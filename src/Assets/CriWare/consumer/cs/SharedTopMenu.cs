@@ -65,9 +65,9 @@ public class SharedTopMenu : MonoBehaviour
 
 	public void SetMenuStyle(TopMenuStyle menu_style, Action button_event = null)
 	{
-		bool flag = menu_style == TopMenuStyle.FULL_INFO_WITH_BACK_BUTTON || menu_style == TopMenuStyle.CASH_INFO_WITH_BACK_BUTTON;
-		NGUITools.SetActive(back_button_.gameObject, flag);
-		if (!flag)
+		bool show_back_button = menu_style == TopMenuStyle.FULL_INFO_WITH_BACK_BUTTON || menu_style == TopMenuStyle.CASH_INFO_WITH_BACK_BUTTON;
+		NGUITools.SetActive(back_button_.gameObject, show_back_button);
+		if (!show_back_button)
 		{
 			back_button_.onClick.Clear();
 		}
@@ -209,31 +209,31 @@ public class SharedTopMenu : MonoBehaviour
 
 	private void organizeStatsPositions()
 	{
-		UILabel uILabel = currency_status_.playercash_;
-		UILabel uILabel2 = currency_status_.playerstars_;
-		float num = 0f;
-		Transform transform = uILabel.transform.parent;
-		Transform transform2 = uILabel2.transform.parent;
-		Vector2 vector = uILabel2.printedSize;
-		num = Mathf.CeilToInt(vector.x) + 120;
-		if (num < 176f)
+		UILabel cash_label = currency_status_.playercash_;
+		UILabel stars_label = currency_status_.playerstars_;
+		float width = 0f;
+		Transform cash_t = cash_label.transform.parent;
+		Transform stars_t = stars_label.transform.parent;
+		Vector2 printed_size = stars_label.printedSize;
+		width = Mathf.CeilToInt(printed_size.x) + 120;
+		if (width < 176f)
 		{
-			num = 176f;
+			width = 176f;
 		}
-		currency_status_.stars_bg_.width = (int)num;
-		num = Mathf.CeilToInt(vector.x) + 45;
-		if (num < 106f)
+		currency_status_.stars_bg_.width = (int)width;
+		width = Mathf.CeilToInt(printed_size.x) + 45;
+		if (width < 106f)
 		{
-			num = 106f;
+			width = 106f;
 		}
-		transform.localPosition = new Vector3(transform2.localPosition.x - num, transform.localPosition.y, 0f);
-		vector = uILabel.printedSize;
-		num = Mathf.CeilToInt(vector.x) + 86;
-		if (num < 142f)
+		cash_t.localPosition = new Vector3(stars_t.localPosition.x - width, cash_t.localPosition.y, 0f);
+		printed_size = cash_label.printedSize;
+		width = Mathf.CeilToInt(printed_size.x) + 86;
+		if (width < 142f)
 		{
-			num = 142f;
+			width = 142f;
 		}
-		currency_status_.cash_bg_.width = (int)num;
+		currency_status_.cash_bg_.width = (int)width;
 	}
 
 	private void applyBoughtProduct(InAppProduct product)
