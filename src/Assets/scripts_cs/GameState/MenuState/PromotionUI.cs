@@ -69,16 +69,16 @@ public class PromotionUI : AlphaTweenedPanel
 		premium_bonus_[0].text = Utils.GetFormattedNumber(promo_desc.welcome_premium_) + "x";
 		old_price_[0].text = (code_after_price ? (old_price + " " + currency_code) : (currency_code + " " + old_price));
 		new_price_[0].text = (code_after_price ? (new_price + " " + currency_code) : (currency_code + " " + new_price));
-		int num = Mathf.RoundToInt(promo_desc.welcome_reduc_ * 100f);
+		int reduction_percent = Mathf.RoundToInt(promo_desc.welcome_reduc_ * 100f);
 		string text = Localization.Get("LB_PRICE_OFF");
-		text = text.Replace("%1", num.ToString());
+		text = text.Replace("%1", reduction_percent.ToString());
 		price_reduction_.text = text;
 		bt_label_.text = Localization.Get("LB_BUY");
 		if (!(vehicle_pic == "BIKE_1"))
 		{
 			texture_to_unload_ = 0;
-			string text2 = "UIGraphics/CarImages/" + vehicle_pic;
-			vehicle_[0].mainTexture = (Texture)Resources.Load(text2);
+			string texture_path = "UIGraphics/CarImages/" + vehicle_pic;
+			vehicle_[0].mainTexture = (Texture)Resources.Load(texture_path);
 		}
 	}
 
@@ -94,16 +94,16 @@ public class PromotionUI : AlphaTweenedPanel
 		premium_bonus_[1].text = Utils.GetFormattedNumber(promo_desc.xmas_premium_) + "x";
 		old_price_[0].text = (code_after_price ? (old_price + " " + currency_code) : (currency_code + " " + old_price));
 		new_price_[0].text = (code_after_price ? (new_price + " " + currency_code) : (currency_code + " " + new_price));
-		int num = Mathf.RoundToInt(promo_desc.xmas_reduc_ * 100f);
+		int reduction_percent = Mathf.RoundToInt(promo_desc.xmas_reduc_ * 100f);
 		string text = Localization.Get("LB_PRICE_OFF");
-		text = text.Replace("%1", num.ToString());
+		text = text.Replace("%1", reduction_percent.ToString());
 		price_reduction_.text = text;
 		bt_label_.text = Localization.Get("LB_BUY");
 		if (!(vehicle_pic == "WINTER_3"))
 		{
 			texture_to_unload_ = 1;
-			string text2 = "UIGraphics/CarImages/" + vehicle_pic;
-			vehicle_[1].mainTexture = (Texture)Resources.Load(text2);
+			string texture_path = "UIGraphics/CarImages/" + vehicle_pic;
+			vehicle_[1].mainTexture = (Texture)Resources.Load(texture_path);
 		}
 	}
 
@@ -115,11 +115,11 @@ public class PromotionUI : AlphaTweenedPanel
 			NGUITools.SetActive(states_[i], i == 2);
 		}
 		header_[1].text = vehicle_name;
-		int num = Mathf.RoundToInt(promo_desc.xp_bonus_ * 100f);
-		xp_bonus_.text = num + "%";
-		int num2 = Mathf.RoundToInt(promo_desc.price_reduc_ * 100f);
+		int xp_percent = Mathf.RoundToInt(promo_desc.xp_bonus_ * 100f);
+		xp_bonus_.text = xp_percent + "%";
+		int reduction_percent = Mathf.RoundToInt(promo_desc.price_reduc_ * 100f);
 		string text = Localization.Get("LB_PRICE_OFF");
-		text = text.Replace("%1", num2.ToString());
+		text = text.Replace("%1", reduction_percent.ToString());
 		price_reduction_.text = text;
 		if (unlock_price < 0)
 		{
@@ -151,8 +151,8 @@ public class PromotionUI : AlphaTweenedPanel
 		if (!(vehicle_pic == "FORMULA_3"))
 		{
 			texture_to_unload_ = 2;
-			string text2 = "UIGraphics/CarImages/" + vehicle_pic;
-			vehicle_[2].mainTexture = (Texture)Resources.Load(text2);
+			string texture_path = "UIGraphics/CarImages/" + vehicle_pic;
+			vehicle_[2].mainTexture = (Texture)Resources.Load(texture_path);
 		}
 	}
 }
