@@ -39,8 +39,8 @@ public class PromotionState : GameState
 		if (File.Exists(Application.persistentDataPath + "/PromotionData.cfg"))
 		{
 			StaticDbg.__LOG("update promotion from storage");
-			string text = File.ReadAllText(Application.persistentDataPath + "/PromotionData.cfg");
-			string[] separator_str = text.Split('\n');
+			string file_text = File.ReadAllText(Application.persistentDataPath + "/PromotionData.cfg");
+			string[] separator_str = file_text.Split('\n');
 			if (separator_str.Length > 0)
 			{
 				Dictionary<string, string> fields = Utils.ConvertToDictionary(separator_str);
@@ -63,20 +63,20 @@ public class PromotionState : GameState
 		}
 		saveGame.LastPromotionStart = promotion_.StartDate;
 		ComponentSingleton<InAppStoreManager>.Instance.purchase_delegate_ += applyBoughtProduct;
-		bool flag = current_player_lvl_ >= promotion_.xmas_lvl_ && !saveGame.hasBoughtVehicle(promotion_.xmas_vehicle_);
-		InAppProduct product = ComponentSingleton<InAppStoreManager>.Instance.GetProduct("WelcomePackage1");
-		if (product != null)
+		bool show_xmas = current_player_lvl_ >= promotion_.xmas_lvl_ && !saveGame.hasBoughtVehicle(promotion_.xmas_vehicle_);
+		InAppProduct welcome_product = ComponentSingleton<InAppStoreManager>.Instance.GetProduct("WelcomePackage1");
+		if (welcome_product != null)
 		{
-			product.name_ = Localization.Get("LB_WELCOME_PACKAGE");
+			welcome_product.name_ = Localization.Get("LB_WELCOME_PACKAGE");
 		}
-		InAppProduct product2 = ComponentSingleton<InAppStoreManager>.Instance.GetProduct("XmasPackage");
-		if (product2 != null)
+		InAppProduct xmas_product = ComponentSingleton<InAppStoreManager>.Instance.GetProduct("XmasPackage");
+		if (xmas_product != null)
 		{
-			product2.name_ = Localization.Get("LB_HOLIDAY_SPECIAL");
+			xmas_product.name_ = Localization.Get("LB_HOLIDAY_SPECIAL");
 		}
-		if (!saveGame.welcome_package_presented_ || (flag && !saveGame.xmas_package_presented_))
+		if (!saveGame.welcome_package_presented_ || (show_xmas && !saveGame.xmas_package_presented_))
 		{
-			showWelcomePackage(flag);
+			showWelcomePackage(show_xmas);
 		}
 		else if (promotion_.IsCurrentlyActive() && promotion_.canParticipate(current_player_lvl_))
 		{
@@ -173,9 +173,9 @@ public class PromotionState : GameState
 		gameInfo.CurrentPromotion.xp_bonus_ = promotion_.xp_bonus_;
 		gameInfo.CurrentPromotion.uses_utc_time_ = promotion_.use_utc_time_;
 		gameInfo.CurrentPromotion.until_ = promotion_.EndDate;
-		int num = (has_bought_vehicle ? (-1) : (vehicleDescription.price_ - Mathf.RoundToInt(current_player_lvl_ * vehicleDescription.price_lvl_reduction_)));
+		int unlock_price = (has_bought_vehicle ? (-1) : (vehicleDescription.price_ - Mathf.RoundToInt(current_player_lvl_ * vehicleDescription.price_lvl_reduction_)));
 		string vehicle_pic = vehicleDescription.category_ + "_" + menuScene.GetCategoryNumberOfVehicle(vehicleDescription);
-		ui_.SetVehiclePromotionDescription(promotion_, vehicleDescription.name_, num, vehicle_pic);
+		ui_.SetVehiclePromotionDescription(promotion_, vehicleDescription.name_, unlock_price, vehicle_pic);
 		ui_.ShowPanel();
 	}
 
