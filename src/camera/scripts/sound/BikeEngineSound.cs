@@ -103,43 +103,43 @@ public class BikeEngineSound : MonoBehaviour
 
 	private void createAudioSource(BikeEngineState state, bool loop, float pitch, bool use_clip_replacement_method)
 	{
-		AudioClip[] array = null;
-		int num = 0;
+		AudioClip[] clips = null;
+		int source_count = 0;
 		BikeSoundFileDefinition bikeSoundFileDefinition = base.gameObject.AddComponent<BikeSoundFileDefinition>();
 		switch (state)
 		{
 		case BikeEngineState.ACCELERATE:
-			num = bike_engine_sound_container_.bike_engine_.accelerate_.Length;
-			array = bike_engine_sound_container_.bike_engine_.accelerate_;
+			source_count = bike_engine_sound_container_.bike_engine_.accelerate_.Length;
+			clips = bike_engine_sound_container_.bike_engine_.accelerate_;
 			break;
 		case BikeEngineState.ACCELERATE_1ST:
-			num = bike_engine_sound_container_.bike_engine_.accelerate_1st_.Length;
-			array = bike_engine_sound_container_.bike_engine_.accelerate_1st_;
+			source_count = bike_engine_sound_container_.bike_engine_.accelerate_1st_.Length;
+			clips = bike_engine_sound_container_.bike_engine_.accelerate_1st_;
 			break;
 		case BikeEngineState.DECELERATE:
-			num = bike_engine_sound_container_.bike_engine_.decelerate_.Length;
-			array = bike_engine_sound_container_.bike_engine_.decelerate_;
+			source_count = bike_engine_sound_container_.bike_engine_.decelerate_.Length;
+			clips = bike_engine_sound_container_.bike_engine_.decelerate_;
 			break;
 		case BikeEngineState.DECELERATE_AIR:
-			num = bike_engine_sound_container_.bike_engine_.decelerate_air_.Length;
-			array = bike_engine_sound_container_.bike_engine_.decelerate_air_;
+			source_count = bike_engine_sound_container_.bike_engine_.decelerate_air_.Length;
+			clips = bike_engine_sound_container_.bike_engine_.decelerate_air_;
 			break;
 		case BikeEngineState.IDLE:
-			num = bike_engine_sound_container_.bike_engine_.idle_.Length;
-			array = bike_engine_sound_container_.bike_engine_.idle_;
+			source_count = bike_engine_sound_container_.bike_engine_.idle_.Length;
+			clips = bike_engine_sound_container_.bike_engine_.idle_;
 			break;
 		}
 		if (use_clip_replacement_method)
 		{
-			num = 1;
+			source_count = 1;
 			bikeSoundFileDefinition.audioSources_ = new AudioSource[1];
-			for (int i = 0; i < num; i++)
+			for (int i = 0; i < source_count; i++)
 			{
 				bikeSoundFileDefinition.audioSources_[i] = new AudioSource();
 				bikeSoundFileDefinition.audioSources_[i] = base.gameObject.AddComponent<AudioSource>();
 				bikeSoundFileDefinition.audioSources_[i].transform.parent = slot_vehicle_.transform;
 				bikeSoundFileDefinition.audioSources_[i].transform.position = slot_vehicle_.transform.position;
-				bikeSoundFileDefinition.audioSources_[i].clip = array[i];
+				bikeSoundFileDefinition.audioSources_[i].clip = clips[i];
 				bikeSoundFileDefinition.audioSources_[i].playOnAwake = true;
 				bikeSoundFileDefinition.audioSources_[i].loop = loop;
 				bikeSoundFileDefinition.audioSources_[i].volume = 0f;
@@ -154,14 +154,14 @@ public class BikeEngineSound : MonoBehaviour
 			engine_sound_[(int)state] = bikeSoundFileDefinition;
 			return;
 		}
-		bikeSoundFileDefinition.audioSources_ = new AudioSource[num];
-		for (int j = 0; j < num; j++)
+		bikeSoundFileDefinition.audioSources_ = new AudioSource[source_count];
+		for (int j = 0; j < source_count; j++)
 		{
 			bikeSoundFileDefinition.audioSources_[j] = new AudioSource();
 			bikeSoundFileDefinition.audioSources_[j] = base.gameObject.AddComponent<AudioSource>();
 			bikeSoundFileDefinition.audioSources_[j].transform.parent = slot_vehicle_.transform;
 			bikeSoundFileDefinition.audioSources_[j].transform.position = slot_vehicle_.transform.position;
-			bikeSoundFileDefinition.audioSources_[j].clip = array[j];
+			bikeSoundFileDefinition.audioSources_[j].clip = clips[j];
 			bikeSoundFileDefinition.audioSources_[j].playOnAwake = true;
 			bikeSoundFileDefinition.audioSources_[j].loop = loop;
 			bikeSoundFileDefinition.audioSources_[j].volume = 0f;
@@ -260,28 +260,28 @@ public class BikeEngineSound : MonoBehaviour
 			engine_sound_[(int)state].audioSources_[0].clip = bike_engine_sound_container_.bike_engine_.idle_[current_audio_clip];
 			break;
 		}
-		int num = (int)state;
-		engine_sound_[num].audioSources_[0].volume = asp_.volume_;
-		engine_sound_[num].audioSources_[0].time = 0f;
-		engine_sound_[num].audioSources_[0].dopplerLevel = asp_.doppler_level_;
-		engine_sound_[num].audioSources_[0].priority = asp_.priority_;
-		engine_sound_[num].audioSources_[0].minDistance = asp_.min_dist_;
-		engine_sound_[num].audioSources_[0].maxDistance = asp_.max_dist_;
-		engine_sound_[num].audioSources_[0].Play();
-		engine_sound_[num].is_playing_ = true;
+		int state_index = (int)state;
+		engine_sound_[state_index].audioSources_[0].volume = asp_.volume_;
+		engine_sound_[state_index].audioSources_[0].time = 0f;
+		engine_sound_[state_index].audioSources_[0].dopplerLevel = asp_.doppler_level_;
+		engine_sound_[state_index].audioSources_[0].priority = asp_.priority_;
+		engine_sound_[state_index].audioSources_[0].minDistance = asp_.min_dist_;
+		engine_sound_[state_index].audioSources_[0].maxDistance = asp_.max_dist_;
+		engine_sound_[state_index].audioSources_[0].Play();
+		engine_sound_[state_index].is_playing_ = true;
 	}
 
 	private void playSound(BikeEngineState state, int current_audio_source)
 	{
-		int num = (int)state;
-		engine_sound_[num].audioSources_[current_audio_source].volume = asp_.volume_;
-		engine_sound_[num].audioSources_[current_audio_source].time = 0f;
-		engine_sound_[num].audioSources_[current_audio_source].dopplerLevel = asp_.doppler_level_;
-		engine_sound_[num].audioSources_[current_audio_source].priority = asp_.priority_;
-		engine_sound_[num].audioSources_[current_audio_source].minDistance = asp_.min_dist_;
-		engine_sound_[num].audioSources_[current_audio_source].maxDistance = asp_.max_dist_;
-		engine_sound_[num].audioSources_[current_audio_source].pitch = engine_pitch_;
-		engine_sound_[num].is_playing_ = true;
+		int state_index = (int)state;
+		engine_sound_[state_index].audioSources_[current_audio_source].volume = asp_.volume_;
+		engine_sound_[state_index].audioSources_[current_audio_source].time = 0f;
+		engine_sound_[state_index].audioSources_[current_audio_source].dopplerLevel = asp_.doppler_level_;
+		engine_sound_[state_index].audioSources_[current_audio_source].priority = asp_.priority_;
+		engine_sound_[state_index].audioSources_[current_audio_source].minDistance = asp_.min_dist_;
+		engine_sound_[state_index].audioSources_[current_audio_source].maxDistance = asp_.max_dist_;
+		engine_sound_[state_index].audioSources_[current_audio_source].pitch = engine_pitch_;
+		engine_sound_[state_index].is_playing_ = true;
 	}
 
 	private void stopSound(BikeEngineState state)
@@ -317,15 +317,15 @@ public class BikeEngineSound : MonoBehaviour
 		else
 		{
 			BikeEngineState state = BikeEngineState.DECELERATE_AIR;
-			BikeEngineState bikeEngineState = BikeEngineState.DECELERATE;
+			BikeEngineState silenced_state = BikeEngineState.DECELERATE;
 			if (enableRaceIntroSound)
 			{
 				state = BikeEngineState.DECELERATE;
-				bikeEngineState = BikeEngineState.DECELERATE_AIR;
+				silenced_state = BikeEngineState.DECELERATE_AIR;
 			}
 			stopSound(BikeEngineState.ACCELERATE);
 			stopSound(BikeEngineState.ACCELERATE_1ST);
-			stopSound(bikeEngineState);
+			stopSound(silenced_state);
 		}
 	}
 
@@ -381,15 +381,15 @@ public class BikeEngineSound : MonoBehaviour
 				start_1st_gear_ = true;
 			}
 			BikeEngineState state = BikeEngineState.DECELERATE_AIR;
-			BikeEngineState bikeEngineState = BikeEngineState.DECELERATE;
+			BikeEngineState silenced_state = BikeEngineState.DECELERATE;
 			if (enableRaceIntroSound)
 			{
 				state = BikeEngineState.DECELERATE;
-				bikeEngineState = BikeEngineState.DECELERATE_AIR;
+				silenced_state = BikeEngineState.DECELERATE_AIR;
 			}
 			stopSound(BikeEngineState.ACCELERATE);
 			stopSound(BikeEngineState.ACCELERATE_1ST);
-			stopSound(bikeEngineState);
+			stopSound(silenced_state);
 			if (decel_)
 			{
 				decel_ = false;
@@ -460,9 +460,9 @@ public class BikeEngineSound : MonoBehaviour
 			{
 				if (start_1st_gear_)
 				{
-					float num = engine_sound_[1].audioSources_[current_accel_1st_].clip.length * 0.7f;
+					float finish_time = engine_sound_[1].audioSources_[current_accel_1st_].clip.length * 0.7f;
 					float time = engine_sound_[1].audioSources_[current_accel_1st_].time;
-					if (time < num)
+					if (time < finish_time)
 					{
 						return;
 					}
@@ -470,9 +470,9 @@ public class BikeEngineSound : MonoBehaviour
 				}
 				else
 				{
-					float num = engine_sound_[0].audioSources_[current_accel_].clip.length * 0.7f;
+					float finish_time = engine_sound_[0].audioSources_[current_accel_].clip.length * 0.7f;
 					float time = engine_sound_[0].audioSources_[current_accel_].time;
-					if (time < num)
+					if (time < finish_time)
 					{
 						return;
 					}
@@ -484,15 +484,15 @@ public class BikeEngineSound : MonoBehaviour
 				start_1st_gear_ = true;
 			}
 			BikeEngineState state = BikeEngineState.DECELERATE_AIR;
-			BikeEngineState bikeEngineState = BikeEngineState.DECELERATE;
+			BikeEngineState silenced_state = BikeEngineState.DECELERATE;
 			if (enableRaceIntroSound)
 			{
 				state = BikeEngineState.DECELERATE;
-				bikeEngineState = BikeEngineState.DECELERATE_AIR;
+				silenced_state = BikeEngineState.DECELERATE_AIR;
 			}
 			stopSound(BikeEngineState.ACCELERATE);
 			stopSound(BikeEngineState.ACCELERATE_1ST);
-			stopSound(bikeEngineState);
+			stopSound(silenced_state);
 			if (decel_)
 			{
 				decel_ = false;
