@@ -167,14 +167,34 @@ public class LeaderboardTests : EngineTests
 		Assert.Empty(EngineLoop.exceptions_);
 	}
 
-	[Fact]
-	public void TheRunningCompetitionIsRacedAndRankedFromTheMainMenu()
+	// the player signed up and online, past the tutorial, in the main menu
+	static void toTheMainMenuSignedUp()
 	{
 		OnlineSteps.SignUp(OnlineSteps.PLAYER, "Me");
 		RaceSteps.PlayedTheTutorial();
 		OnlineSteps.JoinedOnline();
 		GameSteps.Restart();
 		Assert.True(GameSteps.ToMainMenu());
+	}
+
+	// from the main menu, the competition's race from the garage on the gas, until the credentials box at its end
+	static IngameMessageBox raceTheCompetitionToItsCredentialsBox()
+	{
+		GameSteps.Press("Competition");
+		Assert.True(GameSteps.RunUntilIn("CompetitionState"));
+		GameSteps.Press("RaceButton");
+		RaceSteps.StartFromTheGarage();
+		RaceSteps.StartGhostIntro();
+		RaceSteps.HoldGas();
+		IngameMessageBox box = SingletonManager.GameScene.msg_box_;
+		Assert.True(GameSteps.RunUntil(() => box.states_[3].activeInHierarchy, RaceSteps.RACE_FRAMES));
+		return box;
+	}
+
+	[Fact]
+	public void TheRunningCompetitionIsRacedAndRankedFromTheMainMenu()
+	{
+		toTheMainMenuSignedUp();
 
 		// its card in the main menu opens it: its name, prizes and end; back to the main menu
 		GameSteps.Press("Competition");
@@ -190,16 +210,8 @@ public class LeaderboardTests : EngineTests
 		Assert.False(ui.gameObject.activeSelf);
 
 		// its race starts at the garage: the best lap against the others' ghosts
-		GameSteps.Press("Competition");
-		Assert.True(GameSteps.RunUntilIn("CompetitionState"));
-		GameSteps.Press("RaceButton");
-		RaceSteps.StartFromTheGarage();
-		RaceSteps.StartGhostIntro();
-		RaceSteps.HoldGas();
-
 		// at its end the player ticks the terms, gives his name and address, and submits them; his time goes up
-		IngameMessageBox box = SingletonManager.GameScene.msg_box_;
-		Assert.True(GameSteps.RunUntil(() => box.states_[3].activeInHierarchy, RaceSteps.RACE_FRAMES));
+		IngameMessageBox box = raceTheCompetitionToItsCredentialsBox();
 		box.checkbox_.value = true;
 		foreach (UILabel field in box.input_fields_)
 			field.text = "Me";
@@ -225,21 +237,10 @@ public class LeaderboardTests : EngineTests
 	[Fact]
 	public void APlayerWhoDeclinesToGiveTheCompetitionHisAddressGoesOnToTheRewards()
 	{
-		OnlineSteps.SignUp(OnlineSteps.PLAYER, "Me");
-		RaceSteps.PlayedTheTutorial();
-		OnlineSteps.JoinedOnline();
-		GameSteps.Restart();
-		Assert.True(GameSteps.ToMainMenu());
-		GameSteps.Press("Competition");
-		Assert.True(GameSteps.RunUntilIn("CompetitionState"));
-		GameSteps.Press("RaceButton");
-		RaceSteps.StartFromTheGarage();
-		RaceSteps.StartGhostIntro();
-		RaceSteps.HoldGas();
+		toTheMainMenuSignedUp();
 
-		// at its end he closes the credentials box: the race is evaluated without them
-		IngameMessageBox box = SingletonManager.GameScene.msg_box_;
-		Assert.True(GameSteps.RunUntil(() => box.states_[3].activeInHierarchy, RaceSteps.RACE_FRAMES));
+		// at the end of the competition's race he closes the credentials box: the race is evaluated without them
+		IngameMessageBox box = raceTheCompetitionToItsCredentialsBox();
 		UICamera.Notify(box.button_msg_[4].gameObject, "OnClick", null);
 		Assert.True(GameSteps.RunUntil(() => GameSteps.StateIs("Rewards")));
 		Assert.False(SingletonManager.SaveGame.CompetitionResult.SentCredentials);
