@@ -48,6 +48,7 @@ public class TopMenuTests : EngineTests
 	{
 		SaveGame save = SingletonManager.SaveGame;
 		save.PlayerStats.SetValue("CupRacesWon", 1);
+		save.PlayerStats.SetValue("LaneSwitch", 10);
 		save.current_premium_ = 10;
 		RaceSteps.PlayedTheTutorial();
 		GameSteps.Restart();
@@ -59,7 +60,7 @@ public class TopMenuTests : EngineTests
 		GameSteps.Press("ObjectivesButton");
 		Assert.True(GameSteps.RunUntilIn("Objectives"));
 
-		// its claim button pays its premium
+		// its claim button pays its premium; the top menu still marks the other objective as done
 		Objectives state = (Objectives)Scenes.ActiveState();
 		Assert.Equal("1/1", state.ui_.objectives_[1].progress_.text);     // after the daily challenge
 		GameSteps.Press("Objective_1");
@@ -68,6 +69,7 @@ public class TopMenuTests : EngineTests
 		Assert.Equal(15, save.current_premium_);
 		Assert.Equal(1, save.GetCompletedTier(1));
 		Assert.Null(GameObject.Find("Objective_1"));
+		Assert.Equal("1", SingletonManager.MenuScene.top_menu_.obj_new_label_.text);
 		GameSteps.Press("BackButton");
 		Assert.True(GameSteps.RunUntilIn("LevelSelection"));
 		Assert.Empty(EngineLoop.exceptions_);

@@ -173,6 +173,7 @@ public class Objectives : GameState
 			
 			total_num += obj_list[o].requirements_.Length;
 			total_obj_done += obj_list[o].CurrentTier;
+			if ( obj_list[o].IsCompleted(save_game.PlayerStats.GetValue(obj_list[o].statname_)) ) ++total_chall_done;
 		}
 		
 		ui_.SetObjectiveOverview( total_obj_done, total_num );
