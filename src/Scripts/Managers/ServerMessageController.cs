@@ -132,8 +132,6 @@ public class ServerMessageController
 
 		StaticDbg.__LOG("UpdateGameConfiguration " + timestamp + " " + filter);
 
-		filter = "CA";
-
         // send request to server for gameconfig 
         WWWForm config_form = new WWWForm();
 		config_form.AddField("timestamp", timestamp);
