@@ -1474,7 +1474,7 @@ public class SlotVehicle : CamTarget
 
         if (spd_factor > slip_factor_)
         {
-            next_value = Mathf.SmoothDamp(slip_factor_, spd_factor, ref slip_damp, wheel_params_.t_up_slip_damp_, 0.1f * Time.deltaTime);
+            next_value = Mathf.SmoothDamp(slip_factor_, spd_factor, ref slip_damp, wheel_params_.t_up_slip_damp_, Mathf.Infinity, 0.1f * Time.deltaTime);
         }
         else
         {
